@@ -1,0 +1,12 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty component with no fields or behaviour.
+/// </summary>
+public class PowerStorageBar : MonoBehaviour {
+
+    public PowerStorageBar()
+    {
+
+    }
+}
