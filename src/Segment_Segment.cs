@@ -1,6 +1,5 @@
 using System.IO.Compression;
 using System.Collections.Generic;
-using ProtoBuf;
 using UnityEngine;
 
 public partial class Segment

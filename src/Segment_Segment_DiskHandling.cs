@@ -1,6 +1,4 @@
 using UnityEngine;
-using Pathfinding.Serialization.JsonFx;
-using ProtoBuf;
 
 public partial class Segment {
     /// <summary>

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Pathfinding.Serialization.JsonFx;
-using ProtoBuf;
 
 public partial class Segment {
     /// <summary>
