@@ -161,9 +161,8 @@ public class HotBarManager : MonoBehaviour
 
     void FillDefaultBlocks()
     {
-        // Scans TerrainData.mEntries from index 2 upward, skipping null or hidden entries. Each
-        // pick also skips the following index, so at most every other entry is used. There is no
-        // bounds check, so the table must hold enough visible entries for all 70 slots.
+        // Scans TerrainData.mEntries from index 2 upward, skipping null or hidden entries. There is
+        // no bounds check, so the table must hold enough visible entries for all 70 slots.
         int lCurrentIndex = 1;
         for(int lTab=0;lTab<NUM_TABS;++lTab)
         {
@@ -180,7 +179,6 @@ public class HotBarManager : MonoBehaviour
                 }
                 maBlocks[lTab,lSlot] = lCurrentIndex;
                 maBlockValues[lTab,lSlot] = lEntry.DefaultValue;
-                lCurrentIndex++;
             }
         }
         // In survival the first eight slots of tab 0 are replaced by a fixed set of block types,
