@@ -32,7 +32,7 @@ public class BiomeLayer
 	public static void LoadBiomeLayers()
 	{
 		Layers = new List<BiomeLayer> ();
-		if (WorldScript.meGameMode == eGameMode.Creative) {
+		if (WorldScript.meGameMode == eGameMode.eCreative) {
 			Layers.Add (new BiomeLayer (BiomeLayerType.Space, 5000L, long.MaxValue, new AirGenerator ()));
 			Layers.Add (new BiomeLayer (BiomeLayerType.Air, 1500L, 5000L, new AirGenerator ()));
 			Layers.Add (new BiomeLayer (BiomeLayerType.SkyRealm, 500L, 1500L, new AirGenerator ()));

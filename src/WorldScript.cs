@@ -31,7 +31,7 @@ public class WorldScript : MonoBehaviour
     // Global world variables.
     public static WorldScript instance = null;
     public static GameObject SegmentPrefab = null;
-    public static System.Random random = null;
+    public static System.Random random = new System.Random();
 
     public ParticleSystem workshopParticles = null;
     public GameObject dynamicCustomPrefab = null;
@@ -405,6 +405,7 @@ public class WorldScript : MonoBehaviour
         {
             mWorldData = selectedWorld;
         }
+        random = new System.Random(mWorldData.mnWorldSeed);
 
         AudioHUDManager.instance.StartGame();
         
