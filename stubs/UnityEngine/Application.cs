@@ -71,6 +71,7 @@ namespace UnityEngine
             string at = e.StackTrace == null ? "" : " " + e.StackTrace.Split('\n')[0].Trim();
             Write("Exception: ", e.GetType().Name + ": " + e.Message + at);
         }
+        public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
     }

@@ -267,7 +267,7 @@ namespace UnityEngine
             return value;
         }
 
-        static Object CloneAsset(Object original)
+        internal static Object CloneAsset(Object original)
         {
             Object copy = (Object)Activator.CreateInstance(original.GetType(), true);
             for (Type t = original.GetType(); t != typeof(Object); t = t.BaseType)

@@ -58,9 +58,21 @@ namespace UnityEngine
     public class Renderer : Component
     {
         bool mEnabled = true;
+        Material mMaterial;
+        [NonSerialized] bool mOwnMaterial;
         public bool enabled { get { return mEnabled; } set { mEnabled = value; } }
-        public Material material;
-        public Material sharedMaterial { get { return material; } set { material = value; } }
+        public Material sharedMaterial { get { return mMaterial; } set { mMaterial = value; mOwnMaterial = false; } }
+        /// <summary>This renderer's own copy of its material, made on first use, as in the engine.</summary>
+        public Material material
+        {
+            get
+            {
+                if (!mOwnMaterial && mMaterial != null) mMaterial = (Material)Engine.CloneAsset(mMaterial);
+                mOwnMaterial = true;
+                return mMaterial;
+            }
+            set { mMaterial = value; mOwnMaterial = true; }
+        }
         public bool isPartOfStaticBatch;
         /// <summary>Nothing is culled here: an enabled renderer counts as seen.</summary>
         public bool isVisible { get { return mEnabled; } }
@@ -74,8 +86,20 @@ namespace UnityEngine
 
     public class MeshFilter : Component
     {
-        public Mesh mesh;
-        public Mesh sharedMesh { get { return mesh; } set { mesh = value; } }
+        Mesh mMesh;
+        [NonSerialized] bool mOwnMesh;
+        public Mesh sharedMesh { get { return mMesh; } set { mMesh = value; mOwnMesh = false; } }
+        /// <summary>This object's own copy of its mesh, made on first use, as in the engine.</summary>
+        public Mesh mesh
+        {
+            get
+            {
+                if (!mOwnMesh && mMesh != null) mMesh = (Mesh)Engine.CloneAsset(mMesh);
+                mOwnMesh = true;
+                return mMesh;
+            }
+            set { mMesh = value; mOwnMesh = true; }
+        }
     }
 
     public class MeshCollider : Component
@@ -204,9 +228,12 @@ namespace UnityEngine
         public bool richText = true;
     }
 
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+
     public class GUIStyle
     {
         public int fontSize;
+        public TextAnchor alignment;
     }
 
     // Immediate-mode GUI: nothing is drawn.
