@@ -219,7 +219,7 @@ public class AIMover : SegmentEntity
 						// An empty hopper that still allows removal is not dropped at once. The
 						// robot waits up to 90 seconds of frame time for items before it forgets
 						// that hopper.
-						if (storageHopper.mPermissions == StorageHopper.ePermissions.RemoveOnly || storageHopper.mPermissions == StorageHopper.ePermissions.Open)
+						if (storageHopper.mPermissions == StorageHopper.ePermissions.RemoveOnly || storageHopper.mPermissions == StorageHopper.ePermissions.AddAndRemove)
 						{
 							if (storageHopper.mnStorageUsed > 0)
 							{
@@ -292,7 +292,7 @@ public class AIMover : SegmentEntity
 					StorageHopper storageHopper2 = (StorageHopper)segment2.FetchEntity(eSegmentEntity.StorageHopper, this.mnToHopperX, this.mnToHopperY, this.mnToHopperZ);
 					if (storageHopper2 != null)
 					{
-						if (storageHopper2.mPermissions == StorageHopper.ePermissions.AddOnly || storageHopper2.mPermissions == StorageHopper.ePermissions.Open)
+						if (storageHopper2.mPermissions == StorageHopper.ePermissions.AddOnly || storageHopper2.mPermissions == StorageHopper.ePermissions.AddAndRemove)
 						{
 							if (storageHopper2.mnStorageFree > 0)
 							{

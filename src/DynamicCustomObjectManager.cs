@@ -72,6 +72,21 @@ public class DynamicCustomObjectManager
       }
    }
 
+   /// <summary>
+   /// Unity thread: makes the GameObjects of queued objects and destroys those queued for deletion.
+   /// </summary>
+   public void UnityUpdate()
+   {
+      while (mCreationQueue.Count > 0)
+      {
+         CreateGameObject(mCreationQueue.Dequeue());
+      }
+      while (mDeletionQueue.Count > 0)
+      {
+         DeleteGameObject(mDeletionQueue.Dequeue());
+      }
+   }
+
    private void CreateGameObject(DynamicCustomObject obj)
    {
       obj.mGameObject = (GameObject)GameObject.Instantiate(WorldScript.instance.dynamicCustomPrefab, obj.mPosition, obj.mRotation);

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using System.Collections.Concurrent;
 
 /// <summary>
 /// Toolbar of NUM_TABS tabs by NUM_SLOTS slots. Slot contents live in static arrays, so other
@@ -156,7 +155,7 @@ public class HotBarManager : MonoBehaviour
 
         mbBlocksDirty = true;
 
-        mChangedDesigns = new System.Collections.Concurrent.ConcurrentQueue<CustomObjectDesign>();
+        mChangedDesigns = new ConcurrentQueue<CustomObjectDesign>();
     }
 
     void FillDefaultBlocks()

@@ -496,9 +496,9 @@ public class LocalPlayerScript : MonoBehaviour {
 		{
 			ushort lDugBlock = WorldScript.instance.Dig( mPlayerBlockPicker.selectBlockSegment, mPlayerBlockPicker.selectBlockPos );
 
-			// Modes other than classic drop the removed block as a collectable thrown back toward
+			// Modes other than creative drop the removed block as a collectable thrown back toward
 			// the player.
-			if( WorldScript.meGameMode != eGameMode.eClassic )
+			if( WorldScript.meGameMode != eGameMode.eCreative )
 			{ 	// If we aren't just cheatin, then drop the block
 				Vector3 seek = new Vector3( 0.5f, 1.0f, 0.5f );
 				CollectableManager.instance.SpawnCollectable( mPlayerBlockPicker.selectBlockPos + seek, lDugBlock, 1, -mForwards, 2f );
@@ -847,12 +847,12 @@ public class LocalPlayerScript : MonoBehaviour {
 		else {
 			mrJetPackTime = 0;
 			// Check for jump press while falling off a ledge
-			if( ! mbGrounded && WorldScript.meGameMode == eGameMode.eClassic &&
+			if( ! mbGrounded && WorldScript.meGameMode == eGameMode.eCreative &&
 			    Input.GetButtonDown( "Jump" ) ) 
 			{
 				Debug.Log( "Attempting to activate jetpack on frame " + mnUpdates );
 				// Within 0.15 s of a jump the same press that started the jump cannot also switch
-				// on the jetpack. Only a later press while airborne in classic mode does.
+				// on the jetpack. Only a later press while airborne in creative mode does.
 				if( mrTimeSinceJump > 0.15f )
 				{
 					mbJetPack = true;
@@ -1097,7 +1097,7 @@ public class LocalPlayerScript : MonoBehaviour {
 
 		if( mbJetPack )
 		{
-            if (WorldScript.meGameMode == eGameMode.eClassic)
+            if (WorldScript.meGameMode == eGameMode.eCreative)
             {
                 if (Input.GetKey(KeyCode.LeftShift) && PowerPanelScript.instance.UseFuel())
                 {
@@ -1445,7 +1445,7 @@ public class LocalPlayerScript : MonoBehaviour {
 
 	public void SetBuildValue( string parameters ) 
 	{
-		if( WorldScript.meGameMode != eGameMode.eClassic )
+		if( WorldScript.meGameMode != eGameMode.eCreative )
 		{
 			Console.Log( "value can only be used in creative mode" );
 			return;

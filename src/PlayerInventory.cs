@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.IO;
-using AssemblyCSharp;
 /// <summary>
 /// Survival inventory: a 10x8 grid of block stacks (maInventory) and a parallel 10x8 grid of item
 /// stacks (maItemInventory), saved into the player's folder as two files.

@@ -320,7 +320,7 @@ public class PlayerStats : MonoBehaviour {
 
     Debug.Log("**** PLAYER STATS LOADING ****");
 
-    string lsDir = PersistentSettings.CheckAndCreatePlayerDirectory();
+    string lsDir = PlayerWorldSettings.CheckAndCreatePlayerDirectory();
 
     string lsFileName = lsDir+Path.DirectorySeparatorChar+"Stats.dat";
     // No file means nothing has been saved yet; mbLoadedStats stays false, and Update calls this
@@ -399,7 +399,7 @@ public class PlayerStats : MonoBehaviour {
 
       Debug.Log("Checking Dir...");
 
-      string lsDir = PersistentSettings.CheckAndCreatePlayerDirectory();
+      string lsDir = PlayerWorldSettings.CheckAndCreatePlayerDirectory();
 
       string lsFileName = lsDir+Path.DirectorySeparatorChar+"Stats.dat";
 

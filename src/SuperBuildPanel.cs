@@ -91,7 +91,7 @@ public class SuperBuildPanel : MonoBehaviour
             SuperBuild_Progress_Label.text="Orders:"+CreativeManager.instance.maOrders.Count;
         }
        
-        if(CreativeManager.instance.meMode == CreativeManager.eMode.eIdle)
+        if(CreativeManager.instance.meMode == CreativeManager.eMode.eNone)
         {
             SuperBuild_FillType_Label.text="Select Shape First";
             SuperBuild_XSize_Label.text="-";
@@ -126,7 +126,7 @@ public class SuperBuildPanel : MonoBehaviour
             SuperBuild_BuildType_Label.text=motherShip;
 
             // Cannot be reached, because this branch only runs when the mode is not idle.
-            if(CreativeManager.instance.meMode == CreativeManager.eMode.eIdle)
+            if(CreativeManager.instance.meMode == CreativeManager.eMode.eNone)
             {
                 SuperBuild_XSize_Label.text="-";
                 SuperBuild_YSize_Label.text="-";

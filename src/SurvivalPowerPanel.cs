@@ -55,7 +55,7 @@ public class SurvivalPowerPanel : MonoBehaviour
 		mrSuitFreeCapacity = mrMaxSuitPower - mrSuitPower;
 		instance = this;
 		
-		if(WorldScript.meGameMode == WorldScript.MeGameMode.eCreative) {
+		if(WorldScript.meGameMode == eGameMode.eCreative) {
 			Debug.LogError("Survival power panel active in Creative mode!");
 		}
 	}

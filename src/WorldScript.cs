@@ -260,7 +260,7 @@ public class WorldScript : MonoBehaviour
         // Load up menu if we don't have a game runnnin.
         if (mTerrainGenThread == null)
         {
-            Achievements.instance.UnlockAchievement(Achievements.eAchievements.eDayOne);
+            Achievements.instance.UnlockAchievement(Achievements.eAchievements.eDayOne, false);
 
             if (PersistentSettings.SelectedWorld != null)
             {
@@ -474,10 +474,10 @@ public class WorldScript : MonoBehaviour
 
         mNodeWorkerThread.Start();
 
-        Achievements.instance.UnlockAchievement(Achievements.eAchievements.eCreatedAWorld);
+        Achievements.instance.UnlockAchievement(Achievements.eAchievements.eCreatedAWorld, false);
         if (meGameMode == eGameMode.eSurvival)
         {
-            Achievements.instance.UnlockAchievement(Achievements.eAchievements.eSurvive);
+            Achievements.instance.UnlockAchievement(Achievements.eAchievements.eSurvive, false);
         }
     }
 
