@@ -4,6 +4,11 @@
 /// </summary>
 public struct eCubeTypes
 {
+	// A value of this type names one cube type (MinionOrder.meType, MobManager.Build).
+	ushort mnType;
+	public static implicit operator eCubeTypes(ushort type) { eCubeTypes t; t.mnType = type; return t; }
+	public static implicit operator ushort(eCubeTypes type) { return type.mnType; }
+
 	// A missing segment (WorldScript.GetCube returns 0 for it).
 	public const ushort Null = 0;
 	public const ushort Air = 1;
