@@ -7,4 +7,8 @@ public class SegmentCreationRequest
     public long x;
     public long y;
     public long z;
+    /// <summary>
+    /// Set for a drop of the segment at x, y, z from the frustrum instead.
+    /// </summary>
+    public bool drop;
 }

@@ -209,6 +209,23 @@ public class SegmentManagerThread
         KickThread();
     }
 
+    /// <summary>
+    /// Goes through the same queue as the requests, so a drop is handled after the request that
+    /// added the segment.
+    /// </summary>
+    public void RequestSegmentDropForMachineFrustrum(MachineFrustrum frustrum, Segment segment)
+    {
+        SegmentCreationRequest request = new SegmentCreationRequest();
+        request.frustrum = frustrum;
+        request.x = segment.baseX;
+        request.y = segment.baseY;
+        request.z = segment.baseZ;
+        request.drop = true;
+
+        mCreationRequestQueue.Enqueue(request);
+        KickThread();
+    }
+
     bool ManageRequests()
     {
         bool bBusy = false;
@@ -222,7 +239,14 @@ public class SegmentManagerThread
                 break;
             }
 
-            CreateOrFindSegment(request);
+            if (request.drop)
+            {
+                request.frustrum.RemoveSegment(request.frustrum.GetSegment(request.x, request.y, request.z));
+            }
+            else
+            {
+                CreateOrFindSegment(request);
+            }
             bBusy = true;
         }
 
@@ -248,6 +272,8 @@ public class SegmentManagerThread
 
         if (bNewSegment)
         {
+            segment.mArchive = GetArchive(segment);
+            segment.mArchive.RegisterSegment(segment);
             if (segment.CheckDiskPresence())
             {
                 segment.mbLoadRequested = true;
@@ -628,7 +654,7 @@ public class SegmentManagerThread
                 foreach(string dir in cacheDirs)
                 {
                     DirectoryInfo info = new DirectoryInfo(dir);
-                    string zipName = info.Name.Substring(0, info.Name.LastIndexOf(".cache"));
+                    string zipName = dir.Substring(0, dir.LastIndexOf(".cache"));
                     bool bOpenAlready = false;
 
                     foreach(var archive in oldCaches)
