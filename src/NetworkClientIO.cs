@@ -47,7 +47,7 @@ public class NetworkClientIO
 	public void SendHello ()
 	{		
 		ResetStream();
-		writer.Write((int)NetworkClientPacketType.ClientHello);
+		writer.Write((int)NetworkClientPacketType.Hello);
 		// BinaryWriter writes the string with its length first, so the reader must use ReadString
 		// to get it back.
 		writer.Write("0.0.0.0");
@@ -62,7 +62,7 @@ public class NetworkClientIO
 	{
 		ResetStream();
 		
-		writer.Write((int)NetworkClientPacketType.ClientAuth);
+		writer.Write((int)NetworkClientPacketType.Auth);
 		writer.Write(clientID.AsUInt64);
 		// The length is written as uint and the token bytes follow; a tokenLength bigger than the
 		// array throws.

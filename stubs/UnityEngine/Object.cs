@@ -131,6 +131,7 @@ namespace UnityEngine
         public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
         public Animation animation { get { return GetComponent<Animation>(); } }
         public Camera camera { get { return GetComponent<Camera>(); } }
+        public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
         public Component AddComponent(Type type)
@@ -220,6 +221,7 @@ namespace UnityEngine
         public ParticleSystem particleSystem { get { return mGameObject.particleSystem; } }
         public Animation animation { get { return mGameObject.animation; } }
         public Camera camera { get { return mGameObject.camera; } }
+        public Rigidbody rigidbody { get { return mGameObject.rigidbody; } }
 
         public Component GetComponent(Type type) { return mGameObject.GetComponent(type); }
         public T GetComponent<T>() where T : Component { return mGameObject.GetComponent<T>(); }

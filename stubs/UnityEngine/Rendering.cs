@@ -15,6 +15,7 @@ namespace UnityEngine
         public Vector2[] uv2 = new Vector2[0];
         public Vector3[] normals = new Vector3[0];
         public Color32[] colors32 = new Color32[0];
+        public int vertexCount { get { return vertices.Length; } }
         public void Clear()
         {
             vertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; uv2 = new Vector2[0];
@@ -113,6 +114,7 @@ namespace UnityEngine
         public Color color = Color.white;
         public float intensity = 1f;
         public float range = 10f;
+        public float spotAngle = 30f;
         public LightShadows shadows = LightShadows.None;
     }
 
@@ -166,6 +168,12 @@ namespace UnityEngine
         public void Play() { isPlaying = true; }
         public void Stop() { isPlaying = false; }
         public void Clear() { particleCount = 0; }
+    }
+
+    /// <summary>Physics body: there is no physics here; it keeps its settings.</summary>
+    public class Rigidbody : Component
+    {
+        public bool freezeRotation;
     }
 
     public class AudioClip : Object { }
@@ -226,6 +234,7 @@ namespace UnityEngine
         public string text = "";
         public Color color = Color.white;
         public bool richText = true;
+        public int fontSize;
     }
 
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
