@@ -25,7 +25,7 @@ public class CustomObjectManager
    /// loaded.
    /// </summary>
    public const int DESIGN_NOT_LOADED = 0;
-   public static string mInvalidCharacters;
+   public static string mInvalidCharacters = new string(System.IO.Path.GetInvalidFileNameChars());
    private System.Random mRand;
    public static CustomObjectManager instance;
    public WorkshopManager mWorkshopManager;

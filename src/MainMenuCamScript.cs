@@ -39,13 +39,18 @@ public class MainMenuCamScript : MonoBehaviour
 
 	string mNetworkStatus;
 
+	void Awake()
+	{
+		// Before the panels' OnEnable: the server browser panel uses the instance there.
+		NetworkManager.InitInstance();
+	}
+
 	void Start()
 	{
 		// Settings first: DiskWorld keeps the worlds folder they name from its first use.
 		PersistentSettings.PersistentInit();
 		WorldSelectConsole.maWorldData = DiskWorld.ReadAvailableWorlds();
 
-		NetworkManager.InitInstance();
 		NetworkManager.instance.ProcessCommandLine();
 		// Started with "+connect ip:port": join that server without the browser.
 		if (!string.IsNullOrEmpty(NetworkManager.instance.mServerCommand))

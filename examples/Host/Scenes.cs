@@ -53,7 +53,7 @@ static partial class Scenes
 	{
 		List<Node> nodes = new List<Node>();
 		List<Node> stack = new List<Node>();
-		foreach (string raw in lines.SelectMany(Expand))
+		foreach (string raw in Expand(lines))
 		{
 			int depth = (raw.Length - raw.TrimStart(' ').Length) / 2;
 			string line = raw.Trim();
@@ -76,13 +76,30 @@ static partial class Scenes
 		return nodes;
 	}
 
-	/// <summary>"Slot{1-3}" stands for Slot1, Slot2 and Slot3, with the same {} in the rest of the line.</summary>
-	static IEnumerable<string> Expand(string line)
+	/// <summary>A line with "{1-3}" stands for three copies of itself and of the lines indented under it,
+	/// with 1, 2 and 3 in place of every "{1-3}" in them; inside [ ] it stands for the three items.</summary>
+	static IEnumerable<string> Expand(string[] lines)
 	{
-		Match m = Regex.Match(line, @"\{(\d+)-(\d+)\}");
-		if (!m.Success) { yield return line; yield break; }
-		for (int i = int.Parse(m.Groups[1].Value); i <= int.Parse(m.Groups[2].Value); i++)
-			foreach (string e in Expand(line.Replace(m.Value, i.ToString()))) yield return e;
+		for (int i = 0; i < lines.Length; i++)
+		{
+			Match m = Range(lines[i]);
+			if (!m.Success) { yield return lines[i]; continue; }
+			int indent = Indent(lines[i]), end = i + 1;
+			while (end < lines.Length && Indent(lines[end]) > indent) end++;
+			for (int k = int.Parse(m.Groups[1].Value); k <= int.Parse(m.Groups[2].Value); k++)
+				foreach (string e in Expand(lines.Skip(i).Take(end - i).Select(l => l.Replace(m.Value, k.ToString())).ToArray()))
+					yield return e;
+			i = end - 1;
+		}
+	}
+
+	static int Indent(string line) { return line.Length - line.TrimStart(' ').Length; }
+
+	static Match Range(string text)
+	{
+		foreach (Match m in Regex.Matches(text, @"\{(\d+)-(\d+)\}"))
+			if (text.Substring(0, m.Index).Count(c => c == '[') == text.Substring(0, m.Index).Count(c => c == ']')) return m;
+		return Match.Empty;
 	}
 
 	static Type FindType(string name)
@@ -115,7 +132,9 @@ static partial class Scenes
 		if (text.StartsWith("\"")) return text.Trim('"');
 		if (text.StartsWith("["))
 		{
-			string[] items = text.Trim('[', ']').Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+			string[] items = text.Trim('[', ']').Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
+				.SelectMany(item => { Match r = Regex.Match(item, @"\{(\d+)-(\d+)\}"); return !r.Success ? new[] { item }
+					: Enumerable.Range(int.Parse(r.Groups[1].Value), int.Parse(r.Groups[2].Value) - int.Parse(r.Groups[1].Value) + 1).Select(k => item.Replace(r.Value, k.ToString())); }).ToArray();
 			Type element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
 			Array array = Array.CreateInstance(element, items.Length);
 			for (int i = 0; i < items.Length; i++) array.SetValue(Value(items[i].Trim(), element, byName), i);

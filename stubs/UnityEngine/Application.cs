@@ -1,6 +1,7 @@
 // Stand-in for the game engine's Application, Time, Debug, Screen and settings classes.
 using System;
 using System.IO;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -68,7 +69,9 @@ namespace UnityEngine
         public static void LogError(object message, Object context) { Write("Error: ", message); }
         public static void LogException(Exception e)
         {
-            string at = e.StackTrace == null ? "" : " " + e.StackTrace.Split('\n')[0].Trim();
+            // The first frame in the game's own code says most.
+            string[] frames = (e.StackTrace ?? "").Split('\n');
+            string at = " " + (frames.FirstOrDefault(f => !f.Trim().StartsWith("at System.")) ?? frames[0]).Trim();
             Write("Exception: ", e.GetType().Name + ": " + e.Message + at);
         }
         public static void DrawLine(Vector3 start, Vector3 end) { }
