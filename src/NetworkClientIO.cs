@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 using System.IO;
 using ManagedSteam.SteamTypes;
-using Steamworks;
+using static Steamworks;
 
 /// <summary>
 /// Writes outgoing messages and reads incoming P2P packets through one 1 MiB buffer shared by the

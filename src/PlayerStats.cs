@@ -4,6 +4,7 @@ using System.IO;
 
 using ManagedSteam;
 using ManagedSteam.SteamTypes;
+using CallbackStructures = ManagedSteam.CallbackStructures;
 
 /// <summary>
 /// Keeps one player's play counters, writes them to Stats.dat in the player directory and mirrors
