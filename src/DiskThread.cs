@@ -58,11 +58,11 @@ public class DiskThread
 		ewh.Set();
 		try
 		{
-			// The thread gets up to 10 seconds to finish its current pass before it is aborted,
-			// which lands in the ThreadAbortException handler of InternalUpdate.
+			// The thread gets up to 10 seconds to finish its current pass before it is left to end
+			// with the process.
 			if(!mDiskThread.Join(10000))
 			{
-				mDiskThread.Abort();
+				mDiskThread.IsBackground = true;
 				Debug.Log("Failed to close disk thread, aborting");
 			}
 		}

@@ -82,7 +82,7 @@ public class NetworkClientIO
 		byte[] msg = new byte[messageEnd];
 		Array.Copy(messageBuffer, msg, messageEnd);
 
-		if (!Steamworks.SteamInterface.Networking.SendP2PPacket (server, msg, P2PSend.Reliable, channel))
+		if (Steamworks.SteamInterface.Networking.SendP2PPacket (server, msg, P2PSend.Reliable, channel))
 		{
 			return true;
 		}
@@ -97,7 +97,7 @@ public class NetworkClientIO
 		byte[] msg = new byte[messageEnd];
 		Array.Copy(messageBuffer, msg, messageEnd);
 		
-		if (!Steamworks.SteamInterface.Networking.SendP2PPacket (server, msg, P2PSend.Unreliable, channel))
+		if (Steamworks.SteamInterface.Networking.SendP2PPacket (server, msg, P2PSend.Unreliable, channel))
 		{
 			return true;
 		}
@@ -162,6 +162,13 @@ public class NetworkClientIO
 		{
 		case NetworkServerPacketType.ServerInfo:
 			ReadServerInfo(steamRemoteID);	
+			break;
+		case NetworkServerPacketType.AuthResult:
+			clientThread.HandleReceiveAuthenticationResponse(reader.ReadBoolean(), reader.ReadString());
+			break;
+		case NetworkServerPacketType.ServerClosing:
+			Debug.Log ("Received ServerClosing message: " + reader.ReadString());
+			clientThread.Disconnect();
 			break;
 		default:
 			Debug.LogWarning ("Received unknown message type " + packetType + " on control channel");

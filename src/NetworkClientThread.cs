@@ -65,13 +65,14 @@ public class NetworkClientThread
 
 		threadKicker.Set();
 
-		// Join waits up to two seconds for the loop to see mbQuit; only after that is the thread
-		// aborted. A thread that never started throws ThreadStateException, which is swallowed.
+		// Join waits up to two seconds for the loop to see mbQuit; after that the thread is left
+		// to end with the process. A thread that never started throws ThreadStateException, which
+		// is swallowed.
 		try
 		{
 			if (!mThread.Join (2000))
 			{
-				mThread.Abort ();
+				mThread.IsBackground = true;
 				Debug.Log ("Failed to close network client thread, aborting");
 			}
 		}
@@ -103,7 +104,7 @@ public class NetworkClientThread
 			Connect(target.mSteamID, target.mnIPAddress, target.mnConnectionPort);
 			NetworkManager.instance.mConnectionTarget = null;
 		}
-		else if( NetworkManager.instance.mServerBrowser.mServers.Count > 0 )
+		else if( NetworkManager.instance.mServerBrowser != null && NetworkManager.instance.mServerBrowser.mServers.Count > 0 )
 		{
 			ServerBrowserEntry target = NetworkManager.instance.mServerBrowser.mServers[0];
 			Connect(target.mSteamID, target.mnIPAddress, target.mnConnectionPort);
@@ -220,6 +221,7 @@ public class NetworkClientThread
 		NetworkManager.ConnectionInfoMessage = string.Format ("Connecting to server at {0}:{1}", NetworkManager.IPToString(serverIP), serverPort);
 		Debug.Log (NetworkManager.ConnectionInfoMessage);
 
+		this.io.SetServer(serverSteamID);
 		this.io.SendHello();
 	}
 
@@ -289,7 +291,7 @@ public class NetworkClientThread
 		this.io.SendAuth(user.GetSteamID(), authToken, actualSize);
 	}
 
-	private void HandleReceiveAuthenticationResponse(bool success, string reason)
+	public void HandleReceiveAuthenticationResponse(bool success, string reason)
 	{
 		if( !success )
 		{
@@ -368,7 +370,7 @@ public class NetworkClientThread
 	
 	private bool ReadIncomingPackets()
 	{
-		return false;
+		return io.ReadIncomingPackets();
 	}
 	
 	private bool SendOutgoingPackets()
@@ -414,7 +416,7 @@ public class NetworkClientThread
 	}
 
 	/// <summary>
-	/// Forced shutdown that does not wait for the thread; it skips CloseClient.
+	/// Forced shutdown that does not wait for the thread; the thread is left to end with the process.
 	/// </summary>
 	internal void KillWithFire()
 	{
@@ -422,7 +424,7 @@ public class NetworkClientThread
 		if( this.threadKicker != null )
 			this.threadKicker.Set ();
 		if( this.mThread != null )
-			this.mThread.Abort ();
+			this.mThread.IsBackground = true;
 		this.mThread = null;
 	}
 }

@@ -6,7 +6,7 @@ using ManagedSteam.SteamTypes;
 
 /// <summary>
 /// One shared 1 MB buffer is used for both reading and writing, so a send must not overlap with
-/// reading a packet; all calls are assumed to run on one thread.
+/// reading a packet; all calls run on one thread or hold this object's lock.
 /// </summary>
 public class NetworkServerIO
 {
@@ -64,6 +64,15 @@ public class NetworkServerIO
 		writer.Write ((ulong)this.serverThread.mSteamID.AsUInt64);
 		writer.Write ((string)this.serverThread.mServerName);
 		writer.Write ((bool)this.serverThread.mGameServer.Secure());
+		SendReliable (steamRemoteID, NetworkManager.CONTROL_CHANNEL);
+	}
+
+	public void SendAuthResult( SteamID steamRemoteID, bool success, string reason )
+	{
+		ResetStream();
+		writer.Write((int)NetworkServerPacketType.AuthResult);
+		writer.Write (success);
+		writer.Write (reason);
 		SendReliable (steamRemoteID, NetworkManager.CONTROL_CHANNEL);
 	}
 

@@ -69,7 +69,7 @@ public class NetworkServerThread
 
 	/// <summary>
 	/// Sets the quit flag before waking the thread so the loop exits and still runs CloseServer;
-	/// after two seconds the thread is aborted and CloseServer is skipped.
+	/// after two seconds the thread is left to end with the process.
 	/// </summary>
 	public void CleanUp()
 	{
@@ -85,8 +85,8 @@ public class NetworkServerThread
 		{
 			if (!mThread.Join(2000))
 			{
-				//lets kill it
-				mThread.Abort();
+				//lets leave it
+				mThread.IsBackground = true;
 				Debug.Log ("Failed to close network server thread, aborting");
 			}
 		}
@@ -179,15 +179,35 @@ public class NetworkServerThread
 		Debug.Log("Incoming socket connection from " + value.SteamIDRemote);
 	}
 
+	/// <summary>
+	/// Raised on the main thread, so the IO and the connection lists are locked against the server
+	/// thread. The pending client is answered with AuthResult and, when valid, joins the connections.
+	/// </summary>
 	private void HandleValidateAuthTicketResponse(ValidateAuthTicketResponse value)
 	{
-		if (value.AuthSessionResponseResponse == AuthSessionResponse.ValidOK)
+		bool success = value.AuthSessionResponseResponse == AuthSessionResponse.ValidOK;
+		if (success)
 		{
 			Debug.Log("Authentication succesful!");
 		}
 		else
 		{
 			Debug.Log("Authentication failed!");
+		}
+		lock (io)
+		{
+			NetworkServerConnection connection = pendingConnections.Find(c => c.mSteamID == value.SteamID);
+			if (connection == null)
+			{
+				return;
+			}
+			pendingConnections.Remove(connection);
+			if (success)
+			{
+				connections.Add(connection);
+				Debug.Log("Client " + value.SteamID + " added to connections (" + connections.Count + ")");
+			}
+			io.SendAuthResult(value.SteamID, success, value.AuthSessionResponseResponse.ToString());
 		}
 	}
 
@@ -330,7 +350,11 @@ public class NetworkServerThread
 
 	private bool NetworkUpdate()
 	{
-		bool dataRead = io.ReadIncomingPackets();
+		bool dataRead;
+		lock (io)
+		{
+			dataRead = io.ReadIncomingPackets();
+		}
 		
 		bool dataSent = SendOutgoingPackets();
 		
@@ -383,7 +407,7 @@ public class NetworkServerThread
 	}
 
 	/// <summary>
-	/// Aborts at once without waiting; CloseServer does not run.
+	/// Does not wait; the thread is left to end with the process.
 	/// </summary>
 	internal void KillWithFire()
 	{
@@ -394,7 +418,7 @@ public class NetworkServerThread
 		}
 		if (mThread != null)
 		{
-			mThread.Abort();
+			mThread.IsBackground = true;
 		}
 		mThread = null;
 	}

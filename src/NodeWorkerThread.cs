@@ -62,7 +62,7 @@ public class NodeWorkerThread
 		{
 			if (!mThread.Join(10000))
 			{
-				mThread.Abort();
+				mThread.IsBackground = true;
 				Debug.Log("Failed to close node worker thread, aborting");
 			}
 		}

@@ -87,10 +87,11 @@ public class SegmentManagerThread
 
         try
         {
-            // The thread gets ten seconds to finish its current pass before it is aborted.
+            // The thread gets ten seconds to finish its current pass before it is left to end with
+            // the process.
             if (!mThread.Join(10000))
             {
-                mThread.Abort();
+                mThread.IsBackground = true;
                 Debug.Log("Failed to close segment manager thread, aborting");
             }
         }

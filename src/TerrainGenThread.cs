@@ -52,10 +52,11 @@ public class TerrainGenThread
 		ewh.Set();
 		try
 		{
-			// The thread gets 10 seconds to finish the segment in hand before it is aborted.
+			// The thread gets 10 seconds to finish the segment in hand before it is left to end with
+			// the process.
 			if(!mThread.Join(10000))
 			{
-				mThread.Abort();
+				mThread.IsBackground = true;
 				Debug.Log("Failed to close terrain gen thread, aborting");
 			}
 		}

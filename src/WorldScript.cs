@@ -469,6 +469,7 @@ public class WorldScript : MonoBehaviour
             mDiskThread.Start();
             mSegmentManagerThread.Start();
             mTerrainGenThread.Start();
+            NetworkManager.instance.StartServer(false);
         }
         // Moved from the above if(mbIsServer) because I need the custommanager when I hit start
         mCustomManager.Init();
