@@ -49,6 +49,8 @@ public class Steamworks : MonoBehaviour
     public static void CleanUp()
     {
         if (SteamInterface == null) return;
+        // The network threads use Steam: they stop first (on the menu nothing else stops them).
+        if (NetworkManager.instance != null) NetworkManager.instance.CleanUp();
         SteamInitialised = false;
         ObtainedUserData = false;
         SteamInterface.Shutdown();
