@@ -3,7 +3,8 @@
 // asset that only Instantiate brings into the scene; "-" before the name leaves the object inactive;
 // "[Tag]" after the name tags it. After the colon come its components, each with its inspector fields in
 // parentheses: field=value, where a value is "text", a number, true/false, @Prefab, the name of an object in
-// the scene (the object, or its component of the field's type) or [a; b] for an array.
+// the scene (the object, or its component of the field's type), $Asset (a blank asset from the list in
+// SceneContents.cs) or [a; b] for an array.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -26,6 +27,7 @@ static partial class Scenes
 	}
 
 	static readonly Dictionary<string, string[]> contents = new Dictionary<string, string[]>();
+	static readonly Dictionary<string, Func<UnityEngine.Object>> assets = new Dictionary<string, Func<UnityEngine.Object>>();
 
 	public static void Build(string scene)
 	{
@@ -146,6 +148,7 @@ static partial class Scenes
 		if (type == typeof(bool)) return bool.Parse(text);
 		if (type.IsEnum) return Enum.Parse(type, text);
 		if (type.IsPrimitive) return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+		if (text.StartsWith("$")) return assets[text.Substring(1)]();
 		Node n;
 		if (!byName.TryGetValue(text.TrimStart('@'), out n)) throw new ArgumentException("host: no object " + text);
 		if (type == typeof(GameObject)) return n.go;

@@ -58,7 +58,10 @@ namespace UnityEngine
                 if (type.IsAssignableFrom(typeof(GameObject))) found.Add(go);
                 else foreach (Component c in go.mComponents) if (type.IsInstanceOfType(c)) found.Add(c);
             }
-            return found.ToArray();
+            // An array of the asked type, so callers may cast it to that type's array.
+            Object[] typed = (Object[])Array.CreateInstance(type, found.Count);
+            found.CopyTo(typed);
+            return typed;
         }
     }
 

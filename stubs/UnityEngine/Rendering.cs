@@ -90,12 +90,13 @@ namespace UnityEngine
         Mesh mMesh;
         [NonSerialized] bool mOwnMesh;
         public Mesh sharedMesh { get { return mMesh; } set { mMesh = value; mOwnMesh = false; } }
-        /// <summary>This object's own copy of its mesh, made on first use, as in the engine.</summary>
+        /// <summary>This object's own copy of its mesh (a new one if it has none), made on first use, as in the engine.</summary>
         public Mesh mesh
         {
             get
             {
-                if (!mOwnMesh && mMesh != null) mMesh = (Mesh)Engine.CloneAsset(mMesh);
+                if (mMesh == null) mMesh = new Mesh();
+                else if (!mOwnMesh) mMesh = (Mesh)Engine.CloneAsset(mMesh);
                 mOwnMesh = true;
                 return mMesh;
             }
