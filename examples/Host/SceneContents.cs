@@ -102,7 +102,7 @@ static partial class Scenes
 			"    Hotbar_Slot{1-10}_Block: UISprite",
 			"    Hotbar_Slot{1-10}_Highlight: UISprite",
 			"    Hotbar Detail Block Preview Mesh: MeshFilter(mesh=$Cube Mesh) MeshRenderer",
-			"  Power_Panel: PowerPanelScript SurvivalPowerPanel",
+			"  Power_Panel: PowerPanelScript",
 			"    Fill_Level_1_Overlay: UISprite",
 			"    Fill_Level_2_Overlay: UISprite",
 			"    Power_Jetpack_On: UISprite",
