@@ -112,7 +112,7 @@ static partial class Scenes
 			"    Power_Highlight#{1-6}: UISprite",
 			"    Battery1_Label: UILabel",
 			"    Battery2_Label: UILabel",
-			"  Hazard_Panel: SurvivalHazardPanel",
+			"  Hazard_Panel: SurvivalHazardPanel DisableInCreative",
 			"    External_Temperature_Overlay: UISlider",
 			"    Internal_Temperature_Overlay: UISlider",
 			"    Power_Usage_Gauge: UISprite",
