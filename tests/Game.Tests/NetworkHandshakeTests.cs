@@ -34,7 +34,7 @@ public class NetworkHandshakeTests
 	[Fact]
 	public void ClientConnectsByAddressAndIsAuthenticated()
 	{
-		string dir = Path.Combine(Path.GetTempPath(), "handshake-" + Guid.NewGuid());
+		string dir = TestSupport.TempDir();
 		Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", dir);
 		Environment.SetEnvironmentVariable("STEAM_USER_ID", "1002");
 		Steam clientSteam = Steam.Initialize(new AppID((uint)NetworkManager.AppID));
