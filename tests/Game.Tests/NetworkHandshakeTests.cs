@@ -74,6 +74,8 @@ public class NetworkHandshakeTests
 			clientSteam.Shutdown();
 			hostSteam.Shutdown();
 			Directory.Delete(dir, true);
+			Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", null);
+			Environment.SetEnvironmentVariable("STEAM_USER_ID", null);
 		}
 	}
 }
