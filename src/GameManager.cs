@@ -84,7 +84,7 @@ public class GameManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Asks the thread to stop, waits up to 10 s, and then aborts it. A thread that is not running
+	/// Asks the thread to stop, waits up to 10 s, and then leaves it to end with the process. A thread that is not running
 	/// throws ThreadStateException, which is ignored here.
 	/// </summary>
 	public void CleanUp()
@@ -94,7 +94,7 @@ public class GameManager : MonoBehaviour
 		{
 			if (!this.mUpdateThread.Join(10000))
 			{
-				this.mUpdateThread.Abort();
+				this.mUpdateThread.IsBackground = true;
 				UnityEngine.Debug.Log("Failed to close LF GP thread, aborting");
 			}
 		}

@@ -115,9 +115,9 @@ public class SegmentMeshRenderer {
 
         // force kill after 10 seconds and report bug
         try {
-            // The thread gets 10 seconds to finish its current segment before it is aborted.
+            // The thread gets 10 seconds to finish its current segment before it is left to end with the process.
             if ( !mThread.Join( 10000 ) ) {
-                mThread.Abort();
+                mThread.IsBackground = true;
                 Debug.Log( "Failed to close segment render thread, aborting" );
             }
         } catch ( System.Threading.ThreadStateException ) {
