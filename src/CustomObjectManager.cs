@@ -95,12 +95,12 @@ public class CustomObjectManager
    }
 
    /// <summary>
-   /// This removes the whole mInvalidCharacters string only where it appears as one run, not each
-   /// character in it separately.
+   /// Removes each character of mInvalidCharacters from the name.
    /// </summary>
    public static string ReplaceInvalidDiskChars(string filename)
    {
-      return filename.Replace(mInvalidCharacters, string.Empty);
+      foreach (char c in mInvalidCharacters) filename = filename.Replace(c.ToString(), string.Empty);
+      return filename;
    }
 
    /// <summary>

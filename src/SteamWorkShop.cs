@@ -23,7 +23,7 @@ public class SteamWorkShop : MonoBehaviour {
 		// never cleared.
 		if(!mbUploadedWorld && Input.GetKey(KeyCode.S)) {
 			if(Input.GetKeyDown(KeyCode.U)) {
-				string	lWorldPath	= Application.persistentDataPath + Path.DirectorySeparatorChar + "World";
+				string	lWorldPath	= WorldScript.GetWorldPath();
 				UploadWorld(lWorldPath);
 				mbUploadedWorld	= true;
 			}

@@ -29,7 +29,7 @@ static partial class Scenes
 			"_Game: WorldScript(segmentPrefab=@Segment, localPlayerPrefab=@Player, mPlayerPetPrefab=@ARTHER, sparklyPrefab=@Sparkly, " +
 				"dynamicCustomPrefab=@Dynamic Custom, workshopParticles=Workshop Particles, debugCamera=Debug Camera) " +
 				"PrefabHolder(ARTHERPrefab=@ARTHER) TerrainData SegmentMeshCreator(world=_Game, segmentMaterial=$Terrain Material, currentMaterial=$Terrain Material) " +
-				"GameManager AudioSource AudioHUDManager(mSource=_Game) Achievements SpawnableObjectManagerScript " +
+				"GameManager AudioSource AudioHUDManager(mSource=_Game) Achievements SteamWorkShop SpawnableObjectManagerScript " +
 				"CopyPasteManager(OrientationGizmo=Orientation Gizmo, Gizmo=Copy Gizmo, Corner1Object=Corner1, Corner2Object=Corner2, CornerParticles=Corner Particles, CopyBlock=@Copy Block) " +
 				"CreativeManager(Gizmo=Creative Gizmo, CubePreview=Cube Preview, SpherePreview=Sphere Preview, CylinderPreview=Cylinder Preview) " +
 				"WeatherControlScript(LightningParticles=Lightning Particles, RainParticles=Rain Particles, SnowParticles=Snow Particles, SunParticles=Sun Particles, " +
@@ -340,6 +340,7 @@ static partial class Scenes
 			"Single_Player: ClickableMenuObjectScript(clickName=\"Single_Player\")",
 			"Multi_Player: ClickableMenuObjectScript(clickName=\"Multi_Player\")",
 			"Quit_Button: UISprite QuitGameButton",
+			"Steam_Avatar: MeshRenderer(material=$Material) SetMaterialToBeUserAvatar",
 			"World_Select_Panel: UIPanel WorldSelectPanelScript(World_Name_Label=World_Name_Label, CreateButton=Create_World_Button, EnterButton=Enter_World_Button, " +
 				"Survival_Creative_Label=Survival_Creative_Label, Survival_Toggle_Label=Survival_Toggle_Label, GameModeLeftArrow=World_Mode_Left_Arrow, GameModeRightArrow=World_Mode_Right_Arrow)",
 			"  World_Name_Label: UILabel",

@@ -1,5 +1,5 @@
 // Stands in for the Steam wrapper (ManagedSteam): the Steam object with the signed-in user, friends
-// (rich presence) and cloud (workshop publish). One local user per process: the SteamID comes from the
+// (rich presence, avatar), utils (avatar images) and cloud (workshop publish). One local user per process: the SteamID comes from the
 // environment variable STEAM_USER_ID (default 76561197960265729) and the name from STEAM_USER_NAME
 // (default: the system user name), so two copies of the game started with different ids are two users.
 // Everything the stand-in keeps lives in one folder that the copies on this machine share:
@@ -22,6 +22,7 @@ namespace ManagedSteam
         public AppID AppID { get; private set; }
         public IUser User { get; private set; }
         public IFriends Friends { get; private set; }
+        public IUtils Utils { get; private set; }
         public INetworking Networking { get; private set; }
         public IStats Stats { get; private set; }
         public ICloud Cloud { get; private set; }
@@ -38,7 +39,8 @@ namespace ManagedSteam
             Steam steam = new Steam();
             steam.AppID = appID;
             steam.User = new IUser(steam, user);
-            steam.Friends = new IFriends(string.IsNullOrEmpty(name) ? Environment.UserName : name);
+            steam.Utils = new IUtils();
+            steam.Friends = new IFriends(steam.Utils, string.IsNullOrEmpty(name) ? Environment.UserName : name);
             steam.Stats = new IStats(steam, user);
             steam.Cloud = new ICloud();
             steam.MatchmakingServers = new IMatchmakingServers(steam);
@@ -169,18 +171,54 @@ namespace ManagedSteam
         public event Action<GameRichPresenceJoinRequested> GameRichPresenceJoinRequested;
 #pragma warning restore CS0067
 
+        readonly IUtils mUtils;
         readonly string mPersonaName;
         readonly Dictionary<string, string> mRichPresence = new Dictionary<string, string>();
 
-        internal IFriends(string personaName) { mPersonaName = personaName; }
+        internal IFriends(IUtils utils, string personaName) { mUtils = utils; mPersonaName = personaName; }
 
         public string GetPersonaName() { return mPersonaName; }
+
+        /// <summary>
+        /// A user's picture is the file "avatars/&lt;SteamID&gt;.rgba" in the stand-in's folder: a square image,
+        /// 4 bytes (RGBA) a pixel, top row first, as Steam gives it. The image handle, or 0 when there is none.
+        /// </summary>
+        public int GetMediumFriendAvatar(SteamID user)
+        {
+            string file = Path.Combine(Steam.Folder("avatars"), user + ".rgba");
+            return File.Exists(file) ? mUtils.Add(File.ReadAllBytes(file)) : 0;
+        }
 
         public bool SetRichPresence(string key, string value)
         {
             lock (mRichPresence) mRichPresence[key] = value;
             return true;
         }
+    }
+
+    /// <summary>The images handed out by handle (from 1).</summary>
+    public class IUtils
+    {
+        readonly List<byte[]> mImages = new List<byte[]>();
+
+        public bool GetImageSize(int image, out uint width, out uint height)
+        {
+            byte[] rgba = Image(image);
+            width = height = rgba == null ? 0 : (uint)Math.Sqrt(rgba.Length / 4);
+            return rgba != null;
+        }
+
+        public bool GetImageRGBA(int image, byte[] destination, int size)
+        {
+            byte[] rgba = Image(image);
+            if (rgba == null || size < rgba.Length) return false;
+            Array.Copy(rgba, destination, rgba.Length);
+            return true;
+        }
+
+        internal int Add(byte[] rgba) { lock (mImages) { mImages.Add(rgba); return mImages.Count; } }
+
+        byte[] Image(int image) { lock (mImages) return image > 0 && image <= mImages.Count ? mImages[image - 1] : null; }
     }
 
     public class ICloud

@@ -32,7 +32,11 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
+        Color32[] mPixels;
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
+        /// <summary>Keeps the pixels (bottom row first); Apply has nothing to upload them to.</summary>
+        public void SetPixels32(Color32[] colors) { mPixels = colors; }
+        public void Apply() { }
     }
 
     public class Material : Object
