@@ -101,8 +101,7 @@ namespace UnityEngine
             try
             {
                 ParameterInfo[] ps = m.GetParameters();
-                object result = m.Invoke(mb, ps.Length == 0 ? null : new object[] { withValue ? value : Default(ps[0].ParameterType) });
-                if (result is IEnumerator) while (((IEnumerator)result).MoveNext()) { }
+                m.Invoke(mb, ps.Length == 0 ? null : new object[] { withValue ? value : Default(ps[0].ParameterType) });
             }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
             catch (ArgumentException e) { Debug.LogException(e); }
