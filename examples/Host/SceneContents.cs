@@ -18,6 +18,7 @@ static partial class Scenes
 		foreach (string clip in new[] { "Idle", "Wave", "Pick", "Build", "Delete", "Invalid Build" })
 			assets[clip] = () => new AnimationClip { name = clip };
 		assets["Sound"] = () => new AudioClip();
+		assets["Block Atlas"] = () => new UIAtlas { name = "Block Atlas" };
 
 		contents["Game"] = new[]
 		{
@@ -39,7 +40,7 @@ static partial class Scenes
 				"SlopedTrackPiece=@Sloped Track, MineCart=@Mine Cart, StationPiece=@Station) SurvivalFogManager SurvivalReverb AudioReverbZone",
 			"_Collectables: CollectableManager(CollectParticles=Collect Particles, mCollectablePrefab=@Collectable, mCurrencyPrefab=@Collectable, " +
 				"mGlowStickPrefab=@Glow Stick, mCollectableHolder=_Collectables)",
-			"_DropShip: DropShipScript(UpwardsExplosion=@Explosion, ChunksExplosion=@Explosion)",
+			"_DropShip: DropShipScript(UpwardsExplosion=@Explosion, ChunksExplosion=@Explosion) MeshRenderer",
 			"  DropShipSmoke: ParticleSystem",
 			"  _HeatGlow",
 			"Debug Camera: Camera",
@@ -71,7 +72,7 @@ static partial class Scenes
 			"  GrappleHookPrefab: GrappleHookScript",
 			"  SuperDigObj",
 			"  Super Dig Particles: ParticleSystem",
-			"  OrePing: MeshRenderer",
+			"  OrePing: MeshRenderer(material=$Material)",
 			"  OreSphere: MeshRenderer GrowConstantly",
 			"  Player Digistruct: ParticleSystem",
 			"  DebugParticles: ParticleSystem",
@@ -213,7 +214,7 @@ static partial class Scenes
 			"    Craft_Do: UISprite CraftPanel_DoCraft",
 			"  BlockSelect_Panel: UIPanel BlockSelectPanel",
 			"    Block Select Detail Block Preview Mesh: MeshFilter(mesh=$Cube Mesh) MeshRenderer",
-			"    Selector_Slot{1-50}_Block: UISprite BlockSelectClick",
+			"    Selector_Slot{1-50}_Block: UISprite(atlas=$Block Atlas) BlockSelectClick",
 			"    Selector_Slot{1-50}_Highlight: UISprite",
 			"    Block_Title_Label: UILabel",
 			"    Block_Text_Label: UILabel",
@@ -300,7 +301,10 @@ static partial class Scenes
 			"  Torch Roof Template: SpawnableObjectScript(spawnableObjectID=TorchRoof) Light",
 			"  Central Power Hub Template: SpawnableObjectScript(spawnableObjectID=CentralPowerHub)",
 			"  Heat Source Template: SpawnableObjectScript(spawnableObjectID=HeatSource)",
-			"  Power Storage Block Template: SpawnableObjectScript(spawnableObjectID=PowerStorageBlock)",
+			"  Power Storage Block Template: SpawnableObjectScript(spawnableObjectID=PowerStorageBlock) AudioSource",
+			"    Battery Rotator: RotateConstantlyScript",
+			"    Status Light: Light",
+			"    Power Bar: PowerStorageBar",
 			"  Storage Hopper Template: SpawnableObjectScript(spawnableObjectID=StorageHopper)",
 			"  Ore Extractor Template: SpawnableObjectScript(spawnableObjectID=OreExtractor)",
 			"    MiningSparks: ParticleSystem",
