@@ -33,8 +33,6 @@ static partial class Scenes
 				"GameManager AudioSource AudioHUDManager(mSource=_Game) Achievements SteamWorkShop SpawnableObjectManagerScript " +
 				"CopyPasteManager(OrientationGizmo=Orientation Gizmo, Gizmo=Copy Gizmo, Corner1Object=Corner1, Corner2Object=Corner2, CornerParticles=Corner Particles, CopyBlock=@Copy Block) " +
 				"CreativeManager(Gizmo=Creative Gizmo, CubePreview=Cube Preview, SpherePreview=Sphere Preview, CylinderPreview=Cylinder Preview) " +
-				"WeatherControlScript(LightningParticles=Lightning Particles, RainParticles=Rain Particles, SnowParticles=Snow Particles, SunParticles=Sun Particles, " +
-				"StaffMeteorMeteor=@Staff Meteor, SunMoonPivotObject=Sun Moon Pivot, StormGlowObject=Storm Glow, MeteorObject=Meteorite) " +
 				"SurvivalWeatherManager(SnowFall=Snow Fall, SnowDust=Snow Dust) ConsoleCommands " +
 				"MineCartNetwork(IndicatorParticles=Indicator Particles, StraightTrackPiece=@Straight Track, CurvedTrackPiece=@Curved Track, " +
 				"SlopedTrackPiece=@Sloped Track, MineCart=@Mine Cart, StationPiece=@Station) SurvivalFogManager SurvivalReverb AudioReverbZone",
@@ -55,14 +53,8 @@ static partial class Scenes
 			"  Cube Preview: MeshFilter MeshRenderer",
 			"  Sphere Preview: MeshFilter MeshRenderer",
 			"  Cylinder Preview: MeshFilter MeshRenderer",
-			"  Lightning Particles: ParticleSystem",
-			"  Rain Particles: ParticleSystem",
-			"  Snow Particles: ParticleSystem",
-			"  Sun Particles: ParticleSystem",
 			"  Snow Fall: ParticleSystem",
 			"  Snow Dust: ParticleSystem",
-			"  Sun Moon Pivot",
-			"  Storm Glow",
 			"  Indicator Particles: ParticleSystem",
 			"  Collect Particles: ParticleSystem",
 			"  Meteorite: MeteorScript",
@@ -258,7 +250,15 @@ static partial class Scenes
 			"    Paint Gun_B",
 			"      Paint Gun_B: MeshRenderer",
 			"    Paint Gun_Colour: MeshRenderer",
-			"  Weather Staff",
+			"  Weather Staff: WeatherControlScript(LightningParticles=Lightning Particles, RainParticles=Rain Particles, SnowParticles=Snow Particles, " +
+				"SunParticles=Sun Particles, StaffMeteorMeteor=Staff Meteor, SunMoonPivotObject=Sun Moon Pivot, StormGlowObject=Storm Glow)",
+			"    Lightning Particles: ParticleSystem",
+			"    Rain Particles: ParticleSystem",
+			"    Snow Particles: ParticleSystem",
+			"    Sun Particles: ParticleSystem",
+			"    Staff Meteor: MeteorScript",
+			"    Sun Moon Pivot",
+			"    Storm Glow",
 			"  Custom Build Preview: MeshFilter MeshRenderer",
 			"prefab Select Cube: MeshRenderer",
 			"prefab Select Face: MeshRenderer",
@@ -272,7 +272,6 @@ static partial class Scenes
 			"prefab Sparkly: ParticleSystem",
 			"prefab Dynamic Custom: MeshFilter MeshRenderer",
 			"prefab Copy Block: MeshFilter(mesh=$Cube Mesh) MeshRenderer",
-			"prefab Staff Meteor: MeteorScript",
 			"prefab Straight Track",
 			"prefab Curved Track",
 			"prefab Sloped Track",
