@@ -73,7 +73,13 @@ namespace UnityEngine
             return list;
         }
 
-        static bool IsRunning(MonoBehaviour mb) { return !mb.mDestroyed && mb.enabled && mb.gameObject.activeInHierarchy; }
+        // A script destroyed this frame gets no more updates, though it goes only at the end of the frame.
+        static bool IsRunning(MonoBehaviour mb)
+        {
+            if (mb.mDestroyed || mb.mDestroying || !mb.enabled || !mb.gameObject.activeInHierarchy) return false;
+            for (Transform t = mb.transform; t != null; t = t.parent) if (t.gameObject.mDestroying) return false;
+            return true;
+        }
 
         static MethodInfo FindMessage(Type type, string name)
         {
@@ -147,6 +153,7 @@ namespace UnityEngine
 
         internal static void QueueDestroy(Object obj, float delay)
         {
+            if (delay <= 0) obj.mDestroying = true;
             lock (pendingDestroy) pendingDestroy.Add(new KeyValuePair<Object, float>(obj, Time.time + delay));
         }
 

@@ -12,6 +12,7 @@ namespace UnityEngine
     {
         string mName;
         internal bool mDestroyed;
+        internal bool mDestroying;
         internal bool mKeepOnLoad;
 
         public string name
