@@ -59,6 +59,7 @@ public class CustomObjectManager
       mWorkshopManager = new WorkshopManager();
 
       mDynamicManager = new DynamicCustomObjectManager();
+      CustomObjectPreviewManager.Instantiate();
 
       mRand = new System.Random();
       mFile = new CustomObjectFile(this);

@@ -142,13 +142,13 @@ public class Workshop : SegmentEntity
 					if ( y == mnDim-1 )
 						CubeHelper.CalculateFacet( ref flags[index], 1, type, 1 );
 					if ( z == 0 )
-						CubeHelper.CalculateFacet( ref flags[index], 4, type, 1 );
-					if ( z == mnDim - 1 )
 						CubeHelper.CalculateFacet( ref flags[index], 8, type, 1 );
+					if ( z == mnDim - 1 )
+						CubeHelper.CalculateFacet( ref flags[index], 4, type, 1 );
 					if ( x == 0 )
-						CubeHelper.CalculateFacet( ref flags[index], 32, type, 1 );
-					if ( x == mnDim-1 )
 						CubeHelper.CalculateFacet( ref flags[index], 16, type, 1 );
+					if ( x == mnDim-1 )
+						CubeHelper.CalculateFacet( ref flags[index], 32, type, 1 );
 				}
 			}
 		}
