@@ -1,4 +1,6 @@
 // The contents of each scene (see Scenes.cs for the form of a line).
+using System.IO;
+using System.Text.RegularExpressions;
 using UnityEngine;
 
 static partial class Scenes
@@ -18,7 +20,7 @@ static partial class Scenes
 		foreach (string clip in new[] { "Idle", "Wave", "Pick", "Build", "Delete", "Invalid Build" })
 			assets[clip] = () => new AnimationClip { name = clip };
 		assets["Sound"] = () => new AudioClip();
-		assets["Block Atlas"] = () => new UIAtlas { name = "Block Atlas" };
+		assets["Block Atlas"] = BlockAtlas;
 
 		contents["Game"] = new[]
 		{
@@ -49,7 +51,7 @@ static partial class Scenes
 			"  Corner1: MeshRenderer",
 			"  Corner2: MeshRenderer",
 			"  Corner Particles: ParticleSystem",
-			"  Creative Gizmo",
+			"  Creative Gizmo: MeshRenderer",
 			"  Cube Preview: MeshFilter MeshRenderer",
 			"  Sphere Preview: MeshFilter MeshRenderer",
 			"  Cylinder Preview: MeshFilter MeshRenderer",
@@ -92,10 +94,10 @@ static partial class Scenes
 			"  Inventory_Panel: UIPanel",
 			"  Hotbar_Bottom_Panel: UIPanel",
 			"    Hotbar_Tab{1-7}: UISprite",
-			"    Hotbar_Slot{1-10}_Block: UISprite",
+			"    Hotbar_Slot{1-10}_Block: UISprite(atlas=$Block Atlas)",
 			"    Hotbar_Slot{1-10}_Highlight: UISprite",
 			"    Hotbar Detail Block Preview Mesh: MeshFilter(mesh=$Cube Mesh) MeshRenderer",
-			"  Power_Panel: PowerPanelScript",
+			"  Power_Panel: UIPanel PowerPanelScript",
 			"    Fill_Level_1_Overlay: UISprite",
 			"    Fill_Level_2_Overlay: UISprite",
 			"    Power_Jetpack_On: UISprite",
@@ -142,7 +144,7 @@ static partial class Scenes
 			"    Target_Framerate_Label: UILabel TargetFramerateLabel",
 			"    Dynamic_Framerate_Label: UILabel DynamicFramerateLabel",
 			"  SuperBuild_Panel: UIPanel SuperBuildPanel",
-			"    SuperBuild_Block_Preview: UISprite",
+			"    SuperBuild_Block_Preview: UISprite(atlas=$Block Atlas)",
 			"    SuperBuild_BlockName_Label: UILabel",
 			"    SuperBuild_BuildType_Label: UILabel",
 			"    SuperBuild_Cube_Overlay: UISprite",
@@ -211,7 +213,7 @@ static partial class Scenes
 			"    Block_Title_Label: UILabel",
 			"    Block_Text_Label: UILabel",
 			"    Hotbar_TopTab{1-7}: UISprite",
-			"    BS_Hotbar_Slot{1-10}_Block: UISprite",
+			"    BS_Hotbar_Slot{1-10}_Block: UISprite(atlas=$Block Atlas)",
 			"    BS_Hotbar_Slot{1-10}_Label: UISprite UILabel",
 			"    BS_Hotbar_Slot{1-10}_Highlight: UISprite",
 			"    BlockSelect_Previous_Button_On: UISprite PageButtonClick",
@@ -396,5 +398,15 @@ static partial class Scenes
 			"      Entry{1-15}_PingRed: UISprite",
 			"      Entry{1-15}_Secure: UISprite",
 		};
+	}
+
+	/// <summary>The block icons' atlas: blank art, one sprite a block name, as the hot bar and panels name them.</summary>
+	static UIAtlas BlockAtlas()
+	{
+		UIAtlas atlas = new UIAtlas { name = "Block Atlas" };
+		foreach (Match m in Regex.Matches(File.ReadAllText("Default/Data/TerrainData.xml"), "<Name>([^<]*)</Name>"))
+			atlas.spriteList.Add(new UIAtlas.Sprite { name = m.Groups[1].Value });
+		atlas.spriteList.Add(new UIAtlas.Sprite { name = "Workshop Placement" });
+		return atlas;
 	}
 }
