@@ -43,9 +43,9 @@ public class CopyPasteManager : MonoBehaviour
     private int mnAnchorY;
     private int mnAnchorZ;
     /// <summary>
-    /// The copy being worked on. It is set to null when the tool is hidden or toggled off and is
-    /// not recreated on toggle-on, so the paths that call mCurrent.Clear() depend on it having been
-    /// restored elsewhere.
+    /// The copy being worked on. It can be a library entry itself (saved or loaded), so placing a
+    /// corner or grabbing starts a new entry rather than clearing it. It is set to null when the tool
+    /// is hidden or toggled off and is not recreated on toggle-on.
     /// </summary>
     private CopyPasteEntry mCurrent;
     /// <summary>
@@ -227,7 +227,6 @@ public class CopyPasteManager : MonoBehaviour
         this.Gizmo.renderer.enabled = false;
         this.OrientationGizmo.renderer.enabled = false;
         this.ResetObjects();
-        this.mCurrent.Clear();
         this.mCurrent = (CopyPasteEntry) null;
         UIManager.instance.CloseCopyPastePanel();
     }
@@ -272,7 +271,6 @@ public class CopyPasteManager : MonoBehaviour
                 this.Gizmo.renderer.enabled = false;
                 this.OrientationGizmo.renderer.enabled = false;
                 this.ResetObjects();
-                this.mCurrent.Clear();
                 this.mCurrent = (CopyPasteEntry) null;
                 UIManager.instance.CloseCopyPastePanel();
             }
@@ -404,7 +402,7 @@ public class CopyPasteManager : MonoBehaviour
                     // Moving either corner throws away any grabbed copy and its preview, so the
                     // next End grab starts fresh.
                     this.ResetObjects();
-                    this.mCurrent.Clear();
+                    this.mCurrent = new CopyPasteEntry();
                     this.mLastActionString = "Placed Corner 1";
                 }
                 if (Input.GetKeyDown(KeyCode.Delete))
@@ -413,7 +411,7 @@ public class CopyPasteManager : MonoBehaviour
                     this.Corner2Object.transform.position = this.Gizmo.transform.position;
                     AudioHUDManager.instance.Build();
                     this.ResetObjects();
-                    this.mCurrent.Clear();
+                    this.mCurrent = new CopyPasteEntry();
                     this.mLastActionString = "Placed Corner 1";
                 }
             }
@@ -503,7 +501,7 @@ public class CopyPasteManager : MonoBehaviour
                 {
                     this.mLastActionString = "Grabbed object ok!";
                     AudioHUDManager.instance.Toggle();
-                    this.mCurrent.Clear();
+                    this.mCurrent = new CopyPasteEntry();
                     int mlSizeX = this.mnEndX - this.mnStartX;
                     int mlSizeY = this.mnEndY - this.mnStartY;
                     int mlSizeZ = this.mnEndZ - this.mnStartZ;
@@ -534,7 +532,8 @@ public class CopyPasteManager : MonoBehaviour
                                 Segment segment = WorldScript.instance.GetSegment(lnX1, lnY1, lnZ1);
                                 if ((Segment) segment == null)
                                     Debug.LogError((object) "Missing segment in copy?");
-                                CubeData cubeDataNoChecking = segment.GetCubeDataNoChecking((int) (lnX1 % 16L), (int) (lnY1 % 16L), (int) (lnZ1 % 16L));
+                                // An empty (all air) segment has no arrays; GetCubeData gives blank data for it.
+                                CubeData cubeDataNoChecking = segment.GetCubeData(lnX1, lnY1, lnZ1);
                                 this.mCurrent.maCubeData[x, y, z] = cubeDataNoChecking;
                                 // Type 1 is treated as empty throughout: it is not counted, not
                                 // previewed, and skipped when pasting.
