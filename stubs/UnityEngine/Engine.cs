@@ -242,7 +242,7 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in t.GetFields(AnyInstance | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized) continue;
+                    if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
                     if (!engineType && !f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
                     f.SetValue(to, Remap(f.GetValue(from), map));
                 }
