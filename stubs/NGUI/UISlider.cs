@@ -16,7 +16,7 @@ public class UISlider : MonoBehaviour
         {
             float lrValue = Mathf.Clamp01(value);
             // Each step is 1/numberOfSteps of the range: 64 steps give 0.125 on the light's 0..8 intensity.
-            if (numberOfSteps > 1) lrValue = Mathf.RoundToInt(lrValue * numberOfSteps) / (float)numberOfSteps;
+            if (numberOfSteps > 1) lrValue = (float)System.Math.Round(lrValue * numberOfSteps) / numberOfSteps;
             if (lrValue == mrValue) return;
             mrValue = lrValue;
             (eventReceiver != null ? eventReceiver : gameObject).SendMessage("OnSliderChange", mrValue, SendMessageOptions.DontRequireReceiver);

@@ -8,11 +8,7 @@ namespace UnityEngine
     public enum RuntimePlatform { WindowsPlayer, WindowsEditor, LinuxPlayer, OSXPlayer }
     public enum ThreadPriority { Low, BelowNormal, Normal, High }
 
-    public class AsyncOperation
-    {
-        public bool isDone { get; internal set; }
-        public float progress { get { return isDone ? 1f : 0f; } }
-    }
+    public class AsyncOperation { }
 
     public static class Application
     {
@@ -37,7 +33,6 @@ namespace UnityEngine
     {
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
         public static float timeScale = 1f;
         public static float fixedDeltaTime = 0.02f;
         public static int frameCount { get; private set; }
@@ -45,7 +40,6 @@ namespace UnityEngine
         internal static void Advance(float dt)
         {
             frameCount++;
-            unscaledDeltaTime = dt;
             deltaTime = dt * timeScale;
             time += deltaTime;
         }

@@ -1,6 +1,6 @@
 // Stand-in for the game engine's Input: the keyboard and mouse device. The host sets the state before each
-// frame (Set* below); the game reads it. A key or button is "down" in the frame its press is first seen and
-// "up" in the frame its release is seen; typed text lasts one frame.
+// frame (Set* below); the game reads it. A key or button is "down" in the frame its press is first seen;
+// typed text lasts one frame.
 using System;
 using System.Collections.Generic;
 
@@ -20,13 +20,12 @@ namespace UnityEngine
 
     public static class Input
     {
-        class State { public bool held; public int downFrame = -1, upFrame = -1; }
+        class State { public bool held; public int downFrame = -1; }
 
         static readonly Dictionary<string, State> states = new Dictionary<string, State>();
         static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
         static string typed = "";
 
-        public static Vector3 mousePosition;
         public static string inputString { get { return typed; } }
 
         static State Get(string name)
@@ -42,7 +41,7 @@ namespace UnityEngine
             if (s.held == held) return;
             s.held = held;
             // The change is seen by the next frame.
-            if (held) s.downFrame = Time.frameCount + 1; else s.upFrame = Time.frameCount + 1;
+            if (held) s.downFrame = Time.frameCount + 1;
         }
 
         public static void SetKey(KeyCode key, bool held) { Set("key:" + key, held); }
@@ -55,17 +54,12 @@ namespace UnityEngine
 
         static bool Held(string name) { State s; return states.TryGetValue(name, out s) && s.held; }
         static bool Down(string name) { State s; return states.TryGetValue(name, out s) && s.downFrame == Time.frameCount; }
-        static bool Up(string name) { State s; return states.TryGetValue(name, out s) && s.upFrame == Time.frameCount; }
 
         public static bool GetKey(KeyCode key) { return Held("key:" + key); }
         public static bool GetKeyDown(KeyCode key) { return Down("key:" + key); }
-        public static bool GetKeyUp(KeyCode key) { return Up("key:" + key); }
         public static bool GetButton(string button) { return Held("button:" + button); }
         public static bool GetButtonDown(string button) { return Down("button:" + button); }
-        public static bool GetButtonUp(string button) { return Up("button:" + button); }
-        public static bool GetMouseButton(int button) { return Held("mouse:" + button); }
         public static bool GetMouseButtonDown(int button) { return Down("mouse:" + button); }
-        public static bool GetMouseButtonUp(int button) { return Up("mouse:" + button); }
         public static float GetAxis(string axis) { float v; return axes.TryGetValue(axis, out v) ? v : 0f; }
         public static float GetAxisRaw(string axis) { return GetAxis(axis); }
     }

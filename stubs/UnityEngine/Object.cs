@@ -28,7 +28,6 @@ namespace UnityEngine
         public static implicit operator bool(Object o) { return !IsNull(o); }
         public override bool Equals(object o) { return o is Object ? this == (Object)o : o == null && IsNull(this); }
         public override int GetHashCode() { return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this); }
-        public int GetInstanceID() { return GetHashCode(); }
         public override string ToString() { return name + " (" + GetType().Name + ")"; }
 
         public static Object Instantiate(Object original) { return Engine.Clone(original, null, null); }

@@ -22,7 +22,6 @@ namespace UnityEngine
             normals = new Vector3[0]; colors32 = new Color32[0];
         }
         public void RecalculateBounds() { }
-        public void RecalculateNormals() { }
     }
 
     public class Texture : Object
@@ -47,7 +46,6 @@ namespace UnityEngine
         public Texture mainTexture;
         public Material() { }
         public Material(Material source) { color = source.color; mainTexture = source.mainTexture; name = source.name; }
-        public Vector2 GetTextureOffset(string property) { Vector2 o; return offsets.TryGetValue(property, out o) ? o : Vector2.zero; }
         public void SetTextureOffset(string property, Vector2 offset) { offsets[property] = offset; }
         public void SetColor(string property, Color value) { colors[property] = value; if (property == "_Color") color = value; }
         public Color GetColor(string property) { Color c; return colors.TryGetValue(property, out c) ? c : color; }
@@ -81,8 +79,6 @@ namespace UnityEngine
         public bool isPartOfStaticBatch;
         /// <summary>Nothing is culled here: an enabled renderer counts as seen.</summary>
         public bool isVisible { get { return mEnabled; } }
-        public bool castShadows = true;
-        public bool receiveShadows = true;
         public MaterialPropertyBlock propertyBlock;
         public void SetPropertyBlock(MaterialPropertyBlock block) { propertyBlock = block; }
     }
@@ -108,11 +104,7 @@ namespace UnityEngine
         }
     }
 
-    public class MeshCollider : Component
-    {
-        public Mesh sharedMesh;
-        public bool enabled = true;
-    }
+    public class MeshCollider : Component { }
 
     public class Light : Behaviour
     {
@@ -126,10 +118,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float fieldOfView = 60f;
-        public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
-        public float depth;
-        public Color backgroundColor = Color.black;
 
         /// <summary>The camera rendering now; nothing renders here, so none.</summary>
         public static Camera current { get { return null; } }
@@ -166,7 +154,6 @@ namespace UnityEngine
         public bool enableEmission = true;
         public float emissionRate = 10f;
         public Color startColor = Color.white;
-        public bool loop = true;
         public bool isPlaying { get; private set; }
         public int particleCount { get; private set; }
         public void Emit(int count) { particleCount += count; }
@@ -198,9 +185,6 @@ namespace UnityEngine
 
     public class AudioReverbZone : Behaviour
     {
-        public float minDistance = 10f;
-        public float maxDistance = 15f;
-        public int room = -1000;
         public int reverb;
         public int reflections;
         public float reflectionsDelay;
@@ -237,7 +221,6 @@ namespace UnityEngine
     public class TextMesh : Component
     {
         public string text = "";
-        public Color color = Color.white;
         public bool richText = true;
         public int fontSize;
     }
@@ -246,7 +229,6 @@ namespace UnityEngine
 
     public class GUIStyle
     {
-        public int fontSize;
         public TextAnchor alignment;
     }
 

@@ -48,7 +48,6 @@ namespace UnityEngine
             return new Vector3(s.x == 0 ? 0 : local.x / s.x, s.y == 0 ? 0 : local.y / s.y, s.z == 0 ? 0 : local.z / s.z);
         }
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
         public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
         public void Rotate(Vector3 euler) { mLocalRotation = mLocalRotation * Quaternion.Euler(euler); }
@@ -59,7 +58,6 @@ namespace UnityEngine
         }
         public void LookAt(Vector3 target) { rotation = Quaternion.LookRotation(target - position); }
         public void LookAt(Transform target) { LookAt(target.position); }
-        public void Translate(Vector3 d) { mLocalPosition += rotation * d; }
 
         public Transform parent
         {
