@@ -15,12 +15,10 @@ public struct eCubeTypes
 	// Open sky counts as air.
 	public const ushort Space = 1;
 
-	// Terrain placed by the world generators and injections.
+	// Terrain placed by the world generators.
 	public const ushort Grass = 2;
 	public const ushort Dirt = 3;
 	public const ushort Rock = 4;
-	public const ushort Wood = 5;
-	public const ushort Leaves = 6;
 	public const ushort Bedrock = 10;
 
 	// Ores; the cube's value holds the amount of ore left.
