@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using UnityEngine;
 
 /// <summary>
 /// The in-game console. The back-quote key opens and closes its input line; while it is open the
 /// typed text goes to the line and gameplay input is ignored. Return runs the line and closes it:
-/// the first word names a command given to AddCommand, the rest is its parameter, parsed as the
-/// command's CmdParameterType and sent to the command's target with SendMessage.
+/// the first word names a command given to AddCommand, the rest is its parameter, sent to the
+/// command's target with SendMessage.
 /// </summary>
 public class Console : MonoBehaviour
 {
@@ -102,58 +101,7 @@ public class Console : MonoBehaviour
 			Log("Unknown command '" + lsName + "'. Commands: " + string.Join(", ", maCommands.Keys));
 			return;
 		}
-		object lParam;
-		if (!Parse(lCommand.meType, lsRest, out lParam))
-		{
-			Log(lsName + " takes " + lCommand.meType + ": " + lCommand.mDescription);
-			return;
-		}
-		if (lCommand.meType == CmdParameterType.None)
-			lCommand.mTarget.SendMessage(lCommand.mFunctionName);
-		else
-			lCommand.mTarget.SendMessage(lCommand.mFunctionName, lParam);
-	}
-
-	/// <summary>
-	/// Numbers are read with '.' as the decimal point; vectors are numbers separated by spaces.
-	/// </summary>
-	static bool Parse(CmdParameterType leType, string lsText, out object lParam)
-	{
-		string[] laWords = ConsoleHelper.Filter(lsText.Split(' '));
-		float[] laNumbers = new float[laWords.Length];
-		bool lbNumbers = true;
-		for (int i = 0; i < laWords.Length; i++)
-			lbNumbers &= float.TryParse(laWords[i], NumberStyles.Float, CultureInfo.InvariantCulture, out laNumbers[i]);
-
-		lParam = null;
-		switch (leType)
-		{
-			case CmdParameterType.None:
-				return laWords.Length == 0;
-			case CmdParameterType.Integer:
-				int lnValue;
-				if (int.TryParse(lsText, NumberStyles.Integer, CultureInfo.InvariantCulture, out lnValue))
-					lParam = lnValue;
-				break;
-			case CmdParameterType.Float:
-				if (lbNumbers && laWords.Length == 1)
-					lParam = laNumbers[0];
-				break;
-			case CmdParameterType.Vector2:
-				if (lbNumbers && laWords.Length == 2)
-					lParam = new Vector2(laNumbers[0], laNumbers[1]);
-				break;
-			case CmdParameterType.Vector3:
-				if (lbNumbers && laWords.Length == 3)
-					lParam = new Vector3(laNumbers[0], laNumbers[1], laNumbers[2]);
-				break;
-			case CmdParameterType.GameObject:
-				lParam = GameObject.Find(lsText);
-				break;
-			default:
-				lParam = lsText;
-				break;
-		}
-		return lParam != null;
+		// Every command takes its parameter as the rest of the line; the handler tells a malformed one.
+		lCommand.mTarget.SendMessage(lCommand.mFunctionName, lsRest);
 	}
 }

@@ -1,8 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// A console command: typed as mCommand, it sends mFunctionName to mTarget with its parameter
-/// parsed as meType.
+/// A console command: typed as mCommand, it sends mFunctionName to mTarget with the rest of the line.
 /// </summary>
 public class ConsoleCommand
 {
