@@ -62,6 +62,24 @@ public class HUDManager : MonoBehaviour
 		return true;
 	}
 
+	/// <summary>
+	/// Draws the immediate-mode parts of the HUD, which are drawn from here and not from their own
+	/// OnGUI; nothing while the HUD is hidden for a screenshot.
+	/// </summary>
+	void OnGUI()
+	{
+		if (mbHideHUDForScreenshot)
+			return;
+		if (PlayerInventory.instance != null)
+			PlayerInventory.instance.ManualGUI();
+		if (PlayerStats.instance != null)
+			PlayerStats.instance.ManualGUI();
+		if (CopyPasteManager.instance != null)
+			CopyPasteManager.instance.ManualGUI(128f);
+		if (CreativeManager.instance != null && CreativeManager.instance.mbEnabled)
+			CreativeManager.instance.ManualGUI(128f);
+	}
+
 	void Update()
 	{
 		mrLogTimer -= Time.deltaTime;

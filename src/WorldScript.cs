@@ -123,6 +123,8 @@ public class WorldScript : MonoBehaviour
         if (PersistentSettings.SelectedWorld == null)
         {
             Debug.Log("****************************** No world selected from menu **********************************");
+            // The menu starts networking; a game scene played without it starts it here.
+            NetworkManager.InitInstance();
         }
         else
         {
@@ -399,6 +401,7 @@ public class WorldScript : MonoBehaviour
             else
             {
                 mWorldData = lLoadData;
+                meGameMode = mWorldData.meGameMode;
             }
         }
         else

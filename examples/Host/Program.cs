@@ -28,7 +28,8 @@ static class Program
 
 		new Thread(ReadInput) { IsBackground = true }.Start();
 		Engine.SceneLoader = Scenes.Build;
-		Scenes.Build("Boot");
+		int scene = Array.IndexOf(args, "--scene");
+		Engine.LoadScene(scene >= 0 && scene + 1 < args.Length ? args[scene + 1] : "Boot");
 
 		Stopwatch clock = Stopwatch.StartNew();
 		long frame = 0;
@@ -109,7 +110,8 @@ static class Program
 					Hold(() => { Input.SetAxis("Mouse X", dx); Input.SetAxis("Mouse Y", dy); },
 						() => { Input.SetAxis("Mouse X", 0); Input.SetAxis("Mouse Y", 0); }, 0, Int(a, 2, 1));
 					return true;
-				case "click": Click(rest); return true;
+				case "click": Click(a[0], Int(a, 1, 1)); return true;
+				case "slide": Find(a[0]).GetComponent<UISlider>().sliderValue = float.Parse(a[1], CultureInfo.InvariantCulture); return true;
 				case "show": Show(rest); return false;
 				case "quit": Application.Quit(); return true;
 				default: System.Console.WriteLine("host: unknown input '" + line + "'"); return false;
@@ -137,13 +139,21 @@ static class Program
 		releases.Add(() => Later(frames - 1, action));
 	}
 
-	/// <summary>A click on a named UI object: the messages the UI library's event camera sends it.</summary>
-	static void Click(string name)
+	static GameObject Find(string name)
 	{
 		GameObject go = GameObject.Find(name);
-		if (go == null) { System.Console.WriteLine("host: no active object '" + name + "' to click"); return; }
+		if (go == null) throw new ArgumentException("no active object '" + name + "'");
+		return go;
+	}
+
+	/// <summary>A click on a named UI object, held for the given frames: the messages the UI library's event
+	/// camera sends it as the pointer comes over it, presses and lets go.</summary>
+	static void Click(string name, int frames)
+	{
+		GameObject go = Find(name);
+		go.SendMessage("OnHover", true, SendMessageOptions.DontRequireReceiver);
 		go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
-		Later(1, () =>
+		Later(frames, () =>
 		{
 			if (go == null) return;
 			go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
@@ -154,11 +164,12 @@ static class Program
 	/// <summary>The screen: prints what a named UI object shows.</summary>
 	static void Show(string name)
 	{
+		if (name == "GUI") { System.Console.WriteLine("show GUI: " + string.Join(" | ", GUI.lastPass)); return; }
 		GameObject go = GameObject.Find(name);
 		if (go == null) { System.Console.WriteLine("show " + name + ": not shown"); return; }
 		List<string> parts = new List<string>();
 		foreach (Component c in go.GetComponents<Component>())
-			foreach (string member in new[] { "text", "spriteName", "sliderValue", "isChecked", "alpha" })
+			foreach (string member in new[] { "text", "spriteName", "sliderValue", "isChecked", "alpha", "fillAmount" })
 			{
 				MemberInfo[] m = c.GetType().GetMember(member);
 				if (m.Length == 0 || c is Transform) continue;

@@ -1,6 +1,6 @@
 // Stand-in for the game engine's player loop. The host calls Engine.Frame() about 60 times a second;
 // scripts get Awake/OnEnable when added or activated, Start before their first Update, then each frame
-// FixedUpdate, Update and LateUpdate; destroyed objects go at the end of the frame. An exception in one
+// FixedUpdate, Update, LateUpdate and OnGUI; destroyed objects go at the end of the frame. An exception in one
 // script's message is logged and the others go on.
 using System;
 using System.Collections;
@@ -31,6 +31,8 @@ namespace UnityEngine
                 Broadcast(live, "FixedUpdate");
             Broadcast(live, "Update");
             Broadcast(live, "LateUpdate");
+            Broadcast(live, "OnGUI");
+            GUI.EndPass();
             Input.EndFrame();
             ProcessDestroys();
             if (pendingScene != null)

@@ -232,17 +232,21 @@ namespace UnityEngine
         public TextAnchor alignment;
     }
 
-    // Immediate-mode GUI: nothing is drawn.
+    // Immediate-mode GUI: nothing is drawn; the text of the labels, text areas and boxes drawn in the last
+    // OnGUI pass is kept, so the host can show the screen.
     public static class GUI
     {
+        static readonly List<string> drawing = new List<string>();
+        public static string[] lastPass = new string[0];
         public static Color color = Color.white;
-        public static void Box(Rect position, string text) { }
-        public static void Box(Rect position, string text, GUIStyle style) { }
-        public static void Label(Rect position, string text) { }
-        public static void Label(Rect position, string text, GUIStyle style) { }
-        public static string TextArea(Rect position, string text) { return text; }
-        public static string TextArea(Rect position, string text, GUIStyle style) { return text; }
+        public static void Box(Rect position, string text) { drawing.Add(text); }
+        public static void Box(Rect position, string text, GUIStyle style) { drawing.Add(text); }
+        public static void Label(Rect position, string text) { drawing.Add(text); }
+        public static void Label(Rect position, string text, GUIStyle style) { drawing.Add(text); }
+        public static string TextArea(Rect position, string text) { drawing.Add(text); return text; }
+        public static string TextArea(Rect position, string text, GUIStyle style) { drawing.Add(text); return text; }
         public static void DrawTexture(Rect position, Texture image) { }
         public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords) { }
+        internal static void EndPass() { lastPass = drawing.ToArray(); drawing.Clear(); }
     }
 }
