@@ -8,13 +8,14 @@ public class CreativeSurfaceGenerator : LayerGenerator
 	protected byte mnPerlinMethod = ePerlinMethods.Standard;
 
 	// Chance of an injection on a grass column, by WorldData.eTreeLevel.
-	static readonly float[] maInjectionChance = { 0f, 0f, 0.002f, 0.005f, 0.01f, 0.03f };
+	static readonly float[] maInjectionChance = { 0f, 0.002f, 0.002f, 0.005f, 0.01f, 0.03f };
 
 	public override void GenerateCubes(Segment s, TerrainGenerator parent, PerlinCache cache)
 	{
 		base.GenerateCubes(s, parent, cache);
 		float lrChance = maInjectionChance[(int)WorldData.meTreeLevel];
-		if(lrChance <= 0f)
+		// Survival injects only trees, and eNone has none.
+		if(lrChance <= 0f || (WorldScript.meGameMode == eGameMode.eSurvival && WorldData.meTreeLevel == WorldData.eTreeLevel.eNone))
 		{
 			return;
 		}

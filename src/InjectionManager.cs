@@ -58,6 +58,9 @@ public class InjectionManager
                                 leInjectionType = eInjectionType.eTallTower;
 
         }
+        // Trees come from WorldData.eTreeLevel.eFew up; at eNone only the other structures are injected.
+        if (leInjectionType == eInjectionType.eTree && WorldData.meTreeLevel <= WorldData.eTreeLevel.eNone)
+            return;
         InjectEntity(segment, lnWorldX, lnWorldY, lnWorldZ, leInjectionType);
     }
 
