@@ -170,6 +170,16 @@ public class NetworkClientIO
 			Debug.Log ("Received ServerClosing message: " + reader.ReadString());
 			clientThread.Disconnect();
 			break;
+		case NetworkServerPacketType.ServerFull:
+			clientThread.Disconnect();
+			NetworkManager.ConnectionInfoMessage = "Server is full (" + reader.ReadInt32() + " players)";
+			Debug.Log (NetworkManager.ConnectionInfoMessage);
+			break;
+		case NetworkServerPacketType.VersionMismatch:
+			clientThread.Disconnect();
+			NetworkManager.ConnectionInfoMessage = "Version mismatch: server runs " + reader.ReadString() + ", this game " + NetworkManager.NETWORK_VERSION;
+			Debug.Log (NetworkManager.ConnectionInfoMessage);
+			break;
 		default:
 			Debug.LogWarning ("Received unknown message type " + packetType + " on control channel");
 			break;
