@@ -253,13 +253,18 @@ public class NodeWorkerThread
 	}
 
 	/// <summary>
-	/// Building on an entity's cube tells it so; one that then asks to go (the default) is deleted
-	/// through the entity manager. Without an entity, objects placed at the cube are cleared. The new
-	/// cube then gets its entity, or its object when it has one and no entity.
+	/// Building on a slot-based entity's cube tells it so; one that then asks to go (the default) is
+	/// deleted through the entity manager. Other entities (a workshop, an injection) only mark a place
+	/// and stay. Without a slot-based entity, objects placed at the cube are cleared. The new cube
+	/// then gets its entity, or its object when it has one and no entity.
 	/// </summary>
 	private void UpdateEntity(Segment segment, long x, long y, long z, ushort type, byte flags, ushort value)
 	{
 		SegmentEntity entity = segment.SearchEntity(x, y, z);
+		if (entity != null && !EntityManager.IsEntitySlotBased(entity.mType))
+		{
+			entity = null;
+		}
 		if (entity != null)
 		{
 			entity.BuiltOn(type);
