@@ -33,6 +33,7 @@ public class WorkshopConsole
 		{
 			case "setname": SetName( workshop, split, parameters ); break;
 			case "setbehaviour": SetBehaviour( workshop, split ); break;
+			case "clearbehaviour": ClearBehaviour( workshop, split ); break;
 			case "import": Import( workshop, split, parameters ); break;
 			case "selectslot": SelectSlot( workshop, split ); break;
 			case "delete": DeleteWorkshop( workshop, split ); break;
