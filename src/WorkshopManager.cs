@@ -342,6 +342,7 @@ public class WorkshopManager
 
             CustomObjectManager.instance.MarkDesignDirty(design);
             CustomObjectManager.instance.mbSlotsDirty = true;
+            BlockSelectPanel.instance.mbBlocksDirty = true;
 
             Debug.Log("LF thread - Design created");
         }
