@@ -84,7 +84,7 @@ static partial class Scenes
 			"  DP UserBlock Text: TextMesh",
 			"  DP GlobalBlock Text: TextMesh",
 			"  DP GlobalMeteor Text: TextMesh",
-			"HUD: UIManager(Pause_Panel=Pause_Panel, Settings_Panel=Settings_Panel, SuperBuild_Panel=SuperBuild_Panel, CopyPaste_Panel=CopyPaste_Panel, " +
+			"HUD: WorkshopPanel UIManager(Pause_Panel=Pause_Panel, Settings_Panel=Settings_Panel, SuperBuild_Panel=SuperBuild_Panel, CopyPaste_Panel=CopyPaste_Panel, " +
 				"Paint_Panel=Paint_Panel, Sign_Panel=Sign_Panel, Light_Panel=Light_Panel, PowerHub_Panel=PowerHub_Panel, Crafting_Panel=Crafting_Panel, " +
 				"BlockSelect_Panel=BlockSelect_Panel, Survival_Help_Panel=Survival_Help_Panel, WorkshopDetailPanel=WorkshopDetailPanel, " +
 				"WorkshopBehaviourPanel=WorkshopBehaviourPanel, CrossHair=CrossHair, Info_Text_Label=Info_Text_Label) HUDManager Console",
@@ -219,7 +219,7 @@ static partial class Scenes
 			"    BlockSelect_Previous_Button_On: UISprite PageButtonClick",
 			"    BlockSelect_Next_Button_On: UISprite PageButtonClick",
 			"  Survival_Help_Panel: UIPanel",
-			"  WorkshopDetailPanel: UIPanel WorkshopPanel WorkshopDetailPanel",
+			"  WorkshopDetailPanel: UIPanel WorkshopDetailPanel",
 			"    Block_ID_Label: UILabel",
 			"    Block_Name_Label: UILabel SetCurrentBlockNameInput UIInput",
 			"    Block_Vertex_Label: UILabel",
