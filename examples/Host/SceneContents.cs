@@ -24,7 +24,8 @@ static partial class Scenes
 
 		contents["Game"] = new[]
 		{
-			"UniStorm: UniStormWeatherSystem_C(rainSound=Rain Sound, windSound=Wind Sound, windSnowSound=Wind Snow Sound) UniStormThunder_C",
+			"UniStorm: UniStormWeatherSystem_C(rainSound=Rain Sound, windSound=Wind Sound, windSnowSound=Wind Snow Sound) UniStormThunder_C " +
+				"AudioSource AudioMusicManager(maMusic=[$Sound; $Sound; $Sound], mMusicSource=UniStorm)",
 			"  Rain Sound: AudioSource",
 			"  Wind Sound: AudioSource",
 			"  Wind Snow Sound: AudioSource",
@@ -66,7 +67,7 @@ static partial class Scenes
 			"  Super Dig Particles: ParticleSystem",
 			"  OrePing: MeshRenderer(material=$Material) ShrinkAndDestroy(mbWaitingForTrigger=true)",
 			"  OreSphere: MeshRenderer GrowConstantly",
-			"  Player Digistruct: ParticleSystem",
+			"  Player Digistruct: ParticleSystem AttachToLocalPlayer(mrForwardMod=0)",
 			"  DebugParticles: ParticleSystem",
 			"  WorkshopLocator: ParticleSystem",
 			"  Seeker: SeekerScript Light",
@@ -74,7 +75,7 @@ static partial class Scenes
 			"  Build Light: Light LightFadeIntensity",
 			"  PaintGun Light: Light",
 			"  PaintEffect: ParticleSystem",
-			"  Player Headlight: Light",
+			"  Player Headlight: Light AttachToLocalPlayer(mrForwardMod=0)",
 			"Drop Pod: DropPodScript",
 			"  WarningOrangeLights: RotateConstantlyScript",
 			"  DropPodDoor",
@@ -243,7 +244,7 @@ static partial class Scenes
 			"prefab Player: LocalPlayerScript(playerCamera=Player Camera, selectCubePrefab=@Select Cube, selectFacePrefab=@Select Face, customBuildPreview=Custom Build Preview) " +
 				"WeaponSelectScript(LaserDrill=Laser Drill, PaintGun=Paint Gun, WeatherStaff=Weather Staff) PlayerInventory PlayerStats AudioSource " +
 				"PlayerAudio(mSource=Player, Owner=Player, maDirtFootsteps=[$Sound]) HotBarManager",
-			"  Player Camera: Camera CamDetail NoiseEffect Fisheye DepthOfField34 Tonemapping AntialiasingAsPostEffect",
+			"  Player Camera: Camera CamDetail NoiseEffect Fisheye DepthOfField34 Tonemapping AntialiasingAsPostEffect BalanceShadowForFPS",
 			"  Laser Drill: Animation IdleBob(mAnimation=Laser Drill, IdleAnim=$Idle, PickAnim=$Pick, BuildAnim=$Build, DeleteAnim=$Delete, " +
 				"InvalidBuildAnim=$Invalid Build, ShootParticles=Drill Shoot Particles, BuildImpactParticles=Drill Impact Particles)",
 			"    Drill Shoot Particles: ParticleSystem",
@@ -291,7 +292,7 @@ static partial class Scenes
 			"prefab Collectable: CollectableScript(DustParticles=Collectable Dust) MeshFilter(mesh=$Cube Mesh) MeshRenderer",
 			"  Collectable Dust: ParticleSystem",
 			"prefab Glow Stick: PhysicsObjectScript Light MeshFilter MeshRenderer",
-			"prefab Explosion: ParticleSystem",
+			"prefab Explosion: ParticleSystem DestroyObjectAfterTime",
 			"Spawnables",
 			"  Sign Template: SpawnableObjectScript(spawnableObjectID=Sign) TextMesh",
 			"  Laser Emitter Template: SpawnableObjectScript(spawnableObjectID=LaserEmitter)",
