@@ -1032,8 +1032,8 @@ public class WorldScript : MonoBehaviour
 
         // An identical type and value is skipped without queuing. Unlike Build, this does not
         // check mbInitialGenerationComplete.
-        if (lSegment.GetCubeNoChecking(lSegmentOffsetX, lSegmentOffsetY, lSegmentOffsetZ) == leType)
-            if (lSegment.GetCubeDataNoChecking(lSegmentOffsetX, lSegmentOffsetY, lSegmentOffsetZ).mValue == leValue)
+        if (lSegment.GetCube(lnWorldX, lnWorldY, lnWorldZ) == leType)
+            if (lSegment.GetCubeData(lnWorldX, lnWorldY, lnWorldZ).mValue == leValue)
                 return false;
 
         return Build(lSegment, lSegmentOffsetX, lSegmentOffsetY, lSegmentOffsetZ, leType, leValue);
