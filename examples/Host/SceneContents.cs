@@ -24,7 +24,8 @@ static partial class Scenes
 
 		contents["Game"] = new[]
 		{
-			"UniStorm: UniStormWeatherSystem_C(rainSound=Rain Sound, windSound=Wind Sound, windSnowSound=Wind Snow Sound) UniStormThunder_C",
+			"UniStorm: UniStormWeatherSystem_C(rainSound=Rain Sound, windSound=Wind Sound, windSnowSound=Wind Snow Sound) UniStormThunder_C " +
+				"AudioSource AudioMusicManager(maMusic=[$Sound; $Sound; $Sound], mMusicSource=UniStorm)",
 			"  Rain Sound: AudioSource",
 			"  Wind Sound: AudioSource",
 			"  Wind Snow Sound: AudioSource",
@@ -35,7 +36,7 @@ static partial class Scenes
 				"GameManager AudioSource AudioHUDManager(mSource=_Game) Achievements SteamWorkShop SpawnableObjectManagerScript " +
 				"CopyPasteManager(OrientationGizmo=Orientation Gizmo, Gizmo=Copy Gizmo, Corner1Object=Corner1, Corner2Object=Corner2, CornerParticles=Corner Particles, CopyBlock=@Copy Block) " +
 				"CreativeManager(Gizmo=Creative Gizmo, CubePreview=Cube Preview, SpherePreview=Sphere Preview, CylinderPreview=Cylinder Preview) " +
-				"SurvivalWeatherManager(SnowFall=Snow Fall, SnowDust=Snow Dust) ConsoleCommands " +
+				"ConsoleCommands " +
 				"MineCartNetwork(IndicatorParticles=Indicator Particles, StraightTrackPiece=@Straight Track, CurvedTrackPiece=@Curved Track, " +
 				"SlopedTrackPiece=@Sloped Track, MineCart=@Mine Cart, StationPiece=@Station) SurvivalFogManager SurvivalReverb AudioReverbZone",
 			"_Collectables: CollectableManager(CollectParticles=Collect Particles, mCollectablePrefab=@Collectable, mCurrencyPrefab=@Collectable, " +
@@ -52,23 +53,21 @@ static partial class Scenes
 			"  Corner2: MeshRenderer",
 			"  Corner Particles: ParticleSystem",
 			"  Creative Gizmo: MeshRenderer",
-			"  Cube Preview: MeshFilter MeshRenderer",
-			"  Sphere Preview: MeshFilter MeshRenderer",
-			"  Cylinder Preview: MeshFilter MeshRenderer",
-			"  Snow Fall: ParticleSystem",
-			"  Snow Dust: ParticleSystem",
+			"  Cube Preview: MeshFilter MeshRenderer(material=$Material)",
+			"  Sphere Preview: MeshFilter MeshRenderer(material=$Material)",
+			"  Cylinder Preview: MeshFilter MeshRenderer(material=$Material)",
 			"  Indicator Particles: ParticleSystem",
 			"  Collect Particles: ParticleSystem",
-			"  Meteorite: MeteorScript",
-			"  Meteorite_OVR: MeteorScript",
+			"  Meteorite: MeteorScript(ImpactSFX=$Sound) AudioSource(clip=$Sound, loop=true)",
+			"  Meteorite_OVR: MeteorScript(ImpactSFX=$Sound) AudioSource(clip=$Sound, loop=true)",
 			"  MeteorImpactDust: ParticleSystem",
 			"  MeteorImpactLight: Light",
 			"  GrappleHookPrefab: GrappleHookScript",
 			"  SuperDigObj",
 			"  Super Dig Particles: ParticleSystem",
-			"  OrePing: MeshRenderer(material=$Material)",
+			"  OrePing: MeshRenderer(material=$Material) ShrinkAndDestroy(mbWaitingForTrigger=true)",
 			"  OreSphere: MeshRenderer GrowConstantly",
-			"  Player Digistruct: ParticleSystem",
+			"  Player Digistruct: ParticleSystem AttachToLocalPlayer(mrForwardMod=0)",
 			"  DebugParticles: ParticleSystem",
 			"  WorkshopLocator: ParticleSystem",
 			"  Seeker: SeekerScript Light",
@@ -76,7 +75,7 @@ static partial class Scenes
 			"  Build Light: Light LightFadeIntensity",
 			"  PaintGun Light: Light",
 			"  PaintEffect: ParticleSystem",
-			"  Player Headlight: Light",
+			"  Player Headlight: Light AttachToLocalPlayer(mrForwardMod=0)",
 			"Drop Pod: DropPodScript",
 			"  WarningOrangeLights: RotateConstantlyScript",
 			"  DropPodDoor",
@@ -197,7 +196,13 @@ static partial class Scenes
 			"    CPH_BurnResource: UISprite CPH_BurnResourceButton",
 			"    CPH_Exit: UISprite CPH_ExitButton",
 			"  Crafting_Panel: UIPanel CraftingPanelLabel",
-			"    Blueprints_Slot#{1-7}_Title_Label: UILabel CraftingPanelBluePrintHighlightSlot(HighlightSlot={1-7})",
+			"    Blueprints_Slot#1_Title_Label: UILabel CraftingPanelBluePrintHighlightSlot(HighlightSlot=0)",
+			"    Blueprints_Slot#2_Title_Label: UILabel CraftingPanelBluePrintHighlightSlot(HighlightSlot=1)",
+			"    Blueprints_Slot#3_Title_Label: UILabel CraftingPanelBluePrintHighlightSlot(HighlightSlot=2)",
+			"    Blueprints_Slot#4_Title_Label: UILabel CraftingPanelBluePrintHighlightSlot(HighlightSlot=3)",
+			"    Blueprints_Slot#5_Title_Label: UILabel CraftingPanelBluePrintHighlightSlot(HighlightSlot=4)",
+			"    Blueprints_Slot#6_Title_Label: UILabel CraftingPanelBluePrintHighlightSlot(HighlightSlot=5)",
+			"    Blueprints_Slot#7_Title_Label: UILabel CraftingPanelBluePrintHighlightSlot(HighlightSlot=6)",
 			"    Materials_Slot#{1-5}_Title_Label: UILabel",
 			"    Materials_Slot#{1-5}_Quantity_Label: UILabel",
 			"    ItemInfo_Title_Label: UILabel",
@@ -239,7 +244,7 @@ static partial class Scenes
 			"prefab Player: LocalPlayerScript(playerCamera=Player Camera, selectCubePrefab=@Select Cube, selectFacePrefab=@Select Face, customBuildPreview=Custom Build Preview) " +
 				"WeaponSelectScript(LaserDrill=Laser Drill, PaintGun=Paint Gun, WeatherStaff=Weather Staff) PlayerInventory PlayerStats AudioSource " +
 				"PlayerAudio(mSource=Player, Owner=Player, maDirtFootsteps=[$Sound]) HotBarManager",
-			"  Player Camera: Camera CamDetail NoiseEffect Fisheye DepthOfField34 Tonemapping AntialiasingAsPostEffect",
+			"  Player Camera: Camera CamDetail NoiseEffect Fisheye DepthOfField34 Tonemapping AntialiasingAsPostEffect BalanceShadowForFPS",
 			"  Laser Drill: Animation IdleBob(mAnimation=Laser Drill, IdleAnim=$Idle, PickAnim=$Pick, BuildAnim=$Build, DeleteAnim=$Delete, " +
 				"InvalidBuildAnim=$Invalid Build, ShootParticles=Drill Shoot Particles, BuildImpactParticles=Drill Impact Particles)",
 			"    Drill Shoot Particles: ParticleSystem",
@@ -258,7 +263,7 @@ static partial class Scenes
 			"    Rain Particles: ParticleSystem",
 			"    Snow Particles: ParticleSystem",
 			"    Sun Particles: ParticleSystem",
-			"    Staff Meteor: MeteorScript",
+			"    Staff Meteor: MeteorScript(ImpactSFX=$Sound) AudioSource(clip=$Sound, loop=true)",
 			"    Sun Moon Pivot",
 			"    Storm Glow",
 			"  Custom Build Preview: MeshFilter MeshRenderer",
@@ -277,16 +282,17 @@ static partial class Scenes
 			"prefab Straight Track",
 			"prefab Curved Track",
 			"prefab Sloped Track",
-			"prefab Mine Cart: MinecartScript",
-			"prefab Station: StationScript",
+			"prefab Mine Cart: MinecartScript(MaxResources=40)",
+			"prefab Station: StationScript(LoadingParticles=Loading Particles)",
+			"  Loading Particles: ParticleSystem",
 			"prefab Power Bot: GenericBotMeander",
 			"prefab Constructor Bot: BuildBotScript",
 			"prefab Anti Air: GenericBotMeander",
 			"prefab Builder Minion: BuildBotScript",
 			"prefab Collectable: CollectableScript(DustParticles=Collectable Dust) MeshFilter(mesh=$Cube Mesh) MeshRenderer",
 			"  Collectable Dust: ParticleSystem",
-			"prefab Glow Stick: PhysicsObjectScript Light",
-			"prefab Explosion: ParticleSystem",
+			"prefab Glow Stick: PhysicsObjectScript Light MeshFilter MeshRenderer",
+			"prefab Explosion: ParticleSystem DestroyObjectAfterTime",
 			"Spawnables",
 			"  Sign Template: SpawnableObjectScript(spawnableObjectID=Sign) TextMesh",
 			"  Laser Emitter Template: SpawnableObjectScript(spawnableObjectID=LaserEmitter)",
