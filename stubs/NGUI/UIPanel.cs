@@ -1,7 +1,9 @@
-// Stand-in for the UI library's (NGUI) panel: keeps the alpha the game sets (not clamped); draws nothing.
+// Stand-in for the UI library's (NGUI) panel: keeps the alpha the game sets, clamped to 0..1 as the library
+// does; draws nothing.
 using UnityEngine;
 
 public class UIPanel : MonoBehaviour
 {
-    public float alpha = 1f;
+    float mAlpha = 1f;
+    public float alpha { get { return mAlpha; } set { mAlpha = Mathf.Clamp01(value); } }
 }
