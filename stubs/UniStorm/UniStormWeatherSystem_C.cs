@@ -1,5 +1,6 @@
 // Stand-in for the weather asset's (UniStorm) weather system: keeps the weather, time, colours and snow settings
-// the game sets and reads; draws, plays and changes nothing by itself. The sounds are the scene's objects.
+// the game sets and reads, and moves the time of day by its day length; draws and plays nothing. The sounds are
+// the scene's objects.
 using UnityEngine;
 
 public class UniStormWeatherSystem_C : MonoBehaviour
@@ -13,6 +14,8 @@ public class UniStormWeatherSystem_C : MonoBehaviour
     public float monthCounter;
     /// <summary>Time of day as a fraction: 0 to 1 is one day (the weather staff wraps it there).</summary>
     public float startTime;
+    /// <summary>Minutes of play a whole day takes: the asset's own setting, made on the scene's weather object.</summary>
+    public float dayLength = 24f;
 
     public Color MorningAmbientLight, MiddayAmbientLight, DuskAmbientLight, NightAmbientLight;
     public Color MorningSkyboxTint, MiddaySkyboxTint, DuskSkyboxTint, NightSkyboxTint;
@@ -25,6 +28,12 @@ public class UniStormWeatherSystem_C : MonoBehaviour
     public float hourCounter { get { return startTime * 24f; } }
 
     void Awake() { instance = this; }
+
+    void Update()
+    {
+        startTime += Time.deltaTime / (dayLength * 60f);
+        if (startTime > 1) startTime -= 1;
+    }
 
     /// <summary>Lifts the game's cloud switch-off (mbDisableClouds).</summary>
     public void ReenableClouds() { mbDisableClouds = false; }
