@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -19,21 +20,56 @@ sealed class GameScene : IDisposable
 
 	/// <summary>Creates a world of the given mode from the menu (or enters the saved one when dataDir holds it)
 	/// and plays until the player stands in it and the landing is over.</summary>
-	public GameScene(eGameMode mode, string dataDir = null)
+	public GameScene(eGameMode mode, string dataDir = null) : this(dataDir, "Boot", () =>
 	{
+		Until(() => Application.loadedLevelName == "MainMenu", 60);
+		Frames(2);
+		Click("Single_Player");
+		if (mode == eGameMode.eSurvival) Click("World_Mode_Right_Arrow");
+		Click(WorldSelectConsole.maWorldData.Length > 0 ? "Enter_World_Button" : "Create_World_Button");
+	})
+	{
+	}
+
+	/// <summary>Loads the named scene, lets start choose and start a world, and plays until the player stands in
+	/// it and the landing is over.</summary>
+	public GameScene(string dataDir, string scene, Action start)
+	{
+		if (sFreshStatics == null)
+		{
+			sFreshStatics = new Dictionary<FieldInfo, object>();
+			foreach (FieldInfo f in GameStatics()) sFreshStatics[f] = f.GetValue(null);
+		}
 		mDataDir = dataDir ?? TestSupport.TempDir();
 		Directory.SetCurrentDirectory(TestSupport.Root);
 		Application.persistentDataPath = mDataDir;
 		Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", Path.Combine(mDataDir, "steam"));
 		Engine.SceneLoader = Scenes.Build;
-		Engine.LoadScene("Boot");
-		Until(() => Application.loadedLevelName == "MainMenu" && MainMenuCamScript.meCurrentOption == MainMenuCamScript.eOptions.StartMenu, 60);
-		Click("Single_Player");
-		if (mode == eGameMode.eSurvival) Click("World_Mode_Right_Arrow");
-		Click(WorldSelectConsole.maWorldData.Length > 0 ? "Enter_World_Button" : "Create_World_Button");
-		Until(() => WorldScript.instance != null && WorldScript.instance.mbPlayerSpawned, 3000);
-		Until(() => UIManager.AllowLooking && UIManager.AllowBuilding && !DropShipScript.DropshipSequenceActive, 3000);
-		Frames(60);
+		try
+		{
+			Engine.LoadScene(scene);
+			Frames(1);
+			start();
+			Until(() => WorldScript.instance != null && WorldScript.instance.mbPlayerSpawned, 3000);
+			// The intro: the drop pod goes after 12 s; the survival drop ship lands and goes 15 s later.
+			Until(() => GameObject.Find("Drop Pod") == null && GameObject.Find("_DropShip") == null, 4000);
+			Frames(60);
+		}
+		catch
+		{
+			Dispose();
+			throw;
+		}
+	}
+
+	static Dictionary<FieldInfo, object> sFreshStatics;
+
+	static IEnumerable<FieldInfo> GameStatics()
+	{
+		foreach (Type t in typeof(WorldScript).Assembly.GetTypes())
+			if (!t.ContainsGenericParameters)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					if (!f.IsLiteral && !f.IsInitOnly) yield return f;
 	}
 
 	public static LocalPlayerScript Player { get { return WorldScript.instance.localPlayerInstance; } }
@@ -101,10 +137,8 @@ sealed class GameScene : IDisposable
 	public void Dispose()
 	{
 		Engine.Shutdown();
-		PersistentSettings.SelectedWorld = null;
-		PersistentSettings.settingsIni = null;
-		WorldSelectConsole.maWorldData = null;
-		typeof(DiskWorld).GetField("WorldsDir", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		// The game keeps its state in statics, made once a run: the next game scene is a new run.
+		foreach (KeyValuePair<FieldInfo, object> f in sFreshStatics) f.Key.SetValue(null, f.Value);
 		Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", null);
 		Directory.SetCurrentDirectory(mOldDirectory);
 		Application.persistentDataPath = mOldDataPath;
