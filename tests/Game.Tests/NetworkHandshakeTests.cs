@@ -78,4 +78,48 @@ public class NetworkHandshakeTests
 			Environment.SetEnvironmentVariable("STEAM_USER_ID", null);
 		}
 	}
+
+	/// <summary>
+	/// A server with no room left answers Hello with ServerFull: the client tells the player and disconnects.
+	/// </summary>
+	[Fact]
+	public void AFullServerRefusesTheClient()
+	{
+		string dir = TestSupport.TempDir();
+		Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", dir);
+		Environment.SetEnvironmentVariable("STEAM_USER_ID", "1002");
+		Steam clientSteam = Steam.Initialize(new AppID((uint)NetworkManager.AppID));
+		Environment.SetEnvironmentVariable("STEAM_USER_ID", "1001");
+		Steam hostSteam = Steam.Initialize(new AppID((uint)NetworkManager.AppID));
+		try
+		{
+			NetworkManager.InitInstance();
+			NetworkServerThread server = new NetworkServerThread(false, null, 0);
+			Steamworks.SteamInterface = hostSteam;
+			Call(server, "InitServer");
+
+			NetworkClientThread client = new NetworkClientThread();
+			NetworkManager.instance.mServerCommand = "127.0.0.1:" + NetworkServerThread.GAME_PORT;
+			Steamworks.SteamInterface = clientSteam;
+			Call(client, "InitClient");
+			clientSteam.Update(); // the ping answers: Hello
+			Step(hostSteam, server); // Hello: ServerFull
+			Step(clientSteam, client);
+
+			Assert.Equal("Server is full (0 players)", NetworkManager.ConnectionInfoMessage);
+			Assert.Equal(eNetworkConnectionState.Closing, client.mConnectionState);
+			Assert.Empty(server.pendingConnections);
+			Steamworks.SteamInterface = hostSteam;
+			Call(server, "CloseServer");
+		}
+		finally
+		{
+			Steamworks.SteamInterface = null;
+			clientSteam.Shutdown();
+			hostSteam.Shutdown();
+			Directory.Delete(dir, true);
+			Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", null);
+			Environment.SetEnvironmentVariable("STEAM_USER_ID", null);
+		}
+	}
 }
