@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -35,11 +36,7 @@ sealed class GameScene : IDisposable
 	/// it and the landing is over.</summary>
 	public GameScene(string dataDir, string scene, Action start)
 	{
-		if (sFreshStatics == null)
-		{
-			sFreshStatics = new Dictionary<FieldInfo, object>();
-			foreach (FieldInfo f in GameStatics()) sFreshStatics[f] = f.GetValue(null);
-		}
+		FreshStatics();
 		mDataDir = dataDir ?? TestSupport.TempDir();
 		Directory.SetCurrentDirectory(TestSupport.Root);
 		Application.persistentDataPath = mDataDir;
@@ -62,14 +59,23 @@ sealed class GameScene : IDisposable
 		}
 	}
 
+	// The game keeps its state in statics, made once a run: each game scene is a new run, so the statics
+	// are put back as they were when the tests began.
 	static Dictionary<FieldInfo, object> sFreshStatics;
 
-	static IEnumerable<FieldInfo> GameStatics()
+	[ModuleInitializer]
+	internal static void KeepFreshStatics()
 	{
+		sFreshStatics = new Dictionary<FieldInfo, object>();
 		foreach (Type t in typeof(WorldScript).Assembly.GetTypes())
 			if (!t.ContainsGenericParameters)
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if (!f.IsLiteral && !f.IsInitOnly) yield return f;
+					if (!f.IsLiteral && !f.IsInitOnly) sFreshStatics[f] = f.GetValue(null);
+	}
+
+	static void FreshStatics()
+	{
+		foreach (KeyValuePair<FieldInfo, object> f in sFreshStatics) f.Key.SetValue(null, f.Value);
 	}
 
 	public static LocalPlayerScript Player { get { return WorldScript.instance.localPlayerInstance; } }
@@ -137,8 +143,8 @@ sealed class GameScene : IDisposable
 	public void Dispose()
 	{
 		Engine.Shutdown();
-		// The game keeps its state in statics, made once a run: the next game scene is a new run.
-		foreach (KeyValuePair<FieldInfo, object> f in sFreshStatics) f.Key.SetValue(null, f.Value);
+		FreshStatics();
+		Engine.SceneLoader = null;
 		Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", null);
 		Directory.SetCurrentDirectory(mOldDirectory);
 		Application.persistentDataPath = mOldDataPath;
