@@ -1,0 +1,280 @@
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The blocks and machines a player uses: a sign's text and a light's settings edited on their panels
+/// and kept through a restart, crafting at the manufacturing plant, the power hub and batteries, and the
+/// mine carts.
+/// </summary>
+public class MachineTests
+{
+	const long O = WorldScript.mDefaultOffset;
+
+	/// <summary>
+	/// A sign placed in creative and opened with E takes the typed text when Accept is pressed and closes;
+	/// opened again it shows that text, and an edit cancelled leaves the sign as it was. The text is saved:
+	/// after a restart the sign holds it.
+	/// </summary>
+	[Fact]
+	public void SignTextIsAcceptedAndSavedAndACancelledEditChangesNothing()
+	{
+		string lsDataDir;
+		SegmentEntity lPlaced;
+		using (GameScene lScene = new GameScene(eGameMode.eCreative))
+		{
+			lsDataDir = lScene.mDataDir;
+			Sign lSign = (Sign)(lPlaced = Place(eCubeTypes.Sign));
+			GameScene.Key(KeyCode.E);
+			UIInput lField = GameObject.Find("Sign_Input_Text_Label").GetComponent<UIInput>();
+			// An empty sign shows a hint in the field; the player deletes it first.
+			Input.Type(new string('\b', lField.text.Length) + "Hello");
+			GameScene.Frames(2);
+			GameScene.Click("Sign_Accept");
+			Assert.Equal("Hello", lSign.mText);
+			Assert.Null(GameObject.Find("Sign_Panel"));
+
+			GameScene.Key(KeyCode.E);
+			Assert.Equal("Hello", lField.text);
+			Input.Type(" world");
+			GameScene.Frames(2);
+			GameScene.Click("Sign_Cancel");
+			Assert.Equal("Hello", lSign.mText);
+			Assert.Null(GameObject.Find("Sign_Panel"));
+		}
+		using (new GameScene(eGameMode.eCreative, lsDataDir))
+			Assert.Equal("Hello", ((Sign)Loaded(lPlaced)).mText);
+	}
+
+	/// <summary>
+	/// A light placed in creative and opened with E takes its intensity (0..8) and range (0..256) from the
+	/// panel's sliders; after a restart the light holds them and gives them to the light it shows.
+	/// </summary>
+	[Fact]
+	public void LightSettingsFromThePanelAreKeptThroughARestart()
+	{
+		string lsDataDir;
+		SegmentEntity lPlaced;
+		using (GameScene lScene = new GameScene(eGameMode.eCreative))
+		{
+			lsDataDir = lScene.mDataDir;
+			lPlaced = Place(eCubeTypes.ConfigurableLight);
+			GameScene.Key(KeyCode.E);
+			// The panel first sets its sliders from the light, then gives the light what they show.
+			GameScene.Frames(2);
+			GameObject.Find("Intensity_Slider").GetComponent<UISlider>().sliderValue = 0.5f;
+			GameObject.Find("Range_Slider").GetComponent<UISlider>().sliderValue = 0.25f;
+			GameScene.Frames(2);
+			GameScene.Key(KeyCode.E);
+		}
+		using (new GameScene(eGameMode.eCreative, lsDataDir))
+		{
+			ConfigurableLight lLight = (ConfigurableLight)Loaded(lPlaced);
+			GameScene.Frames(2);
+			Assert.Equal(4f, lLight.mIntensity);
+			Assert.Equal(64f, lLight.mRange);
+			Light lShown = lLight.mWrapper.mGameObjectList[0].light;
+			Assert.Equal(4f, lShown.intensity);
+			Assert.Equal(64f, lShown.range);
+		}
+	}
+
+	/// <summary>
+	/// In survival, E on a manufacturing plant opens the crafting panel. With the second blueprint chosen
+	/// (the pyrothermic generator: 15 copper bars and 5 iron bars) a craft with one iron bar short is
+	/// refused and takes nothing; with the bars all there it spends them and adds the generator.
+	/// </summary>
+	[Fact]
+	public void CraftingAtThePlantSpendsTheBarsAndRefusesWhenTheyLack()
+	{
+		using (new GameScene(eGameMode.eSurvival))
+		{
+			// The plant goes where the player looks, as the drop ship builds the start machines.
+			LookDown();
+			PlayerBlockPicker lPicker = GameScene.Player.mPlayerBlockPicker;
+			WorldScript.instance.Build(lPicker.selectFaceX, lPicker.selectFaceY, lPicker.selectFaceZ, eCubeTypes.ManufacturingPlant, 0);
+			GameScene.Until(() => lPicker.selectedEntity is ManufacturingPlant, 600);
+			GameScene.Key(KeyCode.E);
+
+			PlayerInventory lInventory = PlayerInventory.instance;
+			int lnCopper = ItemManager.instance.GetIDFromName("Copper Bar");
+			int lnIron = ItemManager.instance.GetIDFromName("Iron Bar");
+			// Bars go into the inventory as the smelter hands them over, as item stacks.
+			lInventory.AddItem(new ItemStack(lnCopper, 15));
+			lInventory.AddItem(new ItemStack(lnIron, 4));
+			GameScene.Click("Blueprints_Slot#2_Title_Label");
+			GameScene.Click("Craft_Do");
+			Assert.Equal(15, lInventory.GetItemCount(lnCopper));
+			Assert.Equal(4, lInventory.GetItemCount(lnIron));
+			Assert.Equal(0, lInventory.HowMany(eCubeTypes.PyrothermicGenerator));
+
+			lInventory.AddItem(ItemManager.instance.SpawnItem(lnIron));
+			GameScene.Click("Craft_Do");
+			Assert.Equal(0, lInventory.GetItemCount(lnCopper));
+			Assert.Equal(0, lInventory.GetItemCount(lnIron));
+			Assert.Equal(1, lInventory.HowMany(eCubeTypes.PyrothermicGenerator));
+		}
+	}
+
+	/// <summary>
+	/// The power hub's and battery's rules, run by the segment updater as the low-frequency thread runs
+	/// them: a hub takes coal from the storage hopper beside it, one piece at a time, and burns it into
+	/// power (350 over a minute, the isotope adding 0.1 a second); the battery beside the hub draws the
+	/// power off, and the battery beside that one shares it.
+	/// </summary>
+	[Fact]
+	public void TheHubBurnsAHopperResourceAndBatteriesPassThePowerOn()
+	{
+		string lOldDir = Directory.GetCurrentDirectory();
+		WorldScript lOldWorld = WorldScript.instance;
+		ItemManager lOldItems = ItemManager.instance;
+		EntityManager lOldEntities = EntityManager.instance;
+		float lrOldStep = GameManager.mrPreviousUpdateTimeStep;
+		bool lbConfigureCache = CubeHelper.mabIsCubeTypeTransparent == null;
+		Directory.SetCurrentDirectory(TestSupport.Root);
+		// As in SmelterTests: an inactive world object with one frustrum and segment, and the cube tables
+		// (made afresh by the next game scene, so they go again after).
+		GameObject lWorldGo = new GameObject("_Game");
+		lWorldGo.SetActive(false);
+		GameObject lSpawnGo = new GameObject("Spawnables");
+		try
+		{
+			WorldScript lWorld = lWorldGo.AddComponent<WorldScript>();
+			WorldScript.instance = lWorld;
+			lWorld.mbIsServer = true;
+			lWorld.maFrustrums = new List<WorldFrustrum> { new WorldFrustrum(1, 0, O, O, O) };
+			lWorld.mMachineFrustrums = new List<MachineFrustrum>();
+			lWorld.mSegmentUpdater = new SegmentUpdater();
+			lWorldGo.AddComponent<TerrainData>().LoadEntries();
+			if (lbConfigureCache) CubeHelper.ConfigureCache();
+			lSpawnGo.AddComponent<SpawnableObjectManagerScript>();
+			new ItemManager();
+			new EntityManager();
+			GameManager.mrPreviousUpdateTimeStep = 1f;
+
+			Segment lSegment = new Segment(O, O, O);
+			lSegment.maCubes = new ushort[4096];
+			lSegment.maCubeData = new CubeData[4096];
+			for (int i = 0; i < 4096; i++)
+				lSegment.maCubes[i] = eCubeTypes.Air;
+			lSegment.mbInitialGenerationComplete = true;
+			lWorld.maFrustrums[0].maSegments[0] = lSegment;
+
+			// Hopper, hub and two batteries in a row along x.
+			StorageHopper lHopper = (StorageHopper)Place(lSegment, 4, eCubeTypes.StorageHopper);
+			CentralPowerHub lHub = (CentralPowerHub)Place(lSegment, 5, eCubeTypes.CentralPowerHub);
+			PowerStorageBlock lNear = (PowerStorageBlock)Place(lSegment, 6, eCubeTypes.PowerStorageBlock);
+			PowerStorageBlock lFar = (PowerStorageBlock)Place(lSegment, 7, eCubeTypes.PowerStorageBlock);
+			lHopper.AddInventoryItem(eCubeTypes.Ore4);
+			lHopper.AddInventoryItem(eCubeTypes.Ore4);
+
+			for (int i = 0; i < 30; i++)
+				lWorld.mSegmentUpdater.LowFrequencyUpdate();
+			Assert.Equal(1, lHopper.CountHowManyOfType(eCubeTypes.Ore4));
+			Assert.True(lHub.mrCurrentPower + lNear.mrCurrentPower + lFar.mrCurrentPower > 150f);
+			Assert.True(lFar.mrCurrentPower > 10f);
+		}
+		finally
+		{
+			Object.DestroyImmediate(lWorldGo);
+			Object.DestroyImmediate(lSpawnGo);
+			SpawnableObjectManagerScript.instance = null;
+			WorldScript.instance = lOldWorld;
+			ItemManager.instance = lOldItems;
+			EntityManager.instance = lOldEntities;
+			GameManager.mrPreviousUpdateTimeStep = lrOldStep;
+			if (lbConfigureCache) CubeHelper.mabIsCubeTypeTransparent = null;
+			Directory.SetCurrentDirectory(lOldDir);
+		}
+	}
+
+	/// <summary>
+	/// The mine cart network of the game scene lays its track and sends out carts: the first cart runs
+	/// along the track from piece to piece, and a cart that reaches a station loads the 40 resources it
+	/// carries there, one a frame (the station's particles burst at each), before it goes on.
+	/// </summary>
+	[Fact]
+	public void MineCartsRunAlongTheTrackAndLoadAtAStation()
+	{
+		using (new GameScene(eGameMode.eCreative))
+		{
+			MineCartNetwork lNetwork = Object.FindObjectOfType<MineCartNetwork>();
+			MinecartScript lFirst = lNetwork.maMineCarts[0].GetComponent<MinecartScript>();
+			TrackScript lPiece = lFirst.CurrentTrackPiece;
+			GameScene.Frames(180);
+			int lnPieces = 0;
+			for (; lPiece != lFirst.CurrentTrackPiece; lPiece = lPiece.NextTrackPiece)
+				lnPieces++;
+			Assert.True(lnPieces > 0);
+			Assert.True((lFirst.transform.position - lPiece.mNextPos).magnitude < 1.5f);
+
+			// Stations come at random, about one piece in twenty, so the wait allowed is long.
+			MinecartScript lCart = null;
+			GameScene.Until(() => (lCart = LoadingCart(lNetwork)) != null, 10800);
+			TrackScript lStation = lCart.CurrentTrackPiece;
+			ParticleSystem lParticles = lStation.Owner.GetComponent<StationScript>().LoadingParticles;
+			int lnBursts = lParticles.particleCount;
+			GameScene.Until(() => lCart.CurrentTrackPiece != lStation, 300);
+			Assert.Equal(39 * 60, lParticles.particleCount - lnBursts);
+		}
+	}
+
+	/// <summary>A cart that has just loaded its first resource at a station (it says it needs 39 more).</summary>
+	static MinecartScript LoadingCart(MineCartNetwork lNetwork)
+	{
+		foreach (GameObject lCart in lNetwork.maMineCarts)
+			if (lCart.GetComponent<MinecartScript>().TextInfo == "Loading : 39.00")
+				return lCart.GetComponent<MinecartScript>();
+		return null;
+	}
+
+	/// <summary>Looks 45 degrees down, at the ground a step or two ahead.</summary>
+	static void LookDown()
+	{
+		Input.SetAxis("Mouse Y", -1f);
+		GameScene.Frames(3);
+		Input.SetAxis("Mouse Y", 0f);
+		GameScene.Frames(2);
+	}
+
+	/// <summary>Builds the block on the ground ahead with the laser drill, chosen on the hot bar (its tab's
+	/// function key, then its slot's number key), and returns its entity, which the player then looks at.</summary>
+	static SegmentEntity Place(ushort lType)
+	{
+		LookDown();
+		for (int lnTab = 0; lnTab < HotBarManager.NUM_TABS; lnTab++)
+			for (int lnSlot = 0; lnSlot < HotBarManager.NUM_SLOTS; lnSlot++)
+				if (HotBarManager.maBlocks[lnTab, lnSlot] == lType)
+				{
+					GameScene.Key(KeyCode.F1 + lnTab);
+					GameScene.Key(lnSlot == 9 ? KeyCode.Alpha0 : KeyCode.Alpha1 + lnSlot);
+				}
+		Assert.Equal(lType, GameScene.Player.mBuildType);
+		GameScene.Button("Fire1");
+		// The build is queued to the node worker thread.
+		SegmentEntity lEntity = null;
+		GameScene.Until(() => (lEntity = GameScene.Player.mPlayerBlockPicker.selectedEntity) != null, 600);
+		return lEntity;
+	}
+
+	/// <summary>The entity at the place of one from before the restart, once its segment is loaded.</summary>
+	static SegmentEntity Loaded(SegmentEntity lBefore)
+	{
+		SegmentEntity lEntity = null;
+		GameScene.Until(() =>
+		{
+			Segment lSegment = WorldScript.instance.GetSegment(lBefore.mnX, lBefore.mnY, lBefore.mnZ);
+			return lSegment != null && lSegment.mbInitialGenerationComplete
+				&& (lEntity = lSegment.FetchEntity(lBefore.mType, lBefore.mnX, lBefore.mnY, lBefore.mnZ)) != null;
+		}, 1800);
+		return lEntity;
+	}
+
+	/// <summary>Puts the cube at (x, 1, 1) of the segment and gives it its entity, as a build does.</summary>
+	static SegmentEntity Place(Segment lSegment, int x, ushort lType)
+	{
+		lSegment.maCubes[(1 << 8) + (1 << 4) + x] = lType;
+		return EntityManager.instance.CreateSegmentEntityFromCube(lSegment, O + x, O + 1, O + 1, lType, 0, 0, false, false);
+	}
+}
