@@ -64,7 +64,7 @@ public class BuildingTests
 		{
 			PlayerBlockPicker lPicker = GameScene.Player.mPlayerBlockPicker;
 			LookDown(45f);
-			Choose(Torch);
+			GameScene.Choose(Torch);
 			// The intro leaves the player facing +z; each quarter turn right is one more quarter turn of the
 			// block (+x, -z, -x, +z). Where the ground rises in front, a side face is looked at: not tried.
 			int lnBuilt = 0;
@@ -149,7 +149,7 @@ public class BuildingTests
 		{
 			PlayerBlockPicker lPicker = GameScene.Player.mPlayerBlockPicker;
 			LookDown(45f);
-			Choose(PaintBlock);
+			GameScene.Choose(PaintBlock);
 			GameScene.Button("Fire1");
 			GameScene.Frames(2);
 			long x = lPicker.selectBlockX, y = lPicker.selectBlockY, z = lPicker.selectBlockZ;
@@ -204,20 +204,5 @@ public class BuildingTests
 		GameScene.Frames(1);
 		Input.SetAxis("Mouse X", 0f);
 		GameScene.Frames(2);
-	}
-
-	/// <summary>Chooses a block on the hot bar: its tab's function key, then its slot's number key.</summary>
-	static void Choose(ushort lType)
-	{
-		for (int lnTab = 0; lnTab < HotBarManager.NUM_TABS; lnTab++)
-			for (int lnSlot = 0; lnSlot < HotBarManager.NUM_SLOTS; lnSlot++)
-				if (HotBarManager.maBlocks[lnTab, lnSlot] == lType)
-				{
-					GameScene.Key(KeyCode.F1 + lnTab);
-					GameScene.Key(lnSlot == 9 ? KeyCode.Alpha0 : KeyCode.Alpha1 + lnSlot);
-					Assert.Equal(lType, GameScene.Player.mBuildType);
-					return;
-				}
-		Assert.Fail("block " + lType + " is not on the hot bar");
 	}
 }

@@ -115,6 +115,21 @@ sealed class GameScene : IDisposable
 		Frames(1);
 	}
 
+	/// <summary>Chooses a block on the hot bar: its tab's function key, then its slot's number key.</summary>
+	public static void Choose(ushort lType)
+	{
+		for (int lnTab = 0; lnTab < HotBarManager.NUM_TABS; lnTab++)
+			for (int lnSlot = 0; lnSlot < HotBarManager.NUM_SLOTS; lnSlot++)
+				if (HotBarManager.maBlocks[lnTab, lnSlot] == lType)
+				{
+					GameScene.Key(KeyCode.F1 + lnTab);
+					GameScene.Key(lnSlot == 9 ? KeyCode.Alpha0 : KeyCode.Alpha1 + lnSlot);
+					Assert.Equal(lType, GameScene.Player.mBuildType);
+					return;
+				}
+		Assert.Fail("block " + lType + " is not on the hot bar");
+	}
+
 	/// <summary>A click on a named UI object, as the UI library's event camera sends it.</summary>
 	public static void Click(string name, int frames = 1)
 	{

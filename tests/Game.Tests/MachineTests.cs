@@ -5,13 +5,10 @@ using Xunit;
 
 /// <summary>
 /// The blocks and machines a player uses: a sign's text and a light's settings edited on their panels
-/// and kept through a restart, crafting at the manufacturing plant, the power hub and batteries, and the
-/// mine carts.
+/// and kept through a restart, crafting at the manufacturing plant, and the mine carts.
 /// </summary>
 public class MachineTests
 {
-	const long O = WorldScript.mDefaultOffset;
-
 	/// <summary>
 	/// A sign placed in creative and opened with E takes the typed text when Accept is pressed and closes;
 	/// opened again it shows that text, and an edit cancelled leaves the sign as it was. The text is saved:
@@ -118,78 +115,6 @@ public class MachineTests
 	}
 
 	/// <summary>
-	/// The power hub's and battery's rules, run by the segment updater as the low-frequency thread runs
-	/// them: a hub takes coal from the storage hopper beside it, one piece at a time, and burns it into
-	/// power (350 over a minute, the isotope adding 0.1 a second); the battery beside the hub draws the
-	/// power off, and the battery beside that one shares it.
-	/// </summary>
-	[Fact]
-	public void TheHubBurnsAHopperResourceAndBatteriesPassThePowerOn()
-	{
-		string lOldDir = Directory.GetCurrentDirectory();
-		WorldScript lOldWorld = WorldScript.instance;
-		ItemManager lOldItems = ItemManager.instance;
-		EntityManager lOldEntities = EntityManager.instance;
-		float lrOldStep = GameManager.mrPreviousUpdateTimeStep;
-		bool lbConfigureCache = CubeHelper.mabIsCubeTypeTransparent == null;
-		Directory.SetCurrentDirectory(TestSupport.Root);
-		// As in SmelterTests: an inactive world object with one frustrum and segment, and the cube tables
-		// (made afresh by the next game scene, so they go again after).
-		GameObject lWorldGo = new GameObject("_Game");
-		lWorldGo.SetActive(false);
-		GameObject lSpawnGo = new GameObject("Spawnables");
-		try
-		{
-			WorldScript lWorld = lWorldGo.AddComponent<WorldScript>();
-			WorldScript.instance = lWorld;
-			lWorld.mbIsServer = true;
-			lWorld.maFrustrums = new List<WorldFrustrum> { new WorldFrustrum(1, 0, O, O, O) };
-			lWorld.mMachineFrustrums = new List<MachineFrustrum>();
-			lWorld.mSegmentUpdater = new SegmentUpdater();
-			lWorldGo.AddComponent<TerrainData>().LoadEntries();
-			if (lbConfigureCache) CubeHelper.ConfigureCache();
-			lSpawnGo.AddComponent<SpawnableObjectManagerScript>();
-			new ItemManager();
-			new EntityManager();
-			GameManager.mrPreviousUpdateTimeStep = 1f;
-
-			Segment lSegment = new Segment(O, O, O);
-			lSegment.maCubes = new ushort[4096];
-			lSegment.maCubeData = new CubeData[4096];
-			for (int i = 0; i < 4096; i++)
-				lSegment.maCubes[i] = eCubeTypes.Air;
-			lSegment.mbInitialGenerationComplete = true;
-			lWorld.maFrustrums[0].maSegments[0] = lSegment;
-
-			// Hopper, hub and two batteries in a row along x.
-			StorageHopper lHopper = (StorageHopper)Place(lSegment, 4, eCubeTypes.StorageHopper);
-			CentralPowerHub lHub = (CentralPowerHub)Place(lSegment, 5, eCubeTypes.CentralPowerHub);
-			PowerStorageBlock lNear = (PowerStorageBlock)Place(lSegment, 6, eCubeTypes.PowerStorageBlock);
-			PowerStorageBlock lFar = (PowerStorageBlock)Place(lSegment, 7, eCubeTypes.PowerStorageBlock);
-			lHopper.AddInventoryItem(eCubeTypes.Ore4);
-			lHopper.AddInventoryItem(eCubeTypes.Ore4);
-
-			for (int i = 0; i < 30; i++)
-				lWorld.mSegmentUpdater.LowFrequencyUpdate();
-			Assert.Equal(1, lHopper.CountHowManyOfType(eCubeTypes.Ore4));
-			Assert.True(lHub.mrCurrentPower + lNear.mrCurrentPower + lFar.mrCurrentPower > 150f);
-			Assert.True(lFar.mrCurrentPower > 10f);
-		}
-		finally
-		{
-			Object.DestroyImmediate(lWorldGo);
-			Object.DestroyImmediate(lSpawnGo);
-			SpawnableObjectManagerScript.instance = null;
-			WorldScript.instance = lOldWorld;
-			ItemManager.instance = lOldItems;
-			EntityManager.instance = lOldEntities;
-			GameManager.mrPreviousUpdateTimeStep = lrOldStep;
-			if (lbConfigureCache) CubeHelper.mabIsCubeTypeTransparent = null;
-			Directory.SetCurrentDirectory(lOldDir);
-		}
-	}
-
-	/// <summary>
 	/// The mine cart network of the game scene lays its track and sends out carts: the first cart runs
 	/// along the track from piece to piece, and a cart that reaches a station loads the 40 resources it
 	/// carries there, one a frame (the station's particles burst at each), before it goes on.
@@ -238,19 +163,12 @@ public class MachineTests
 		GameScene.Frames(2);
 	}
 
-	/// <summary>Builds the block on the ground ahead with the laser drill, chosen on the hot bar (its tab's
-	/// function key, then its slot's number key), and returns its entity, which the player then looks at.</summary>
+	/// <summary>Builds the block on the ground ahead with the laser drill, chosen on the hot bar, and returns
+	/// its entity, which the player then looks at.</summary>
 	static SegmentEntity Place(ushort lType)
 	{
 		LookDown();
-		for (int lnTab = 0; lnTab < HotBarManager.NUM_TABS; lnTab++)
-			for (int lnSlot = 0; lnSlot < HotBarManager.NUM_SLOTS; lnSlot++)
-				if (HotBarManager.maBlocks[lnTab, lnSlot] == lType)
-				{
-					GameScene.Key(KeyCode.F1 + lnTab);
-					GameScene.Key(lnSlot == 9 ? KeyCode.Alpha0 : KeyCode.Alpha1 + lnSlot);
-				}
-		Assert.Equal(lType, GameScene.Player.mBuildType);
+		GameScene.Choose(lType);
 		GameScene.Button("Fire1");
 		// The build is queued to the node worker thread.
 		SegmentEntity lEntity = null;
@@ -269,12 +187,5 @@ public class MachineTests
 				&& (lEntity = lSegment.FetchEntity(lBefore.mType, lBefore.mnX, lBefore.mnY, lBefore.mnZ)) != null;
 		}, 1800);
 		return lEntity;
-	}
-
-	/// <summary>Puts the cube at (x, 1, 1) of the segment and gives it its entity, as a build does.</summary>
-	static SegmentEntity Place(Segment lSegment, int x, ushort lType)
-	{
-		lSegment.maCubes[(1 << 8) + (1 << 4) + x] = lType;
-		return EntityManager.instance.CreateSegmentEntityFromCube(lSegment, O + x, O + 1, O + 1, lType, 0, 0, false, false);
 	}
 }

@@ -31,8 +31,11 @@ public class NetworkHandshakeTests
 		Call(side, "NetworkUpdate");
 	}
 
-	[Fact]
-	public void ClientConnectsByAddressAndIsAuthenticated()
+	/// <summary>
+	/// A host (Steam user 1001) running a server for the given number of players, and a client (1002) that
+	/// has sent its Hello to the server's address; then the test's steps, and both Steams shut down.
+	/// </summary>
+	static void HostAndClient(int lnPlayers, Action<Steam, NetworkServerThread, Steam, NetworkClientThread> lSteps)
 	{
 		string dir = TestSupport.TempDir();
 		Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", dir);
@@ -43,7 +46,7 @@ public class NetworkHandshakeTests
 		try
 		{
 			NetworkManager.InitInstance();
-			NetworkServerThread server = new NetworkServerThread(false, null, 4);
+			NetworkServerThread server = new NetworkServerThread(false, null, lnPlayers);
 			Steamworks.SteamInterface = hostSteam;
 			Call(server, "InitServer");
 
@@ -52,6 +55,24 @@ public class NetworkHandshakeTests
 			Steamworks.SteamInterface = clientSteam;
 			Call(client, "InitClient");
 			clientSteam.Update(); // the ping answers: Hello
+			lSteps(hostSteam, server, clientSteam, client);
+		}
+		finally
+		{
+			Steamworks.SteamInterface = null;
+			clientSteam.Shutdown();
+			hostSteam.Shutdown();
+			Directory.Delete(dir, true);
+			Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", null);
+			Environment.SetEnvironmentVariable("STEAM_USER_ID", null);
+		}
+	}
+
+	[Fact]
+	public void ClientConnectsByAddressAndIsAuthenticated()
+	{
+		HostAndClient(4, (hostSteam, server, clientSteam, client) =>
+		{
 			Step(hostSteam, server); // Hello: ServerInfo
 			Step(clientSteam, client); // ServerInfo: Auth
 			Step(hostSteam, server); // Auth: the ticket is checked
@@ -67,16 +88,7 @@ public class NetworkHandshakeTests
 			Call(server, "CloseServer");
 			Step(clientSteam, client);
 			Assert.Equal(eNetworkConnectionState.Closing, client.mConnectionState);
-		}
-		finally
-		{
-			Steamworks.SteamInterface = null;
-			clientSteam.Shutdown();
-			hostSteam.Shutdown();
-			Directory.Delete(dir, true);
-			Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", null);
-			Environment.SetEnvironmentVariable("STEAM_USER_ID", null);
-		}
+		});
 	}
 
 	/// <summary>
@@ -85,41 +97,14 @@ public class NetworkHandshakeTests
 	[Fact]
 	public void AFullServerRefusesTheClient()
 	{
-		string dir = TestSupport.TempDir();
-		Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", dir);
-		Environment.SetEnvironmentVariable("STEAM_USER_ID", "1002");
-		Steam clientSteam = Steam.Initialize(new AppID((uint)NetworkManager.AppID));
-		Environment.SetEnvironmentVariable("STEAM_USER_ID", "1001");
-		Steam hostSteam = Steam.Initialize(new AppID((uint)NetworkManager.AppID));
-		try
+		HostAndClient(0, (hostSteam, server, clientSteam, client) =>
 		{
-			NetworkManager.InitInstance();
-			NetworkServerThread server = new NetworkServerThread(false, null, 0);
-			Steamworks.SteamInterface = hostSteam;
-			Call(server, "InitServer");
-
-			NetworkClientThread client = new NetworkClientThread();
-			NetworkManager.instance.mServerCommand = "127.0.0.1:" + NetworkServerThread.GAME_PORT;
-			Steamworks.SteamInterface = clientSteam;
-			Call(client, "InitClient");
-			clientSteam.Update(); // the ping answers: Hello
 			Step(hostSteam, server); // Hello: ServerFull
 			Step(clientSteam, client);
 
 			Assert.Equal("Server is full (0 players)", NetworkManager.ConnectionInfoMessage);
 			Assert.Equal(eNetworkConnectionState.Closing, client.mConnectionState);
 			Assert.Empty(server.pendingConnections);
-			Steamworks.SteamInterface = hostSteam;
-			Call(server, "CloseServer");
-		}
-		finally
-		{
-			Steamworks.SteamInterface = null;
-			clientSteam.Shutdown();
-			hostSteam.Shutdown();
-			Directory.Delete(dir, true);
-			Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", null);
-			Environment.SetEnvironmentVariable("STEAM_USER_ID", null);
-		}
+		});
 	}
 }
