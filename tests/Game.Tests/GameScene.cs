@@ -130,6 +130,22 @@ sealed class GameScene : IDisposable
 		Assert.Fail("block " + lType + " is not on the hot bar");
 	}
 
+	/// <summary>
+	/// Presses (for one frame) until the press is seen: the scripts that read it in FixedUpdate lose a press
+	/// in a frame with no fixed step, as in the engine.
+	/// </summary>
+	public static void Press(Action<bool> lSet, Func<bool> lSeen)
+	{
+		for (int i = 0; i < 5 && !lSeen(); i++)
+		{
+			lSet(true);
+			Frames(1);
+			lSet(false);
+			Frames(1);
+		}
+		Assert.True(lSeen());
+	}
+
 	/// <summary>A click on a named UI object, as the UI library's event camera sends it.</summary>
 	public static void Click(string name, int frames = 1)
 	{

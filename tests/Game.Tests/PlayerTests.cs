@@ -36,7 +36,7 @@ public class PlayerTests
 			GameScene.Frames(15);
 			// The player reads input in FixedUpdate: a press seen in a frame with no fixed step is missed, as in
 			// the engine, so the player presses again.
-			GameScene.Until(() => { GameScene.Button("Jump", 1); return lPlayer.mbJetPack; }, 10);
+			GameScene.Press(b => Input.SetButton("Jump", b), () => lPlayer.mbJetPack);
 			Input.SetButton("Jump", true);
 			GameScene.Frames(120);
 			Input.SetButton("Jump", false);

@@ -26,7 +26,7 @@ public class SurvivalTests
 			GameScene.Until(() => lPlayer.mbGrounded, 120);
 			Input.SetButton("Jump", true);
 			GameScene.Frames(5);
-			Press(b => Input.SetButton("Toggle Jetpack", b), () => lPlayer.mbJetPack);
+			GameScene.Press(b => Input.SetButton("Toggle Jetpack", b), () => lPlayer.mbJetPack);
 			Input.SetKey(KeyCode.LeftShift, true);
 			GameScene.Until(() => SurvivalPowerPanel.mrSuitPower < 5f, 300);
 			Assert.True(lPlayer.mbJetPack);
@@ -69,21 +69,5 @@ public class SurvivalTests
 		string lsText = GameObject.Find(lsLabel).GetComponent<UILabel>().text;
 		int lnColon = lsText.IndexOf(':');
 		return float.Parse(lsText.Substring(lnColon + 1, lsText.IndexOf('°') - lnColon - 1), CultureInfo.InvariantCulture);
-	}
-
-	/// <summary>
-	/// Presses (for one frame) until the press is seen: the scripts that read it in FixedUpdate lose a press
-	/// in a frame with no fixed step, as in the engine.
-	/// </summary>
-	internal static void Press(Action<bool> lSet, Func<bool> lSeen)
-	{
-		for (int i = 0; i < 5 && !lSeen(); i++)
-		{
-			lSet(true);
-			GameScene.Frames(1);
-			lSet(false);
-			GameScene.Frames(1);
-		}
-		Assert.True(lSeen());
 	}
 }

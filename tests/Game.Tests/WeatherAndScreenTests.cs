@@ -19,10 +19,10 @@ public class WeatherAndScreenTests
 		{
 			GameScene.Key(KeyCode.C);
 			Assert.Equal(eWeaponType.eWeatherStaff, WeaponSelectScript.meActiveWeapon);
-			SurvivalTests.Press(b => Input.SetKey(KeyCode.PageDown, b), () => WeatherControlScript.meCurrentWeather == WeatherControlScript.eWeatherType.eRain);
+			GameScene.Press(b => Input.SetKey(KeyCode.PageDown, b), () => WeatherControlScript.meCurrentWeather == WeatherControlScript.eWeatherType.eRain);
 			Assert.Equal(12f, UniStormWeatherSystem_C.instance.weatherForecaster);
-			SurvivalTests.Press(b => Input.SetKey(KeyCode.PageUp, b), () => WeatherControlScript.meCurrentWeather == WeatherControlScript.eWeatherType.eDayNight);
-			SurvivalTests.Press(b => Input.SetKey(KeyCode.PageUp, b), () => WeatherControlScript.meCurrentWeather == WeatherControlScript.eWeatherType.eMeteor);
+			GameScene.Press(b => Input.SetKey(KeyCode.PageUp, b), () => WeatherControlScript.meCurrentWeather == WeatherControlScript.eWeatherType.eDayNight);
+			GameScene.Press(b => Input.SetKey(KeyCode.PageUp, b), () => WeatherControlScript.meCurrentWeather == WeatherControlScript.eWeatherType.eMeteor);
 
 			Input.SetAxis("Mouse Y", -6f);
 			GameScene.Frames(10);
@@ -30,7 +30,7 @@ public class WeatherAndScreenTests
 			PlayerBlockPicker lPicker = GameScene.Player.mPlayerBlockPicker;
 			long lnX = lPicker.selectBlockX, lnY = lPicker.selectBlockY, lnZ = lPicker.selectBlockZ;
 			Assert.NotEqual(eCubeTypes.Air, WorldScript.instance.GetCube(lnX, lnY, lnZ));
-			SurvivalTests.Press(b => Input.SetMouseButton(1, b), () => GameObject.Find("Meteorite(Clone)") != null);
+			GameScene.Press(b => Input.SetMouseButton(1, b), () => GameObject.Find("Meteorite(Clone)") != null);
 			GameScene.Until(() => WorldScript.instance.GetCube(lnX, lnY, lnZ) == eCubeTypes.Air, 300);
 			Assert.Equal(eCubeTypes.Air, WorldScript.instance.GetCube(lnX, lnY - 8, lnZ));
 		}
@@ -48,7 +48,7 @@ public class WeatherAndScreenTests
 			UIPanel lPowerPanel = GameObject.Find("Power_Panel").GetComponent<UIPanel>();
 			GameObject lCrossHair = GameObject.Find("CrossHair");
 			Assert.Equal(1f, lPowerPanel.alpha);
-			SurvivalTests.Press(b => Input.SetKey(KeyCode.B, b), () => !lCrossHair.activeSelf);
+			GameScene.Press(b => Input.SetKey(KeyCode.B, b), () => !lCrossHair.activeSelf);
 			Input.SetKey(KeyCode.B, true);
 			GameScene.Frames(70);
 			Assert.True(HUDManager.mbHideHUDForScreenshot);
