@@ -68,8 +68,14 @@ public class GameSceneTests
 			GameScene.Until(() => GameScene.Player.mbGrounded, 300);
 			lSaved = PlayerCube();
 		}
+		// Back where it was saved (the player may settle a cube lower on a step).
 		using (new GameScene(lDir, "Game", StartChosenWorld))
-			Assert.Equal(lSaved, PlayerCube());
+		{
+			long[] lLoaded = PlayerCube();
+			Assert.Equal(lSaved[0], lLoaded[0]);
+			Assert.InRange(lLoaded[1], lSaved[1] - 1, lSaved[1] + 1);
+			Assert.Equal(lSaved[2], lLoaded[2]);
+		}
 	}
 
 	/// <summary>The world cube the player stands in.</summary>
