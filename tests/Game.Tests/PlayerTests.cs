@@ -16,6 +16,8 @@ public class PlayerTests
 		using (new GameScene(eGameMode.eCreative))
 		{
 			LocalPlayerScript lPlayer = GameScene.Player;
+			// High above the spawn, where no hill of the random terrain stands in the way.
+			GameScene.Command("teleport 0 40 0");
 			Vector3 lStart = lPlayer.mPosition;
 			Vector3 lForwards = lPlayer.mForwardsHorizontal;
 			Input.SetAxis("Vertical", 1f);
@@ -24,7 +26,8 @@ public class PlayerTests
 			GameScene.Frames(2);
 			Assert.True(Vector3.Dot(lPlayer.mPosition - lStart, lForwards) > 1f);
 
-			GameScene.Until(() => lPlayer.mbGrounded, 120);
+			GameScene.Until(() => lPlayer.mbGrounded, 900);
+			GameScene.Frames(30);
 			float lrGround = lPlayer.mPosition.y;
 			GameScene.Button("Jump");
 			GameScene.Frames(10);
