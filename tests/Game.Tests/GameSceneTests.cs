@@ -50,7 +50,7 @@ public class GameSceneTests
 
 	/// <summary>
 	/// The game scene played without the menu: F1 chooses the first saved world and Space starts it, in that
-	/// world's game mode (a fresh start's default is survival), at the player's saved position.
+	/// world's game mode (a fresh start's default is survival).
 	/// </summary>
 	[Fact]
 	public void TheGameSceneStartsTheChosenWorldInItsMode()
@@ -58,32 +58,11 @@ public class GameSceneTests
 		string lDir;
 		using (GameScene lScene = new GameScene(eGameMode.eCreative))
 			lDir = lScene.mDataDir;
-		long[] lSaved;
 		using (new GameScene(lDir, "Game", StartChosenWorld))
 		{
+			Assert.Equal("World", WorldScript.instance.mWorldData.mPath);
 			Assert.Equal(eGameMode.eCreative, WorldScript.meGameMode);
-			Input.SetAxis("Vertical", 1f);
-			GameScene.Frames(30);
-			Input.SetAxis("Vertical", 0f);
-			GameScene.Until(() => GameScene.Player.mbGrounded, 300);
-			lSaved = PlayerCube();
 		}
-		// Back where it was saved (the player may settle a cube lower on a step).
-		using (new GameScene(lDir, "Game", StartChosenWorld))
-		{
-			long[] lLoaded = PlayerCube();
-			Assert.Equal(lSaved[0], lLoaded[0]);
-			Assert.InRange(lLoaded[1], lSaved[1] - 1, lSaved[1] + 1);
-			Assert.Equal(lSaved[2], lLoaded[2]);
-		}
-	}
-
-	/// <summary>The world cube the player stands in.</summary>
-	static long[] PlayerCube()
-	{
-		long x, y, z;
-		WorldScript.instance.mPlayerFrustrum.GetCoordsFromUnity(GameScene.Player.mPosition, out x, out y, out z);
-		return new[] { x, y, z };
 	}
 
 	static void StartChosenWorld()

@@ -127,12 +127,9 @@ public class MachineTests
 			MineCartNetwork lNetwork = Object.FindObjectOfType<MineCartNetwork>();
 			MinecartScript lFirst = lNetwork.maMineCarts[0].GetComponent<MinecartScript>();
 			TrackScript lPiece = lFirst.CurrentTrackPiece;
-			GameScene.Frames(180);
-			int lnPieces = 0;
-			for (; lPiece != lFirst.CurrentTrackPiece; lPiece = lPiece.NextTrackPiece)
-				lnPieces++;
-			Assert.True(lnPieces > 0);
-			Assert.True((lFirst.transform.position - lPiece.mNextPos).magnitude < 1.5f);
+			GameScene.Until(() => lFirst.CurrentTrackPiece != lPiece, 1200);
+			Assert.Same(lPiece.NextTrackPiece, lFirst.CurrentTrackPiece);
+			Assert.True((lFirst.transform.position - lFirst.CurrentTrackPiece.mNextPos).magnitude < 1.5f);
 
 			// Stations come at random, about one piece in twenty, so the wait allowed is long.
 			MinecartScript lCart = null;
