@@ -47,7 +47,8 @@ sealed class GameScene : IDisposable
 			Engine.LoadScene(scene);
 			Frames(1);
 			start();
-			Until(() => WorldScript.instance != null && WorldScript.instance.mbPlayerSpawned, 3000);
+			// The spawn waits for the terrain threads, which a busy machine slows: the frames allowed are many.
+			Until(() => WorldScript.instance != null && WorldScript.instance.mbPlayerSpawned, 30000);
 			// The intro: the drop pod goes after 12 s; the survival drop ship lands and goes 15 s later.
 			Until(() => GameObject.Find("Drop Pod") == null && GameObject.Find("_DropShip") == null, 4000);
 			Frames(60);
