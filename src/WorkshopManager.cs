@@ -79,8 +79,9 @@ public class WorkshopManager
                     var player = WorldScript.instance.localPlayerInstance;
 
                     // A workshop with no non-buildable slot must hold a custom buildable slot. Any
-                    // other slot value is replaced with the free buildable slot.
-                    if(w.mnNonBuildableSlot == -1 && !CubeHelper.IsCustom(w.mSlotID))
+                    // other slot value is replaced with the free buildable slot, unless an update is
+                    // pending: slot 0 then selects the loaded or imported design below.
+                    if(w.mnNonBuildableSlot == -1 && !CubeHelper.IsCustom(w.mSlotID) && !w.mbDoUpdate)
                     {
                         w.mSlotID = CustomObjectManager.instance.mnFreeBuildableSlot;
                         Debug.Log ("Compensating for broken workshop state");

@@ -21,6 +21,7 @@ static partial class Scenes
 			assets[clip] = () => new AnimationClip { name = clip };
 		assets["Sound"] = () => new AudioClip();
 		assets["Block Atlas"] = BlockAtlas;
+		assets["Style"] = () => new GUIStyle();
 
 		contents["Game"] = new[]
 		{
@@ -34,7 +35,7 @@ static partial class Scenes
 				"dynamicCustomPrefab=@Dynamic Custom, workshopParticles=Workshop Particles, debugCamera=Debug Camera) " +
 				"PrefabHolder(ARTHERPrefab=@ARTHER) TerrainData SegmentMeshCreator(world=_Game, segmentMaterial=$Terrain Material, currentMaterial=$Terrain Material) " +
 				"GameManager AudioSource AudioHUDManager(mSource=_Game) Achievements SteamWorkShop SpawnableObjectManagerScript " +
-				"CopyPasteManager(OrientationGizmo=Orientation Gizmo, Gizmo=Copy Gizmo, Corner1Object=Corner1, Corner2Object=Corner2, CornerParticles=Corner Particles, CopyBlock=@Copy Block) " +
+				"CopyPasteManager(mStyle=$Style, OrientationGizmo=Orientation Gizmo, Gizmo=Copy Gizmo, Corner1Object=Corner1, Corner2Object=Corner2, CornerParticles=Corner Particles, CopyBlock=@Copy Block) " +
 				"CreativeManager(Gizmo=Creative Gizmo, CubePreview=Cube Preview, SpherePreview=Sphere Preview, CylinderPreview=Cylinder Preview) " +
 				"ConsoleCommands " +
 				"MineCartNetwork(IndicatorParticles=Indicator Particles, StraightTrackPiece=@Straight Track, CurvedTrackPiece=@Curved Track, " +
@@ -469,6 +470,7 @@ static partial class Scenes
 		foreach (Match m in Regex.Matches(File.ReadAllText("Default/Data/TerrainData.xml"), "<Name>([^<]*)</Name>"))
 			atlas.spriteList.Add(new UIAtlas.Sprite { name = m.Groups[1].Value });
 		atlas.spriteList.Add(new UIAtlas.Sprite { name = "Workshop Placement" });
+		atlas.spriteList.Add(new UIAtlas.Sprite { name = "Not Buildable" });
 		return atlas;
 	}
 }

@@ -27,7 +27,7 @@ static partial class Scenes
 	}
 
 	static readonly Dictionary<string, string[]> contents = new Dictionary<string, string[]>();
-	static readonly Dictionary<string, Func<UnityEngine.Object>> assets = new Dictionary<string, Func<UnityEngine.Object>>();
+	static readonly Dictionary<string, Func<object>> assets = new Dictionary<string, Func<object>>();
 
 	public static void Build(string scene)
 	{

@@ -1,5 +1,5 @@
 // Stand-in for the UI library's (NGUI) sprite widget: keeps the sprite name, atlas, colour, depth and fill the
-// game sets, and finds its sprite in the atlas; draws nothing.
+// game sets (the fill clamped to 0..1 as the library does), and finds its sprite in the atlas; draws nothing.
 using UnityEngine;
 
 public class UISprite : MonoBehaviour
@@ -8,7 +8,8 @@ public class UISprite : MonoBehaviour
     public string spriteName;
     public Color color = Color.white;
     public int depth;
-    public float fillAmount = 1f;
+    float mFillAmount = 1f;
+    public float fillAmount { get { return mFillAmount; } set { mFillAmount = Mathf.Clamp01(value); } }
 
     /// <summary>The colour's alpha; not clamped.</summary>
     public float alpha { get { return color.a; } set { color.a = value; } }

@@ -32,7 +32,7 @@ namespace UnityEngine
     public static class Time
     {
         public static float time { get; private set; }
-        public static float deltaTime { get; private set; }
+        public static float deltaTime { get; internal set; }
         public static float timeScale = 1f;
         public static float fixedDeltaTime = 0.02f;
         public static int frameCount { get; private set; }

@@ -27,8 +27,14 @@ namespace UnityEngine
             List<MonoBehaviour> live = LiveBehaviours();
             foreach (MonoBehaviour mb in live)
                 if (!mb.mStarted && IsRunning(mb)) { mb.mStarted = true; Send(mb, "Start", null, false); }
-            for (fixedTimeLeft += Time.deltaTime; fixedTimeLeft >= Time.fixedDeltaTime; fixedTimeLeft -= Time.fixedDeltaTime)
+            // Inside FixedUpdate, deltaTime is the fixed step, as in the engine.
+            float frameTime = Time.deltaTime;
+            for (fixedTimeLeft += frameTime; fixedTimeLeft >= Time.fixedDeltaTime; fixedTimeLeft -= Time.fixedDeltaTime)
+            {
+                Time.deltaTime = Time.fixedDeltaTime;
                 Broadcast(live, "FixedUpdate");
+            }
+            Time.deltaTime = frameTime;
             Broadcast(live, "Update");
             Broadcast(live, "LateUpdate");
             Broadcast(live, "OnGUI");
