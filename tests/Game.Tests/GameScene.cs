@@ -23,9 +23,7 @@ sealed class GameScene : IDisposable
 	/// and plays until the player stands in it and the landing is over.</summary>
 	public GameScene(eGameMode mode, string dataDir = null) : this(dataDir, "Boot", () =>
 	{
-		Until(() => Application.loadedLevelName == "MainMenu", 60);
-		Frames(2);
-		Click("Single_Player");
+		OpenWorldScreen();
 		if (mode == eGameMode.eSurvival) Click("World_Mode_Right_Arrow");
 		Click(WorldSelectConsole.maWorldData.Length > 0 ? "Enter_World_Button" : "Create_World_Button");
 	})
@@ -33,8 +31,8 @@ sealed class GameScene : IDisposable
 	}
 
 	/// <summary>Loads the named scene, lets start choose and start a world, and plays until the player stands in
-	/// it and the landing is over.</summary>
-	public GameScene(string dataDir, string scene, Action start)
+	/// it and the landing is over (unless play is false: then the scene is left as start leaves it).</summary>
+	public GameScene(string dataDir, string scene, Action start, bool play = true)
 	{
 		FreshStatics();
 		mDataDir = dataDir ?? TestSupport.TempDir();
@@ -47,6 +45,7 @@ sealed class GameScene : IDisposable
 			Engine.LoadScene(scene);
 			Frames(1);
 			start();
+			if (!play) return;
 			// The spawn waits for the terrain threads, which a busy machine slows: the frames allowed are many.
 			Until(() => WorldScript.instance != null && WorldScript.instance.mbPlayerSpawned, 30000);
 			// The intro: the drop pod goes after 12 s; the survival drop ship lands and goes 15 s later.
@@ -77,6 +76,25 @@ sealed class GameScene : IDisposable
 	static void FreshStatics()
 	{
 		foreach (KeyValuePair<FieldInfo, object> f in sFreshStatics) f.Key.SetValue(null, f.Value);
+	}
+
+	/// <summary>As the game boots: waits for the main menu and clicks Single Player for its world screen.</summary>
+	public static void OpenWorldScreen()
+	{
+		Until(() => Application.loadedLevelName == "MainMenu", 60);
+		Frames(2);
+		Click("Single_Player");
+	}
+
+	/// <summary>Saves a new world of the given name and mode in the user-data folder, as the menu's Create does.</summary>
+	public static void SaveWorld(string dataDir, string name, eGameMode mode)
+	{
+		string lOldDataPath = Application.persistentDataPath;
+		Application.persistentDataPath = dataDir;
+		FreshStatics();
+		DiskWorld.CreateWorldData(name, mode);
+		FreshStatics();
+		Application.persistentDataPath = lOldDataPath;
 	}
 
 	public static LocalPlayerScript Player { get { return WorldScript.instance.localPlayerInstance; } }

@@ -1,10 +1,12 @@
+using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
 /// What the game scene does around the player: structures injected into new terrain, music at dawn, the
-/// immediate-mode HUD, and the scene played directly (no menu), as the engine plays it.
+/// immediate-mode HUD, bots, minions and the pet, and the scene played directly (no menu), as the engine
+/// plays it.
 /// </summary>
 public class GameSceneTests
 {
@@ -49,26 +51,62 @@ public class GameSceneTests
 	}
 
 	/// <summary>
-	/// The game scene played without the menu: F1 chooses the first saved world and Space starts it, in that
-	/// world's game mode (a fresh start's default is survival).
+	/// Shift+B spawns three bots; at the stand-in's quality level (3) the two meandering ones go at once and
+	/// the constructor bot stays. N spawns a builder minion. The pet flies after the player who teleports away.
+	/// </summary>
+	[Fact]
+	public void BotsAndAMinionSpawnAndThePetFollowsThePlayer()
+	{
+		using (new GameScene(eGameMode.eCreative))
+		{
+			// The game spawns the three bots once as it starts: the constructor bot is kept from them.
+			Transform lMobs = GameObject.Find("_Mobs").transform;
+			List<string> laKept = Names(lMobs);
+			Input.SetKey(KeyCode.LeftShift, true);
+			GameScene.Key(KeyCode.B);
+			Input.SetKey(KeyCode.LeftShift, false);
+			GameScene.Frames(5);
+			laKept.Add("Constructor Bot(Clone)");
+			Assert.Equal(laKept, Names(lMobs));
+			GameScene.Key(KeyCode.N);
+			laKept.Add("Builder Minion(Clone)");
+			Assert.Equal(laKept, Names(lMobs));
+
+			Transform lPet = Object.FindObjectOfType<ARTHERPet>().transform;
+			GameScene.Command("teleport 40 20 0");
+			Assert.True((lPet.position - GameScene.Player.mPosition).magnitude > 30f);
+			GameScene.Until(() => (lPet.position - GameScene.Player.mPosition).magnitude < 5f, 1200);
+		}
+	}
+
+	static List<string> Names(Transform lParent)
+	{
+		List<string> laNames = new List<string>();
+		foreach (Transform lChild in lParent) laNames.Add(lChild.name);
+		return laNames;
+	}
+
+	/// <summary>
+	/// The game scene played without the menu: F2 chooses the second saved world (neither is the default one)
+	/// and Space starts it, in that world's game mode (a fresh start's default is survival).
 	/// </summary>
 	[Fact]
 	public void TheGameSceneStartsTheChosenWorldInItsMode()
 	{
-		string lDir;
-		using (GameScene lScene = new GameScene(eGameMode.eCreative))
-			lDir = lScene.mDataDir;
-		using (new GameScene(lDir, "Game", StartChosenWorld))
+		string lDir = TestSupport.TempDir();
+		GameScene.SaveWorld(lDir, "Voxton", eGameMode.eCreative);
+		GameScene.SaveWorld(lDir, "Cubeford", eGameMode.eCreative);
+		using (new GameScene(lDir, "Game", StartSecondWorld))
 		{
-			Assert.Equal("World", WorldScript.instance.mWorldData.mPath);
+			Assert.Equal(DiskWorld.ReadAvailableWorlds()[1].mPath, WorldScript.instance.mWorldData.mPath);
 			Assert.Equal(eGameMode.eCreative, WorldScript.meGameMode);
 		}
 	}
 
-	static void StartChosenWorld()
+	static void StartSecondWorld()
 	{
 		WorldScript.meGameMode = eGameMode.eSurvival;
-		GameScene.Key(KeyCode.F1);
+		GameScene.Key(KeyCode.F2);
 		GameScene.Key(KeyCode.Space);
 	}
 }

@@ -5,7 +5,7 @@ using Xunit;
 
 /// <summary>
 /// The blocks and machines a player uses: a sign's text and a light's settings edited on their panels
-/// and kept through a restart, crafting at the manufacturing plant, and the mine carts.
+/// and kept through a restart, crafting at the manufacturing plant, the laser blocks and the mine carts.
 /// </summary>
 public class MachineTests
 {
@@ -111,6 +111,22 @@ public class MachineTests
 			Assert.Equal(0, lInventory.GetItemCount(lnCopper));
 			Assert.Equal(0, lInventory.GetItemCount(lnIron));
 			Assert.Equal(1, lInventory.HowMany(eCubeTypes.PyrothermicGenerator));
+		}
+	}
+
+	/// <summary>
+	/// A laser logic block placed in creative makes its entity, which shows the block's model (the blocks'
+	/// logic is empty in the game).
+	/// </summary>
+	[Fact]
+	public void ALaserBlockPlacedMakesItsEntityWithItsModel()
+	{
+		using (new GameScene(eGameMode.eCreative))
+		{
+			SegmentEntity lEmitter = Place(eCubeTypes.LaserEmitter);
+			Assert.IsType<LaserEmitterEntity>(lEmitter);
+			GameScene.Until(() => lEmitter.mWrapper.mbHasGameObject, 120);
+			Assert.StartsWith("Laser Emitter Template", lEmitter.mWrapper.mGameObjectList[0].name);
 		}
 	}
 

@@ -1,59 +1,62 @@
+using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The main menu's choice of world and the settings it loads, through the game's own classes on a
-/// fresh user-data folder.
+/// The main menu as the game boots into it: its world screen shows the saved worlds and creates new ones;
+/// and the settings it loads, through the game's own classes on a fresh user-data folder.
 /// </summary>
 public class MenuTests
 {
-	// DiskWorld keeps the worlds folder from its first use in a run; the tests start it afresh.
-	static void ForgetWorldsDir()
+	/// <summary>
+	/// The world screen (Single Player) shows each saved world by name with its mode, one a click of the
+	/// next-world arrow, in the order of the worlds folder.
+	/// </summary>
+	[Fact]
+	public void TheWorldScreenListsTheSavedWorldsWithTheirModes()
 	{
-		typeof(DiskWorld).GetField("WorldsDir", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		string lDir = TestSupport.TempDir();
+		GameScene.SaveWorld(lDir, "World", eGameMode.eCreative);
+		GameScene.SaveWorld(lDir, "Happyville", eGameMode.eSurvival);
+		using (new GameScene(lDir, "Boot", GameScene.OpenWorldScreen, false))
+		{
+			List<string> laShown = new List<string>();
+			for (int i = 0; i < 2; i++)
+			{
+				laShown.Add(Label("World_Name_Label") + " " + Label("Survival_Creative_Label"));
+				GameScene.Click("Next_World_Arrow");
+			}
+			Assert.Contains("World Creative", laShown);
+			Assert.Contains("Happyville Survival", laShown);
+		}
 	}
 
+	/// <summary>
+	/// The slot after the saved world is free: the mode arrow picks survival and Create makes the world named
+	/// for the slot in that mode, on disk, and loads the game scene to play it.
+	/// </summary>
 	[Fact]
-	public void SavedWorldIsEnteredAndFreeSlotCreatesOne()
+	public void TheFreeSlotCreatesAWorldInTheModeChosen()
 	{
-		string lOldData = Application.persistentDataPath;
-		Application.persistentDataPath = TestSupport.TempDir();
-		PersistentSettings.settingsIni = null;
-		ForgetWorldsDir();
-		try
+		string lDir = TestSupport.TempDir();
+		GameScene.SaveWorld(lDir, "World", eGameMode.eCreative);
+		using (new GameScene(lDir, "Boot", () =>
 		{
-			WorldData lSaved = DiskWorld.CreateWorldData("World", eGameMode.eCreative);
-			WorldSelectConsole.maWorldData = DiskWorld.ReadAvailableWorlds();
-
-			MainMenuCamScript.mnCurrentlySelectedWorld = 0;
-			MainMenuCamScript.LoadCurrentlySelectedLevel();
-			Assert.Same(WorldSelectConsole.maWorldData[0], PersistentSettings.SelectedWorld);
-			Assert.Equal(lSaved.mnWorldSeed, PersistentSettings.SelectedWorld.mnWorldSeed);
-
-			// The slot after the saved worlds is free: the panel names it and the mode toggle picks survival.
-			MainMenuCamScript.mnCurrentlySelectedWorld = 1;
-			WorldSelectPanelScript.UserWorldName = WorldSelectPanelScript.GetDefaultWorldNameFromIndex(1);
-			WorldSelectPanelScript.SelectedGameMode = eGameMode.eSurvival;
-			MainMenuCamScript.LoadCurrentlySelectedLevel();
-			Assert.Equal("Happyville", PersistentSettings.SelectedWorld.mPath);
-			Assert.Equal(eGameMode.eSurvival, PersistentSettings.SelectedWorld.meGameMode);
-
-			// The new world is listed by the next menu, and the game scene is what was loaded.
-			Assert.Equal(2, DiskWorld.ReadAvailableWorlds().Length);
-			Engine.Frame(0.016f);
+			GameScene.OpenWorldScreen();
+			GameScene.Click("Next_World_Arrow");
+			GameScene.Click("World_Mode_Right_Arrow");
+			GameScene.Click("Create_World_Button");
+		}, false))
+		{
 			Assert.Equal("Game", Application.loadedLevelName);
+			Assert.Equal(eGameMode.eSurvival, DiskWorld.ReadWorldDataDir("Happyville").meGameMode);
 		}
-		finally
-		{
-			MainMenuCamScript.mnCurrentlySelectedWorld = 0;
-			WorldSelectPanelScript.SelectedGameMode = eGameMode.eCreative;
-			WorldSelectConsole.maWorldData = null;
-			PersistentSettings.SelectedWorld = null;
-			ForgetWorldsDir();
-			Application.persistentDataPath = lOldData;
-		}
+	}
+
+	static string Label(string name)
+	{
+		return GameObject.Find(name).GetComponent<UILabel>().text;
 	}
 
 	[Fact]

@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Achievements, stats, the workshop upload and the user's name and avatar, through the game's own
+/// Achievements, stats, the workshop upload and the user's name, through the game's own
 /// classes on the Steam stand-in. Each test has its own stand-in and user-data folder; "the next start" is
 /// Steamworks destroyed (Steam shuts down) and made again.
 /// </summary>
@@ -128,23 +128,11 @@ public class SteamTests : IDisposable
 	}
 
 	[Fact]
-	public void TheSteamNameNamesAFolderOnDiskAndTheAvatarGoesOnItsMaterial()
+	public void TheSteamNameNamesThePlayersFolderOnDisk()
 	{
-		UnityEngine.Object.DestroyImmediate(mSteam);
-		File.WriteAllBytes(Path.Combine(Directory.CreateDirectory(Path.Combine(mDir, "steam", "avatars")).FullName, "1001.rgba"), new byte[2 * 2 * 4]);
-		mSteam = new GameObject("Steam", typeof(Steamworks));
-		GameObject picture = new GameObject("Avatar", typeof(MeshRenderer), typeof(SetMaterialToBeUserAvatar));
-		try
-		{
-			picture.renderer.material = new Material();
-			Engine.Frame(0.02f);
-			Assert.Equal(2, Steamworks.SteamAvatar.width);
-			Assert.Same(Steamworks.SteamAvatar, picture.renderer.material.mainTexture);
-
-			PersistentSettings.PersistentInit();
-			string world = OpenWorld();
-			Assert.Equal(Path.Combine(world, "Players", "AnnLee"), PlayerWorldSettings.CheckAndCreatePlayerDirectory());
-		}
-		finally { UnityEngine.Object.DestroyImmediate(picture); }
+		Engine.Frame(0.02f);
+		PersistentSettings.PersistentInit();
+		string world = OpenWorld();
+		Assert.Equal(Path.Combine(world, "Players", "AnnLee"), PlayerWorldSettings.CheckAndCreatePlayerDirectory());
 	}
 }

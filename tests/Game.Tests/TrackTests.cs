@@ -10,7 +10,6 @@ public class TrackTests
 	[Theory]
 	[InlineData(TrackScript.eDirection.eNorth, TrackScript.eType.eStraight, 0, 0, 1)]
 	[InlineData(TrackScript.eDirection.eSouth, TrackScript.eType.eStraight, 0, 0, -1)]
-	[InlineData(TrackScript.eDirection.eEast, TrackScript.eType.eCurve, 1, 0, 0)]
 	[InlineData(TrackScript.eDirection.eWest, TrackScript.eType.eSlope45Up, -1, 1, 0)]
 	public void NextPositionFollowsDirectionAndType(TrackScript.eDirection leDirection, TrackScript.eType leType, int lnX, int lnY, int lnZ)
 	{

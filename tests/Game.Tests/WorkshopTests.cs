@@ -11,8 +11,8 @@ public class WorkshopTests
 	/// <summary>
 	/// Two workshop blocks built on a diagonal deep in rock make a workshop; inside, the console names the
 	/// design and adds and clears a behaviour, and a pillar is built on its floor. Leaving saves the design
-	/// under its name in the world, the block panel rescans and offers its custom block, and after a restart
-	/// picking it from the hot bar gives the design again.
+	/// under its name in the world, the block panel rescans and offers its custom block, a new design imports
+	/// it, and after a restart picking it from the hot bar gives the design again.
 	/// </summary>
 	[Fact]
 	public void ADesignBuiltInAWorkshopIsSavedAndOfferedByTheBlockPanel()
@@ -33,6 +33,7 @@ public class WorkshopTests
 
 			GameScene.Command("workshop setname Stone Pillar");
 			GameScene.Command("workshop setbehaviour RotateCW 2");
+			Assert.NotNull(lPlayer.mWorkshop.GetBehaviour(eCustomObjectBehaviours.RotateCW));
 			GameScene.Command("workshop clearbehaviour RotateCW");
 			GameScene.Key(KeyCode.Alpha2);
 			for (int y = -30; y <= -28; y++)
@@ -49,6 +50,15 @@ public class WorkshopTests
 			PickFromBlockPanel("Selector_Slot27_Block");
 			Assert.Equal("Stone Pillar", BlockSelectPanel.instance.maBlockNames[26]);
 			Assert.True(CubeHelper.IsCustom(lPlayer.mBuildType));
+
+			// Back inside, a new design in a free slot takes the saved one's name by importing its file.
+			GameScene.Command("teleport 2 -28 2");
+			GameScene.Until(() => lPlayer.mWorkshop != null, 600);
+			GameScene.Command("workshop selectslot 32513");
+			Assert.Equal("Unnamed 1", lPlayer.mWorkshop.mName);
+			GameScene.Command("workshop import Stone Pillar.detailBlock");
+			// The disk thread loads it on its next pass.
+			GameScene.Until(() => lPlayer.mWorkshop.mName == "Stone Pillar", 6000);
 		}
 		using (new GameScene(eGameMode.eCreative, lDir))
 		{
