@@ -529,11 +529,11 @@ public class AIMover : SegmentEntity
 		}
 		this.mbAINextSquareSet = true;
 		this.mbAIRequestsNextSquare = false;
-		// The value is truncated toward zero and then moved to the cell centre. For example, 3.7
-		// becomes 3.5, but -0.3 becomes 0.5 because truncation rounds toward zero.
-		result.x = (float)((int)result.x);
-		result.y = (float)((int)result.y);
-		result.z = (float)((int)result.z);
+		// The value is floored and then moved to the cell centre. For example, 3.7
+		// becomes 3.5, and -0.3 becomes -0.5.
+		result.x = Mathf.Floor(result.x);
+		result.y = Mathf.Floor(result.y);
+		result.z = Mathf.Floor(result.z);
 		result.x += 0.5f;
 		result.y += 0.5f;
 		result.z += 0.5f;
@@ -702,17 +702,18 @@ public class AIMover : SegmentEntity
 		this.mnPingY++;
 		if (this.mnPingY > num4)
 		{
-			this.mnPingY = -num4;
 			this.mnPingX++;
 			if (this.mnPingX > b)
 			{
-				this.mnPingX = -b;
 				this.mnRad++;
+				this.mnPingX = -((this.mnRad >= this.maxRadius) ? this.maxRadius : this.mnRad);
 				if (this.mnRad > this.maxRadius)
 				{
 					this.StartPing();
 				}
 			}
+			int num9 = this.mnRad - Mathf.Abs(this.mnPingX);
+			this.mnPingY = -((num9 >= this.maxRadius) ? this.maxRadius : num9);
 		}
 	}
 

@@ -164,6 +164,7 @@ namespace UnityEngine
         public static float Clamp01(float v) { return Clamp(v, 0f, 1f); }
         public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
         public static float Min(float a, float b) { return a < b ? a : b; }
+        public static float Floor(float f) { return (float)Math.Floor(f); }
     }
 
     public struct Color
