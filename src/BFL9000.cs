@@ -133,19 +133,19 @@ public class BFL9000 : SegmentEntity
 				long fzt = mnZ;
 
 
-				// The direction vectors are truncated to whole blocks, so only axis-aligned
-				// facings step cleanly through the grid.
-				fxt += (long)(mnBeamStrokeLength * mForwards.x);
-				fyt += (long)(mnBeamStrokeLength * mForwards.y);
-				fzt += (long)(mnBeamStrokeLength * mForwards.z);
+				// The steps are rounded to whole blocks, so only axis-aligned facings step cleanly
+				// through the grid.
+				fxt += (long)Mathf.Round(mnBeamStrokeLength * mForwards.x);
+				fyt += (long)Mathf.Round(mnBeamStrokeLength * mForwards.y);
+				fzt += (long)Mathf.Round(mnBeamStrokeLength * mForwards.z);
 
-				fxt += (long)(mnXStroke * mRight.x);
-				fyt += (long)(mnXStroke * mRight.y);
-				fzt += (long)(mnXStroke * mRight.z);
+				fxt += (long)Mathf.Round(mnXStroke * mRight.x);
+				fyt += (long)Mathf.Round(mnXStroke * mRight.y);
+				fzt += (long)Mathf.Round(mnXStroke * mRight.z);
 
-				fxt += (long)(mnYStroke * mUp.x);
-				fyt += (long)(mnYStroke * mUp.y);
-				fzt += (long)(mnYStroke * mUp.z);
+				fxt += (long)Mathf.Round(mnYStroke * mUp.x);
+				fyt += (long)Mathf.Round(mnYStroke * mUp.y);
+				fzt += (long)Mathf.Round(mnYStroke * mUp.z);
 
 				ushort lCube = WorldScript.instance.GetCube(fxt, fyt, fzt);
 

@@ -58,12 +58,11 @@ public class LaserPowerTransmitter : SegmentEntity
                 long x = mnX;
                 long y = mnY;
                 long z = mnZ;
-                // The forward vector is truncated per axis, so a vector slightly off an axis can
-                // round a component to zero. For example, 0.99 * 1 gives 0 and the probe lands
-                // back on our own cube.
-                x += (long)(mnBeamStrokeLength * mForwards.x);
-                y += (long)(mnBeamStrokeLength * mForwards.y);
-                z += (long)(mnBeamStrokeLength * mForwards.z);
+                // The forward step is rounded per axis to whole blocks, so a vector slightly off an
+                // axis still steps one block at a time.
+                x += (long)Mathf.Round(mnBeamStrokeLength * mForwards.x);
+                y += (long)Mathf.Round(mnBeamStrokeLength * mForwards.y);
+                z += (long)Mathf.Round(mnBeamStrokeLength * mForwards.z);
 
                 // If the probe lands on our own cube, the step is skipped and the stroke
                 // lengthened, so the beam does not target itself.
@@ -119,9 +118,9 @@ public class LaserPowerTransmitter : SegmentEntity
             long x = mnX;
             long y = mnY;
             long z = mnZ;
-            x += (long)(mnBeamStrokeLength * mForwards.x);
-            y += (long)(mnBeamStrokeLength * mForwards.y);
-            z += (long)(mnBeamStrokeLength * mForwards.z);
+            x += (long)Mathf.Round(mnBeamStrokeLength * mForwards.x);
+            y += (long)Mathf.Round(mnBeamStrokeLength * mForwards.y);
+            z += (long)Mathf.Round(mnBeamStrokeLength * mForwards.z);
 
             ushort value = WorldScript.instance.GetCube(x, y, z);
             if (CubeHelper.IsCubeTransparent(value) || CubeHelper.HasEntity(value))
@@ -189,9 +188,9 @@ public class LaserPowerTransmitter : SegmentEntity
                 long x = mnX;
                 long y = mnY;
                 long z = mnZ;
-                x += (long)(mnStrokeDist * mForwards.x);
-                y += (long)(mnStrokeDist * mForwards.y);
-                z += (long)(mnStrokeDist * mForwards.z);
+                x += (long)Mathf.Round(mnStrokeDist * mForwards.x);
+                y += (long)Mathf.Round(mnStrokeDist * mForwards.y);
+                z += (long)Mathf.Round(mnStrokeDist * mForwards.z);
 
                 ushort value = WorldScript.instance.GetCube(x, y, z);
                 if (value == 0)

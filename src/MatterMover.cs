@@ -236,8 +236,8 @@ public class MatterMover : SegmentEntity
         mEntityY = -1;
         mEntityZ = -1;
 
-        // The scan steps 1 to 63 cells along the facing. Offsets are truncated to long, so the
-        // facing is expected to be axis-aligned.
+        // The scan steps 1 to 63 cells along the facing. Offsets are rounded to whole blocks, so
+        // the facing is expected to be axis-aligned.
         for (int n = 1; n < 64; n++)
         {
             mnBeamStrokeLength = n;
@@ -246,9 +246,9 @@ public class MatterMover : SegmentEntity
             long tTempY = mnY;
             long tTempZ = mnZ;
 
-            tTempX += (long)(mnBeamStrokeLength * mForwards.x);
-            tTempY += (long)(mnBeamStrokeLength * mForwards.y);
-            tTempZ += (long)(mnBeamStrokeLength * mForwards.z);
+            tTempX += (long)Mathf.Round(mnBeamStrokeLength * mForwards.x);
+            tTempY += (long)Mathf.Round(mnBeamStrokeLength * mForwards.y);
+            tTempZ += (long)Mathf.Round(mnBeamStrokeLength * mForwards.z);
 
             ushort tCube = WorldScript.instance.GetCube(tTempX, tTempY, tTempZ);
 

@@ -165,6 +165,7 @@ namespace UnityEngine
         public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
         public static float Min(float a, float b) { return a < b ? a : b; }
         public static float Floor(float f) { return (float)Math.Floor(f); }
+        public static float Round(float f) { return (float)Math.Round(f); }
     }
 
     public struct Color
