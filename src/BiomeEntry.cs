@@ -81,11 +81,13 @@ public class BiomeEntry
 
 	private static BiomeEntry ReadEntry(string path)
 	{
-		// A file with no categories, or a category with no injections, leaves a null array and the
-		// loops below throw.
+		// A file with no categories, or a category with no injections, leaves a null array, which
+		// the loops below skip.
 		BiomeEntry bn = (BiomeEntry)XMLParser.ReadXML(path, typeof(BiomeEntry));
-		foreach (BiomeInjectionCategoryEntry cat in bn.categories)
+		foreach (BiomeInjectionCategoryEntry cat in bn.categories ?? new BiomeInjectionCategoryEntry[0])
 		{
+			if (cat.injections == null)
+				continue;
 			for (int i = 0; i < cat.injections.Length; i++)
 			{
 				// Backslashes become forward slashes so injection paths written on Windows resolve
