@@ -733,7 +733,7 @@ public class BlockSelectPanel : MonoBehaviour
 							}
 							CustomObjectPreview customObjectPreview3 = this.maBlockPreviews[num];
 							string fileNameForBuildableSlot = CustomObjectManager.instance.GetFileNameForBuildableSlot(num3);
-							if (customObjectPreview3 == null || customObjectPreview3.mnDesignID != designIDFromCube2 || (customObjectPreview3.mFilename != null && designIDFromCube2 == 0 && customObjectPreview3.mFilename.Equals(fileNameForBuildableSlot)))
+							if (customObjectPreview3 == null || customObjectPreview3.mnDesignID != designIDFromCube2 || (customObjectPreview3.mFilename != null && designIDFromCube2 == 0 && !customObjectPreview3.mFilename.Equals(fileNameForBuildableSlot)))
 							{
 								if (customObjectPreview3 != null)
 								{
@@ -771,6 +771,7 @@ public class BlockSelectPanel : MonoBehaviour
 		{
 			this.maBlockNames[l] = "-----";
 			this.maBlockCubeIDs[l] = 0;
+			this.maBlockPreviewObjects[l].SetActive(false);
 			CustomObjectPreview customObjectPreview4 = this.maBlockPreviews[l];
 			if (customObjectPreview4 != null)
 			{
