@@ -60,9 +60,9 @@ public class BridgeBuildScript : MonoBehaviour {
             }
 
             WorldScript.instance.Build(lFrustrum, lnX, lnY, lnZ, (ushort)22, 0);
-            // This fills the 11 blocks above the deck with type 1. On the edges, that covers the
+            // This fills the 11 blocks above the deck with type 1. On the edges, it starts above the
             // railing blocks placed just before.
-            for (int i = 1; i < 12; i++) {
+            for (int i = (mnBridgeStroke == 0 || mnBridgeStroke == (BridgeWidth - 1)) ? 5 : 1; i < 12; i++) {
                 WorldScript.instance.Build(lFrustrum, lnX, lnY + i, lnZ, (ushort)1, 0);
             }
             BuildSystem.transform.position = lFrustrum.GetCoordsToUnity (lnX, lnY, lnZ);
