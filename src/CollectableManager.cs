@@ -105,7 +105,10 @@ public class CollectableManager : MonoBehaviour {
 				ushort lType = maCollectables[lnIndex].GetComponent<CollectableScript>().mType;
 
 				if(!BuildPermissionScript.IsResource(lType) && !BuildPermissionScript.IsCraftable(lType))
+				{
+					Destroy(maCollectables[lnIndex]);
 					maCollectables.RemoveAt(lnIndex);
+				}
 			}
 		}
 
