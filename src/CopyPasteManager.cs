@@ -66,7 +66,7 @@ public class CopyPasteManager : MonoBehaviour
     public ParticleSystem CornerParticles;
     public GameObject CopyBlock;
     /// <summary>
-    /// Set when mCurrent is a reference to a library entry rather than a fresh grab; it stops the
+    /// Set when mCurrent was loaded from a library entry rather than a fresh grab; it stops the
     /// same entry from being saved again.
     /// </summary>
     private bool mbCurrentObjectIsFromLibrary;
@@ -366,8 +366,8 @@ public class CopyPasteManager : MonoBehaviour
                 {
                     Debug.Log((object) ("*** Preparing Schematic " + this.mnSelectedLibraryEntry.ToString() + "[" + this.maSchematicFolders[this.mnSelectedLibrary].maSchematics[this.mnSelectedLibraryEntry].mName + "] from library ***"));
                     this.ResetObjects();
-                    // mCurrent now refers to the library entry itself, not a copy. Later rotates
-                    // and flips change the stored entry too.
+                    // mCurrent is replaced by a copy of the library entry below, so later rotates
+                    // and flips leave the stored entry alone.
                     this.mCurrent = this.maSchematicFolders[this.mnSelectedLibrary].maSchematics[this.mnSelectedLibraryEntry];
                     if (this.mCurrent.mnX < 0 || this.mCurrent.mnY < 0 || this.mCurrent.mnZ < 0)
                     {
@@ -378,6 +378,7 @@ public class CopyPasteManager : MonoBehaviour
                         Debug.Log((object) ("Library " + this.maSchematicFolders[this.mnSelectedLibrary].mName));
                         Debug.LogError((object) this.mCurrent.mName);
                     }
+                    this.mCurrent = this.CopyEntry(this.mCurrent);
                     this.mbShowLibrary = false;
                     this.meState = CopyPasteManager.eState.eReadyToPlace;
                     this.InstantiateCopyObjects();
@@ -426,14 +427,14 @@ public class CopyPasteManager : MonoBehaviour
                 // position, so the spin does not shift the box.
                 this.Corner1Object.transform.RotateAround(new Vector3(0.9f, 1f, 1.1f), Time.deltaTime * 1f);
                 this.Corner2Object.transform.RotateAround(new Vector3(0.9f, 1f, 1.1f), Time.deltaTime * 1f);
-                // Casting to int truncates toward zero. For the positive block-centred positions,
-                // 12.5 becomes 12.
-                this.mnStartX = (int) this.Corner1Object.transform.position.x;
-                this.mnStartY = (int) this.Corner1Object.transform.position.y;
-                this.mnStartZ = (int) this.Corner1Object.transform.position.z;
-                this.mnEndX = (int) this.Corner2Object.transform.position.x;
-                this.mnEndY = (int) this.Corner2Object.transform.position.y;
-                this.mnEndZ = (int) this.Corner2Object.transform.position.z;
+                // Flooring maps the block-centred positions to their block: 12.5 becomes 12 and
+                // -3.5 becomes -4.
+                this.mnStartX = Mathf.FloorToInt(this.Corner1Object.transform.position.x);
+                this.mnStartY = Mathf.FloorToInt(this.Corner1Object.transform.position.y);
+                this.mnStartZ = Mathf.FloorToInt(this.Corner1Object.transform.position.z);
+                this.mnEndX = Mathf.FloorToInt(this.Corner2Object.transform.position.x);
+                this.mnEndY = Mathf.FloorToInt(this.Corner2Object.transform.position.y);
+                this.mnEndZ = Mathf.FloorToInt(this.Corner2Object.transform.position.z);
                 // Sorting each axis means the corners can be placed in either order; Start always
                 // ends up at or below End.
                 if (this.mnStartX > this.mnEndX)
@@ -706,6 +707,25 @@ public class CopyPasteManager : MonoBehaviour
         }
         this.mLastActionString = "Rotated around Y-axis";
         this.InstantiateCopyObjects();
+    }
+
+    private CopyPasteEntry CopyEntry(CopyPasteEntry lSource)
+    {
+        CopyPasteEntry lCopy = new CopyPasteEntry();
+        lCopy.Prepare(lSource.mnX, lSource.mnY, lSource.mnZ);
+        lCopy.mName = lSource.mName;
+        for (int index1 = 0; index1 < lSource.mnX; ++index1)
+        {
+            for (int index2 = 0; index2 < lSource.mnY; ++index2)
+            {
+                for (int index3 = 0; index3 < lSource.mnZ; ++index3)
+                {
+                    lCopy.maData[index1, index2, index3] = lSource.maData[index1, index2, index3];
+                    lCopy.maCubeData[index1, index2, index3] = lSource.maCubeData[index1, index2, index3];
+                }
+            }
+        }
+        return lCopy;
     }
 
     /// <summary>

@@ -166,6 +166,7 @@ namespace UnityEngine
         public static float Min(float a, float b) { return a < b ? a : b; }
         public static float Floor(float f) { return (float)Math.Floor(f); }
         public static float Round(float f) { return (float)Math.Round(f); }
+        public static int FloorToInt(float f) { return (int)Math.Floor(f); }
     }
 
     public struct Color
