@@ -50,8 +50,12 @@ public class CraftingPanelLabel : MonoBehaviour {
         // Rebuilds mSearchResults first, because the lookup below reads that list.
         UpdateBlueprintList();
 
-        // Throws if the highlighted slot has no recipe, for example when the tier has fewer
+        // Does nothing if the highlighted slot has no recipe, for example when the tier has fewer
         // recipes than the slot index.
+        if (mnBluePrintHighlight + mnBluePrintScrollOffset >= mSearchResults.Count)
+        {
+            return;
+        }
         CraftData lData = mSearchResults[mnBluePrintHighlight + mnBluePrintScrollOffset];
         int lnKey = lData.mCraftableObject;
         if (TerrainData.mEntries[lnKey] != null)
@@ -260,11 +264,15 @@ public class CraftingPanelLabel : MonoBehaviour {
     }
 
     /// <summary>
-    /// Crafts one unit of the highlighted recipe; throws if that slot is empty, like
+    /// Crafts one unit of the highlighted recipe; does nothing if that slot is empty, like
     /// SetBlueprintSlot.
     /// </summary>
     public void DoCraft()
     {
+        if (mnBluePrintHighlight + mnBluePrintScrollOffset >= mSearchResults.Count)
+        {
+            return;
+        }
         CraftData lData = mSearchResults[mnBluePrintHighlight + mnBluePrintScrollOffset];
 
         int lnKey = lData.mCraftableObject;
