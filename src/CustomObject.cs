@@ -495,6 +495,12 @@ public class CustomObjectDesign
             // A Big size of 0.5 gives a scale of 1.5 on each axis.
             scale *= 1.0f + cb.mSize;
         }
+        if (HasBehaviour(eCustomObjectBehaviours.Small))
+        {
+            CustomObjectBehaviour cb = GetBehaviour(eCustomObjectBehaviours.Small);
+            // A Small size of 1 halves the scale on each axis, the inverse of Big.
+            scale /= 1.0f + cb.mSize;
+        }
         
 
         return (scale);
@@ -1021,6 +1027,8 @@ public class CustomObjectFile
         if (sizeRead == 0)
         {
             Debug.LogWarning("Warning, read 0 bytes from " + filename);
+            fs.Close();
+            throw new AssertException("Empty design file " + filename);
         }
         fs.Close();
         memStream.Seek(0, SeekOrigin.Begin);
