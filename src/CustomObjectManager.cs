@@ -307,6 +307,11 @@ public class CustomObjectManager
    public void QueueLoadNonBuildableSlot(int slot)
    {
       string filename = GetFileNameForNonBuildableSlot(slot);
+      // An empty non-buildable slot has no file, so nothing is queued for it.
+      if (filename == null)
+      {
+         return;
+      }
       QueueDesignLoadJob(filename, slot, eCustomObjectLoadOrderType.NonBuildable);
    }
 
@@ -535,8 +540,7 @@ public class CustomObjectManager
          design.mName = GenerateRandomName();
       }
 
-      string badChars = mInvalidCharacters;
-      string name = design.mName.Replace(badChars, string.Empty);
+      string name = ReplaceInvalidDiskChars(design.mName);
 
       // The name is cut to 24 characters before the extension is added.
       if (name.Length > 24)
