@@ -119,6 +119,7 @@ public class CustomObjectPreviewManager
          if (mDeleteQueue.TryDequeue(out preview))
          {
             DestroyPreview(preview);
+            preview.mDesign = null;
          }
          else
          {
@@ -151,7 +152,13 @@ public class CustomObjectPreviewManager
    {
       if (preview.mbHasTransientMesh)
       {
-         DestroyPreview(preview);
+         preview.mbHasTransientMesh = false;
+         foreach (Mesh mesh in preview.mTransientMeshes)
+         {
+            UnityEngine.Object.Destroy(mesh);
+         }
+         preview.mTransientMeshes = null;
+         preview.mTransientMaterials = null;
       }
       CreatePreview(preview);
    }
