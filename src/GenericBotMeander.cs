@@ -13,6 +13,7 @@ public class GenericBotMeander : MonoBehaviour
 	public Vector3 mVel;
 	public Vector3 mTargetVel;
 	public float mrHoverHeight = 2.5f;
+	private float mrCruiseHoverHeight;
 	
 	private Vector3 mTargetCentre;
 	
@@ -39,6 +40,7 @@ public class GenericBotMeander : MonoBehaviour
 	void Start () 
 	{
 		mbConfigured = false;
+		mrCruiseHoverHeight = mrHoverHeight;
 	}
 	
 	/// <summary>
@@ -160,6 +162,7 @@ public class GenericBotMeander : MonoBehaviour
 			{
 				{
 					mrLandtimer = 0;
+					mrHoverHeight = mrCruiseHoverHeight;
 					SetRandomHeading();
 					mbLanding = false;					
 				}
