@@ -54,8 +54,8 @@ public class GrappleHookScript : MonoBehaviour
 			mVel.y += mrGravity * Time.deltaTime;
 			
 			// Once falling faster than 2 units per second the hook is sent far below the world, so
-			// a miss ends the throw.
-			if (mVel.y < -2f)
+			// a miss ends the throw. A hook launched already falling that fast flies on until it hits.
+			if (mVel.y < -2f && mForwards.y * 30 >= -2f)
 			{
 				mbImpacted = true;
 				mPos += new Vector3(0, -99999.0f ,0);
