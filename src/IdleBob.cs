@@ -126,6 +126,7 @@ public class IdleBob : MonoBehaviour {
 		if (!PlayerBuildToMeScript.mbBuildtoMeActive && mbBuildtoMeActive) {
 			mbIdleAnim = false;
 			mrIdleDelay = -1.0f;
+			mbBuildtoMeActive = false;
 		}
 
 		// Rebuilds the position from the parent each frame along this object's own axes. It is
