@@ -37,7 +37,7 @@ public class InjectionFolder
 				data = XMLParser.ReadXML(xml, typeof(InjectionData)) as InjectionData;
 			}
 			list.Add( data );
-			// Null entries are still added to the list, so GetRandomEntry can hit them when the
+			// Null entries are still added to the list; GetRandomEntry skips them when the
 			// list has more than one entry.
 			if(data != null && data.rarityWeight > 0)
 			{
@@ -92,6 +92,10 @@ public class InjectionFolder
 		int count = 0;
 		for(int i = 0; i < list.Count; i++)
 		{
+			if(list[i] == null)
+			{
+				continue;
+			}
 			count += list[i].rarityWeight;
 			if(count > rand)
 			{
