@@ -85,8 +85,8 @@ public class InjectionManager
 
         // Picks the template deterministically from position, so the same coordinates always give
         // the same template. If a coordinate is negative its % result is negative, the sum can be
-        // negative, and so can this index.
-        int index = (value % nnCount);
+        // negative, so the remainder is wrapped back into the list's range.
+        int index = ((value % nnCount) + nnCount) % nnCount;
 
         entity.mInjectionType = leType;
         entity.mnCPEntryIndex = index;
