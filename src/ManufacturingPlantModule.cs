@@ -127,6 +127,10 @@ public class ManufacturingPlantModule : SegmentEntity
                 SegmentEntity potentialNeighbour = otherSegment.FetchEntity(eSegmentEntity.ManufacturingPlantModule, x, y, z);
 
                 ManufacturingPlantModule neighbourModule = potentialNeighbour as ManufacturingPlantModule;
+                if (neighbourModule == null)
+                {
+                    return null;
+                }
                 return neighbourModule.mPlant;
             }
         }
