@@ -289,7 +289,7 @@ public class MatterMover : SegmentEntity
 
         // Exactly one item moves per transfer, and only if the target has free space. If the
         // target is full, no power is spent and no sleep is set.
-        if (tTargetHopper != null && tTargetHopper.mnStorageFree > 0)
+        if (tTargetHopper != null && tTargetHopper != tSourceHopper && tTargetHopper.mnStorageFree > 0)
         {
             ushort temp = tSourceHopper.RemoveInventoryItem();
             tTargetHopper.AddInventoryItem(temp);
