@@ -213,8 +213,11 @@ public class MeteorScript : MonoBehaviour {
 					//If we're out of bounds, ready for a shift, or somethings otherwise gone awry, abandon the meteor explosion here.
 					if(lSeg == null)
 					{
-						// Returning here leaves any segments already collected with mbProcessing
-						// still set to true.
+						// Segments already collected are released before returning.
+						foreach(Segment lDoneSeg in lSegments)
+						{
+							lDoneSeg.mbProcessing = false;
+						}
 						return;
 					}
 
