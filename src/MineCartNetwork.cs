@@ -287,7 +287,7 @@ public class MineCartNetwork : MonoBehaviour {
 				mTest = mStationStart;
 			}
 
-			if(Camera.current == null)
+			if(Camera.main == null)
 			{
 				return;
 			}
@@ -297,7 +297,7 @@ public class MineCartNetwork : MonoBehaviour {
 				return;
 			}
 			
-			Vector3 lCamPos = Camera.current.transform.position;
+			Vector3 lCamPos = Camera.main.transform.position;
 			
 			Vector3 lTarget = mTest.Owner.transform.position + new Vector3(-6,2,-6);
 			
@@ -309,17 +309,17 @@ public class MineCartNetwork : MonoBehaviour {
 			
 			lCamPos += lToTarget;
 			
-			Camera.current.transform.position = lCamPos;
+			Camera.main.transform.position = lCamPos;
 			
 			lTarget = mTest.Owner.transform.position;
 
-			lToTarget = lTarget - lCamPos;
+			lToTarget = lTarget - mTrackCamLookPos;
 			
 			lToTarget *= Time.deltaTime;
 			
 			mTrackCamLookPos += lToTarget;
 
-			Camera.current.transform.LookAt(mTrackCamLookPos);
+			Camera.main.transform.LookAt(mTrackCamLookPos);
 
 			
 		}
