@@ -411,6 +411,7 @@ public class NetworkClientThread
 		{
 			Debug.LogError ("Exception in Network client thread");
 			Debug.LogException (e);
+			NetworkManager.instance.mClientThread = null;
 			CloseClient ();
 		}
 	}
