@@ -259,20 +259,30 @@ public class NetworkServerThread
 		
 		pendingConnections.Clear();
 		
-		// Handlers are removed only when logged on; otherwise they stay attached.
-		if ((mGameServer != null) && (mGameServer.LoggedOn()))
+		// Handlers are always removed; log-off happens only when logged on.
+		if (network != null)
 		{
 			network.P2PSessionRequest -= SessionRequest;
 			network.P2PSessionConnectFail -= SessionConnectFail;
+		}
 
+		if (mGameServer != null)
+		{
 			mGameServer.GSPolicyResponse -= HandleGameServerPolicyResponse;
 			mGameServer.ValidateAuthTicketResponse -= HandleValidateAuthTicketResponse;
 
-			mGameServer.LogOff();
-			
-			gameServerWrapper.Shutdown();
+			if (mGameServer.LoggedOn())
+			{
+				mGameServer.LogOff();
+			}
 			
 			mGameServer = null;
+		}
+
+		if (gameServerWrapper != null)
+		{
+			gameServerWrapper.Shutdown();
+			gameServerWrapper = null;
 		}
 		
 		Debug.Log("Server closed");
