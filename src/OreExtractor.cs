@@ -135,7 +135,7 @@ public class OreExtractor : SegmentEntity
             }
             else
             {
-                meState = eState.eSearchingForOre;
+                meNextState = eState.eSearchingForOre;
             }
         }
     }
