@@ -371,11 +371,11 @@ public class CollectableScript : MonoBehaviour {
 
 		mUnityPosition += lNextPos2;
 
-		long lnX = (mnOffsetX + (long) (mUnityPosition.x));
+		long lnX = (mnOffsetX + (long) Mathf.Floor(mUnityPosition.x));
 		// The floor offset samples the cube just below the pickup's base rather than at its
 		// centre.
-		long lnY = (mnOffsetY + (long) (mUnityPosition.y - mrFloorOffset));
-		long lnZ = (mnOffsetZ + (long) (mUnityPosition.z));
+		long lnY = (mnOffsetY + (long) Mathf.Floor(mUnityPosition.y - mrFloorOffset));
+		long lnZ = (mnOffsetZ + (long) Mathf.Floor(mUnityPosition.z));
 
 		ushort lCube = WorldScript.instance.GetCube(lnX,lnY,lnZ);
 		bool lbBad = false;

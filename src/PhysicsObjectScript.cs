@@ -45,11 +45,11 @@ public class PhysicsObjectScript : MonoBehaviour {
 
 		mUnityPosition += delta;
 
-		long lnx = mnOffsetX + (long)predictedPosition.x;
+		long lnx = mnOffsetX + (long)Mathf.Floor(predictedPosition.x);
 		// Sampling below by the floor offset makes the object rest that far above the block
 		// surface.
-		long lny = mnOffsetY + (long)(predictedPosition.y - mrFloorOffset);
-		long lnz = mnOffsetZ + (long)predictedPosition.z;
+		long lny = mnOffsetY + (long)Mathf.Floor(predictedPosition.y - mrFloorOffset);
+		long lnz = mnOffsetZ + (long)Mathf.Floor(predictedPosition.z);
 
 		ushort cube = WorldScript.instance.GetCube(lnx,lny,lnz);
 
