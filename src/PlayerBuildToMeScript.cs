@@ -169,9 +169,9 @@ public class PlayerBuildToMeScript : MonoBehaviour {
 		else
 		{
 			WorldScript.instance.BuildImmediate(mPlayerFrustrum,lnX,lnY,lnZ,mBuildType,mBuildValue);
-			// Reports the picked face position instead of the offset block, so every block in the
-			// line reports the same position.
-			StructureDetectionScript.instance.VoxelBuilt(mPlayerFrustrum, mPlayerBlockPicker.selectFacePos, mBuildType);
+			// Reports the block's own position, so each block in the line reports where it was
+			// built.
+			StructureDetectionScript.instance.VoxelBuilt(mPlayerFrustrum, lnX, lnY, lnZ, mBuildType);
 		}
 	}
 }
