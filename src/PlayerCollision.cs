@@ -291,7 +291,7 @@ public class PlayerCollision
 		// so the corner itself is not crossed.
 		if (deltaX * deltaX + deltaY * deltaY + deltaZ * deltaZ > 1) 
 		{
-			Vector3 deltaVector = new Vector3(deltaX, deltaY, deltaZ);
+			Vector3 deltaVector = new Vector3(deltaX, deltaY, deltaZ).normalized;
 			deltaVector = deltaVector * Vector3.Dot(deltaVector, player.mVelocity);
 			player.mVelocity = player.mVelocity - deltaVector;
 		}
