@@ -98,13 +98,14 @@ public class PlayerInventory : MonoBehaviour {
                         if (maInventory[x,y].mnCount>0) {
                             Debug.Log ("Dropping " + maInventory[x,y].mnCount);
                                     Vector3 pos = WorldScript.instance.localPlayerInstance.mPosition + Vector3.up;
-                                    // The count is not decremented per spawn; after 102 spawns 100
-                                    // is subtracted and the method returns without saving, so a
-                                    // stack of 250 drops 102 and keeps 150.
+                                    // The count is not decremented per spawn; after 102 spawns those
+                                    // 102 are subtracted and saved, so a stack of 250 drops 102 and
+                                    // keeps 148.
                                     for (int i=0;i<maInventory[x,y].mnCount;i++) {
                                 CollectableManager.instance.SpawnCollectable (pos, maInventory[x,y].meCubeType, 1, WorldScript.instance.localPlayerInstance.mForwards + Vector3.up, 2.0f);
                                                 if (i>100) {
-                                                    maInventory[x,y].mnCount -=100;
+                                                    maInventory[x,y].mnCount -= i+1;
+                                                    Save ();
                                                                 return;
                                                         }
                                         }
@@ -462,7 +463,9 @@ public class PlayerInventory : MonoBehaviour {
 
                 // Fine, we'll put it here!
                 maItemInventory[x,y] = lItemToAdd;
-                Debug.Log ("Started new Item Stack, size now " + (maItemInventory[x,y] as ItemStack).mnAmount);
+                if (maItemInventory[x,y] is ItemStack) {
+                    Debug.Log ("Started new Item Stack, size now " + (maItemInventory[x,y] as ItemStack).mnAmount);
+                }
                 return true;
                         }
                 }
