@@ -324,12 +324,11 @@ public class PlayerStats : MonoBehaviour {
     string lsDir = PlayerWorldSettings.CheckAndCreatePlayerDirectory();
 
     string lsFileName = lsDir+Path.DirectorySeparatorChar+"Stats.dat";
-    // No file means nothing has been saved yet; mbLoadedStats stays false, and Update calls this
-    // again every frame.
+    // No file means nothing has been saved yet; the counters keep their defaults and loading
+    // still completes.
     if (!File.Exists(lsFileName)) {
       Debug.Log("Didn't load stats, as stats file "+lsFileName+" is missing!");
-      return;
-    }
+    } else {
 
     System.IO.Stream stream = System.IO.File.Open(lsFileName, System.IO.FileMode.Open);
     if (stream == null) {
@@ -364,6 +363,7 @@ public class PlayerStats : MonoBehaviour {
     }
     // Closing the reader also closes the file stream.
     reader.Close();
+    }
 
     mbLoadedStats = true;
 
