@@ -209,9 +209,8 @@ public class SegmentLayerGroup
     }
 
     /// <summary>
-    /// Advances just one type, the first in primary, secondary, transparent, water order whose
-    /// current layer has vertices, so a later group of faces starts on new layers; empty layers are
-    /// left as they are.
+    /// Advances every type whose current layer has vertices, so a later group of faces starts on
+    /// new layers; empty layers are left as they are.
     /// </summary>
     public void BumpAllLayers()
     {
@@ -230,7 +229,7 @@ public class SegmentLayerGroup
                 currentLayer = primaryTerrainLayers[currentPrimaryLayer];
             }
         }
-        else if (secondaryTerrainLayers.Count > 0 && secondaryTerrainLayers[currentSecondaryLayer].verts.Count > 0)
+        if (secondaryTerrainLayers.Count > 0 && secondaryTerrainLayers[currentSecondaryLayer].verts.Count > 0)
         {
             currentSecondaryLayer++;
             if (currentSecondaryLayer >= secondaryTerrainLayers.Count)
@@ -243,7 +242,7 @@ public class SegmentLayerGroup
                 currentLayer = secondaryTerrainLayers[currentSecondaryLayer];
             }
         }
-        else if (transparentLayers.Count > 0 && transparentLayers[currentTransparentLayer].verts.Count > 0)
+        if (transparentLayers.Count > 0 && transparentLayers[currentTransparentLayer].verts.Count > 0)
         {
             currentTransparentLayer++;
             if (currentTransparentLayer >= transparentLayers.Count)
@@ -256,7 +255,7 @@ public class SegmentLayerGroup
                 currentLayer = transparentLayers[currentTransparentLayer];
             }
         }
-        else if (waterLayers.Count > 0 && waterLayers[currentWaterLayer].verts.Count > 0)
+        if (waterLayers.Count > 0 && waterLayers[currentWaterLayer].verts.Count > 0)
         {
             currentWaterLayer++;
             if (currentWaterLayer >= waterLayers.Count)
