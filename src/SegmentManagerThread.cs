@@ -443,7 +443,7 @@ public class SegmentManagerThread
         //the "i" variable is denoting which distance level is being current circumnavigated.
 
         //doesn't matter for first-time loading, just want to scan everything if not present.
-        for (int i = 0; i < halfBounds * 3; i++)
+        for (int i = 0; i <= halfBounds * 3; i++)
         {
             //m is a limiter on scan bounds
             int m = i >= halfBounds ? halfBounds : i;

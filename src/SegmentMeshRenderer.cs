@@ -211,7 +211,7 @@ public class SegmentMeshRenderer {
         int bestSqDist = int.MaxValue;
 
         // loop along looking for dirty segment, starting with closest
-        for ( int i = 1; i < radius * 3; i++ ) {
+        for ( int i = 1; i <= radius * 3; i++ ) {
             int maxZ = ( i >= radius ) ? radius : i;
 
             for ( int z = -maxZ; z <= maxZ; z++ ) {
