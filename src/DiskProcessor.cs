@@ -248,7 +248,7 @@ public class DiskProcessor
 
 		segment.mbWasLoaded = true;
 		segment.mbInitialGenerationComplete = true;
-		// The renderer leaves an empty segment's dirty flag set, so only content is sent to it.
+		// An empty segment has nothing to draw, so only content is sent to the renderer.
 		if (!segment.mbIsEmpty)
 		{
 			segment.RequestRegenerateGraphics();

@@ -327,9 +327,11 @@ public class SegmentMeshRenderer {
     //-------------------------------------------------------------------------
     public void RenderSegment( Segment segment ) {
         if ( segment.mbIsEmpty && segment.mbGraphicsDirty ) {
+            segment.mbGraphicsDirty = false;
             return;
         }
         if ( segment.maCubes == null ) {
+            segment.mbGraphicsDirty = false;
             return;
         }
         // Clearing the ready flag claims this group for the worker; mbReadyForMesh at the end

@@ -208,8 +208,7 @@ public class TerrainGenThread
 		segment.mbDoPerlin = false;
 		segment.mbInitialGenerationComplete = true;
 		segment.mbProcessing = false;
-		// The renderer skips an empty segment without clearing its dirty flag, so only content is
-		// sent to it.
+		// An empty segment has nothing to draw, so only content is sent to the renderer.
 		if(!segment.mbIsEmpty)
 		{
 			segment.RequestRegenerateGraphics();
