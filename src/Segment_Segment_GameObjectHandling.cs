@@ -129,7 +129,7 @@ public partial class Segment {
         // The child is created at the main object's position, so the main game object must already
         // exist.
         GameObject newChildObject = Object.Instantiate(WorldScript.SegmentPrefab, gameObject.transform.position, Quaternion.identity) as GameObject;
-        newChildObject.transform.localPosition = Vector3.zero;
+        newChildObject.transform.position = gameObject.transform.position;
         SegmentObjectScript child = newChildObject.GetComponent<SegmentObjectScript>();
         child.layerType = layerType;
         childObjects.Add(child);
