@@ -107,7 +107,7 @@ public class SignEditPanelScript : MonoBehaviour
         string desiredText = SignField.GetComponent<UIInput>().text;
         Console.Log("Setting sign text to ["+desiredText+"]");
         // An empty entry is passed on as null rather than an empty string.
-        if(string.IsNullOrEmpty(desiredText))
+        if(string.IsNullOrEmpty(desiredText) || (string.IsNullOrEmpty(InitialText) && desiredText == "Sign. Use Ctrl-Enter for editing multiple lines"))
         {
             desiredText = null;
         }
