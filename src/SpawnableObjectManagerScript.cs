@@ -108,9 +108,12 @@ public class SpawnableObjectManagerScript : MonoBehaviour {
 					break;
 				}
 
-				// Wrappers cleared before instantiation have nothing to destroy.
+				// Wrappers cleared before instantiation have nothing to destroy, so their pending
+				// spawn is cancelled instead.
 				if(removal.mbHasGameObject) {
 					DropObject(removal);
+				} else {
+					removal.mSpawnOrder = null;
 				}
 			}
 		}
@@ -225,11 +228,7 @@ public class SpawnableObjectManagerScript : MonoBehaviour {
 	}
 
 	public void ClearObject(GameObjectWrapper obj) {
-		// Objects still waiting in the spawn queue are not affected by this call.
-		if(!obj.mbHasGameObject) {
-			return;
-		}
-
+		// Objects still waiting in the spawn queue have their spawn cancelled by Update.
 		// queue for the world thread to destroy (authority)
 		mDeleteQueue.Enqueue(obj);
     }
