@@ -139,7 +139,7 @@ public class SurvivalPowerPanel : MonoBehaviour
 			else if(mrTargLightDist == 50) {
 				mrTargLightDist = 150;
 			}
-			else if(mrTargLightDist == 150)
+			else
 			{
 				mrTargLightDist = 0;
 			}
