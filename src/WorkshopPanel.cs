@@ -64,7 +64,7 @@ public class WorkshopPanel : MonoBehaviour
 
             int vert = 0;
             int tri = 0;
-            for (int n = 0; n < WorldScript.instance.localPlayerInstance.workshopPreviewMeshes.Length; n++)
+            for (int n = 0; n < (WorldScript.instance.localPlayerInstance.workshopPreviewMeshes == null ? 1 : WorldScript.instance.localPlayerInstance.workshopPreviewMeshes.Length); n++)
             {
                 if (WorldScript.instance.localPlayerInstance.workshopPreviewMeshes == null)
                 {
