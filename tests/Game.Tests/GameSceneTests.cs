@@ -32,7 +32,8 @@ public class GameSceneTests
 
 	/// <summary>
 	/// The survival inventory opened with I is drawn by the HUD's immediate-mode pass (the start kit's
-	/// counts and names); while the HUD is hidden for a screenshot nothing is drawn.
+	/// counts and names); while the HUD is hidden for a screenshot nothing is drawn. Q drops a stack of 150
+	/// rock, 102 at a press: each collectable spawned is taken from the stack.
 	/// </summary>
 	[Fact]
 	public void TheHudDrawsTheOpenInventory()
@@ -47,6 +48,13 @@ public class GameSceneTests
 			GameScene.Frames(2);
 			Assert.Empty(GUI.lastPass);
 			Input.SetKey(KeyCode.B, false);
+
+			GameScene.Player.mInventory.Collect(eCubeTypes.Rock, 150);
+			int lnCollectables = CollectableManager.instance.maCollectables.Count;
+			GameScene.Key(KeyCode.Q);
+			int lnDropped = CollectableManager.instance.maCollectables.Count - lnCollectables;
+			Assert.Equal(102, lnDropped);
+			Assert.Equal(150 - lnDropped, GameScene.Player.mInventory.GetCubeTypeCount(eCubeTypes.Rock));
 		}
 	}
 

@@ -88,6 +88,10 @@ public class SteamTests : IDisposable
 		try
 		{
 			Engine.Frame(0.02f);
+			// With no Stats.dat yet (the first start) the stats still load, and the time played counts.
+			Engine.Frame(0.6f);
+			Engine.Frame(0.6f);
+			Assert.Equal(1u, player.GetComponent<PlayerStats>().mnSecondsElapsed);
 			player.GetComponent<PlayerStats>().BuildABlock(false);
 			player.GetComponent<PlayerStats>().BuildABlock(true);
 			player.GetComponent<PlayerStats>().CleanUp();
@@ -98,6 +102,7 @@ public class SteamTests : IDisposable
 			Engine.Frame(0.02f);
 			Assert.Equal(2f, player.GetComponent<PlayerStats>().BlocksBuilt);
 			Assert.Equal(1, player.GetComponent<PlayerStats>().DetailsBuilt);
+			Assert.Equal(1u, player.GetComponent<PlayerStats>().mnSecondsElapsed);
 			int built;
 			Assert.True(Steamworks.SteamInterface.Stats.GetStat("blocksbuilt", out built));
 			Assert.Equal(2, built);
