@@ -10,15 +10,15 @@ public class AIMover : SegmentEntity
 		this.mWrapper = SpawnableObjectManagerScript.instance.SpawnObject(segment, eGameObjectWrapperType.StaticModel, SpawnableObjectEnum.AIMover, x, y, z, flags);
 		// long.MinValue is the "no hopper" marker for every coordinate set, and the code tests it
 		// on X only.
-		this.mnSearchHopperX = -9223372036854775808L;
-		this.mnSearchHopperY = -9223372036854775808L;
-		this.mnSearchHopperZ = -9223372036854775808L;
-		this.mnFromHopperX = -9223372036854775808L;
-		this.mnFromHopperY = -9223372036854775808L;
-		this.mnFromHopperZ = -9223372036854775808L;
-		this.mnToHopperX = -9223372036854775808L;
-		this.mnToHopperY = -9223372036854775808L;
-		this.mnToHopperZ = -9223372036854775808L;
+		this.mnSearchHopperX = long.MinValue;
+		this.mnSearchHopperY = long.MinValue;
+		this.mnSearchHopperZ = long.MinValue;
+		this.mnFromHopperX = long.MinValue;
+		this.mnFromHopperY = long.MinValue;
+		this.mnFromHopperZ = long.MinValue;
+		this.mnToHopperX = long.MinValue;
+		this.mnToHopperY = long.MinValue;
+		this.mnToHopperZ = long.MinValue;
 	}
 
 	public override void UnityUpdate()
@@ -53,7 +53,7 @@ public class AIMover : SegmentEntity
 			this.ToLight = this.mWrapper.mGameObjectList[0].transform.Search("ToLight").gameObject.light;
 			this.FromLight = this.mWrapper.mGameObjectList[0].transform.Search("FromLight").gameObject.light;
 		}
-		if (this.mnFromHopperX == -9223372036854775808L)
+		if (this.mnFromHopperX == long.MinValue)
 		{
 			// The FROM light blinks red and green every 15 frames while searching, stays red when
 			// no hopper is set and it is not searching, and turns blue once a hopper is held.
@@ -77,7 +77,7 @@ public class AIMover : SegmentEntity
 		{
 			this.FromLight.color = Color.blue;
 		}
-		if (this.mnToHopperX == -9223372036854775808L)
+		if (this.mnToHopperX == long.MinValue)
 		{
 			if (this.meControllerState == AIMover.eControllerState.eSearchingForHopperToTakeTo)
 			{
@@ -151,17 +151,17 @@ public class AIMover : SegmentEntity
 			return;
 		}
 		this.mrAIStateTimer += Time.deltaTime;
-		Vector3 mAINextSquare = this.mAINextSquare;
-		Vector3 vector = mAINextSquare - this.ControlledAI.transform.position;
-		float num = vector.magnitude;
-		// If the robot stands exactly on the next square, num is 0 and this gives a NaN direction.
-		// The num >= 0.2 guard below stops it from being used for turning.
-		vector /= num;
-		float num2 = 0.2f;
-		bool flag = false;
-		if (num >= num2)
+		Vector3 lNextSquare = this.mAINextSquare;
+		Vector3 lToNextSquare = lNextSquare - this.ControlledAI.transform.position;
+		float lrDistToNext = lToNextSquare.magnitude;
+		// If the robot stands exactly on the next square, lrDistToNext is 0 and this gives a NaN direction.
+		// The lrDistToNext >= 0.2 guard below stops it from being used for turning.
+		lToNextSquare /= lrDistToNext;
+		float lrMinMoveDist = 0.2f;
+		bool lbArrived = false;
+		if (lrDistToNext >= lrMinMoveDist)
 		{
-			this.ControlledAI.transform.forward += (vector - this.ControlledAI.transform.forward) * Time.deltaTime * 3f;
+			this.ControlledAI.transform.forward += (lToNextSquare - this.ControlledAI.transform.forward) * Time.deltaTime * 3f;
 			// The robot only turns during its first 3 seconds; after that it moves as well.
 			// mrAIStateTimer is never reset in the code shown here, so this delay applies once.
 			if (this.mrAIStateTimer > 3f)
@@ -172,11 +172,11 @@ public class AIMover : SegmentEntity
 		}
 		// Within 1.25 units the robot either finishes, if this was the last square, or asks
 		// LowFrequencyUpdate for the next one. The flag stops the request from being raised twice.
-		if (num < 1.25f)
+		if (lrDistToNext < 1.25f)
 		{
 			if (this.mbPathComplete)
 			{
-				flag = true;
+				lbArrived = true;
 			}
 			else if (!this.mbAIRequestsNextSquare)
 			{
@@ -187,7 +187,7 @@ public class AIMover : SegmentEntity
 		if (this.meAIState == AIMover.eAIState.eReturnToBase && this.mrAIApproxDistToTarget < 2f)
 		{
 			this.ControlledAI.transform.forward += (this.ControlledAI.transform.forward - this.mWrapper.mGameObjectList[0].transform.forward) * Time.deltaTime;
-			this.ControlledAI.transform.position += vector * Time.deltaTime * 1f;
+			this.ControlledAI.transform.position += lToNextSquare * Time.deltaTime * 1f;
 			this.mAIPos = this.ControlledAI.transform.position;
 		}
 		// Arrival work is done only while a task is running. Each branch that drops the task
@@ -200,7 +200,7 @@ public class AIMover : SegmentEntity
 				{
 					Debug.LogError("AI is going to collect, but is already holding something - why?");
 				}
-				if (flag)
+				if (lbArrived)
 				{
 					Segment segment = WorldScript.instance.GetSegment(this.mnFromHopperX, this.mnFromHopperY, this.mnFromHopperZ);
 					if (segment == null)
@@ -278,7 +278,7 @@ public class AIMover : SegmentEntity
 				{
 					Debug.LogError("Robot is somehow carrying NULL item to Storage Hopper?");
 				}
-				if (flag)
+				if (lbArrived)
 				{
 					Segment segment2 = WorldScript.instance.GetSegment(this.mnToHopperX, this.mnToHopperY, this.mnToHopperZ);
 					if (segment2 == null)
@@ -379,14 +379,14 @@ public class AIMover : SegmentEntity
 				// If either hopper is unset, the robot is sent home. When both are unset, FROM
 				// wins because its assignment comes last, which keeps the FROM-then-TO search
 				// order.
-				if (this.mnToHopperX == -9223372036854775808L || this.mnFromHopperX == -9223372036854775808L)
+				if (this.mnToHopperX == long.MinValue || this.mnFromHopperX == long.MinValue)
 				{
-					if (this.mnToHopperX == -9223372036854775808L)
+					if (this.mnToHopperX == long.MinValue)
 					{
 						this.meControllerState = AIMover.eControllerState.eSearchingForHopperToTakeTo;
 						Debug.Log("TO Hopper no longer valid, need to re-search");
 					}
-					if (this.mnFromHopperX == -9223372036854775808L)
+					if (this.mnFromHopperX == long.MinValue)
 					{
 						this.meControllerState = AIMover.eControllerState.eSearchingForHopperToTakeFrom;
 						Debug.Log("FROM Hopper no longer valid, need to re-search");
@@ -413,7 +413,7 @@ public class AIMover : SegmentEntity
 			}
 			if (this.meAIState == AIMover.eAIState.eGoingToCollect && !this.mbAIPathReady)
 			{
-				if (this.mnFromHopperX == -9223372036854775808L)
+				if (this.mnFromHopperX == long.MinValue)
 				{
 					Debug.LogError("Error, AI was about to be sent to corner of universe - why?");
 				}
@@ -438,7 +438,7 @@ public class AIMover : SegmentEntity
 				}
 				if (!this.mbAIPathReady)
 				{
-					if (this.mnToHopperX == -9223372036854775808L)
+					if (this.mnToHopperX == long.MinValue)
 					{
 						Debug.LogError("Error, AI was about to be sent to corner of universe - why?");
 					}
@@ -466,13 +466,13 @@ public class AIMover : SegmentEntity
 
 	private Vector3 GetBestAISquare()
 	{
-		float num = 3.40282347E+38f;
-		Vector3 result = this.mAITargetPos;
-		long num2;
-		long num3;
-		long num4;
-		WorldScript.instance.localPlayerInstance.mPlayerFrustrum.GetCoordsFromUnity(this.mAINextSquare, out num2, out num3, out num4);
-		int num5 = 0;
+		float lrBestSqrDist = float.MaxValue;
+		Vector3 lBestSquare = this.mAITargetPos;
+		long lnCubeX;
+		long lnCubeY;
+		long lnCubeZ;
+		WorldScript.instance.localPlayerInstance.mPlayerFrustrum.GetCoordsFromUnity(this.mAINextSquare, out lnCubeX, out lnCubeY, out lnCubeZ);
+		int lnBlocked = 0;
 		for (int i = -1; i <= 1; i++)
 		{
 			for (int j = -1; j <= 1; j++)
@@ -486,23 +486,23 @@ public class AIMover : SegmentEntity
 					{
 						if (i != 0 || j != 0 || k != 0)
 						{
-							Vector3 vector = this.mAINextSquare + new Vector3((float)i, (float)j, (float)k);
-							Vector3 vector2 = vector - this.mAITargetPos;
-							float sqrMagnitude = vector2.sqrMagnitude;
+							Vector3 lCandidate = this.mAINextSquare + new Vector3((float)i, (float)j, (float)k);
+							Vector3 lToTarget = lCandidate - this.mAITargetPos;
+							float sqrMagnitude = lToTarget.sqrMagnitude;
 							// This is a greedy step: it takes the open neighbour nearest the
 							// target. Blocked cells are only counted when they would have been
 							// nearer than the best so far.
-							if (sqrMagnitude < num)
+							if (sqrMagnitude < lrBestSqrDist)
 							{
-								ushort cube = WorldScript.instance.GetCube(num2 + (long)i, num3 + (long)j, num4 + (long)k);
+								ushort cube = WorldScript.instance.GetCube(lnCubeX + (long)i, lnCubeY + (long)j, lnCubeZ + (long)k);
 								if (cube == 1 || cube == 505)
 								{
-									num = sqrMagnitude;
-									result = vector;
+									lrBestSqrDist = sqrMagnitude;
+									lBestSquare = lCandidate;
 								}
 								else
 								{
-									num5++;
+									lnBlocked++;
 								}
 							}
 						}
@@ -512,14 +512,14 @@ public class AIMover : SegmentEntity
 		}
 		// No neighbour was open, so the current square is returned. mbAIRequestsNextSquare stays
 		// set, and the request is tried again on the next low-frequency tick.
-		if (num == 3.40282347E+38f)
+		if (lrBestSqrDist == float.MaxValue)
 		{
-			Debug.Log("AI Mover is stuck. It should whimper for help now!" + num5 + " blocked cubes!");
+			Debug.Log("AI Mover is stuck. It should whimper for help now!" + lnBlocked + " blocked cubes!");
 			return this.mAINextSquare;
 		}
 		// A squared distance under 1 means the chosen cell is within one unit of the target, so
 		// this step ends the path.
-		if (num < 1f)
+		if (lrBestSqrDist < 1f)
 		{
 			this.mbPathComplete = true;
 		}
@@ -531,19 +531,19 @@ public class AIMover : SegmentEntity
 		this.mbAIRequestsNextSquare = false;
 		// The value is floored and then moved to the cell centre. For example, 3.7
 		// becomes 3.5, and -0.3 becomes -0.5.
-		result.x = Mathf.Floor(result.x);
-		result.y = Mathf.Floor(result.y);
-		result.z = Mathf.Floor(result.z);
-		result.x += 0.5f;
-		result.y += 0.5f;
-		result.z += 0.5f;
-		return result;
+		lBestSquare.x = Mathf.Floor(lBestSquare.x);
+		lBestSquare.y = Mathf.Floor(lBestSquare.y);
+		lBestSquare.z = Mathf.Floor(lBestSquare.z);
+		lBestSquare.x += 0.5f;
+		lBestSquare.y += 0.5f;
+		lBestSquare.z += 0.5f;
+		return lBestSquare;
 	}
 
 	private void UpdateSearch()
 	{
 		this.UpdatePing();
-		if (this.mnSearchHopperX == -9223372036854775808L)
+		if (this.mnSearchHopperX == long.MinValue)
 		{
 			return;
 		}
@@ -571,7 +571,7 @@ public class AIMover : SegmentEntity
 				this.mnFromHopperZ = this.mnSearchHopperZ;
 				// The FROM hopper is found before the TO hopper. Only a missing TO starts a second
 				// search; otherwise the mover goes straight to work.
-				if (this.mnToHopperX == -9223372036854775808L)
+				if (this.mnToHopperX == long.MinValue)
 				{
 					Debug.Log("Successfully found hopper to take FROM; now searching for TO");
 					this.meControllerState = AIMover.eControllerState.eSearchingForHopperToTakeTo;
@@ -625,9 +625,9 @@ public class AIMover : SegmentEntity
 		this.mnRad = 0;
 		this.mbDoingPing = true;
 		this.mnFound = 0;
-		this.mnSearchHopperX = -9223372036854775808L;
-		this.mnSearchHopperY = -9223372036854775808L;
-		this.mnSearchHopperZ = -9223372036854775808L;
+		this.mnSearchHopperX = long.MinValue;
+		this.mnSearchHopperY = long.MinValue;
+		this.mnSearchHopperZ = long.MinValue;
 	}
 
 	private void UpdatePing()
@@ -639,71 +639,71 @@ public class AIMover : SegmentEntity
 		// The search slot is cleared on every step, so UpdateSearch only sees a hopper found on
 		// this exact step. When the ping is off the slot stays unset and UpdateSearch returns
 		// early.
-		this.mnSearchHopperX = -9223372036854775808L;
-		this.mnSearchHopperY = -9223372036854775808L;
-		this.mnSearchHopperZ = -9223372036854775808L;
+		this.mnSearchHopperX = long.MinValue;
+		this.mnSearchHopperY = long.MinValue;
+		this.mnSearchHopperZ = long.MinValue;
 		this.mnPings++;
-		int num = this.mnRad;
-		int num2 = this.mnPingX;
-		int num3 = this.mnPingY;
-		bool flag = true;
-		int a = Mathf.Abs(num2);
+		int lnRadius = this.mnRad;
+		int lnPingX = this.mnPingX;
+		int lnPingY = this.mnPingY;
+		bool lbInRange = true;
+		int lnAbsPingX = Mathf.Abs(lnPingX);
 		// Bounds for this ping step: the Y sweep spans plus or minus (rad - |x|), capped at
 		// maxRadius. For example, at rad 5 and x -2 it runs y from -3 to 3.
-		int num4 = (num - a >= this.maxRadius) ? this.maxRadius : (num - a);
-		int b = (num >= this.maxRadius) ? this.maxRadius : num;
+		int lnYBound = (lnRadius - lnAbsPingX >= this.maxRadius) ? this.maxRadius : (lnRadius - lnAbsPingX);
+		int lnXBound = (lnRadius >= this.maxRadius) ? this.maxRadius : lnRadius;
 		// The Z offset takes whatever is left of the radius, so |x| + |y| + |z| == rad and each
 		// pass visits one shell of the octahedron around the mover.
-		int num5 = num - a - Mathf.Abs(num3);
-		if (num5 < -this.maxRadius || num5 > this.maxRadius)
+		int lnPingZ = lnRadius - lnAbsPingX - Mathf.Abs(lnPingY);
+		if (lnPingZ < -this.maxRadius || lnPingZ > this.maxRadius)
 		{
-			flag = false;
+			lbInRange = false;
 		}
-		if (flag)
+		if (lbInRange)
 		{
-			long num6 = this.mnX + (long)num2;
-			long num7 = this.mnY + (long)num3;
-			long num8 = this.mnZ + (long)num5;
-			ushort cube = WorldScript.instance.GetCube(num6, num7, num8);
-			bool flag2 = false;
+			long lnWorldX = this.mnX + (long)lnPingX;
+			long lnWorldY = this.mnY + (long)lnPingY;
+			long lnWorldZ = this.mnZ + (long)lnPingZ;
+			ushort cube = WorldScript.instance.GetCube(lnWorldX, lnWorldY, lnWorldZ);
+			bool lbFoundHopper = false;
 			if (cube == 505)
 			{
-				flag2 = true;
+				lbFoundHopper = true;
 			}
-			if (flag2)
+			if (lbFoundHopper)
 			{
 				this.mnFound++;
-				this.mnSearchHopperX = num6;
-				this.mnSearchHopperY = num7;
-				this.mnSearchHopperZ = num8;
+				this.mnSearchHopperX = lnWorldX;
+				this.mnSearchHopperY = lnWorldY;
+				this.mnSearchHopperZ = lnWorldZ;
 			}
 			// A nonzero Z is mirrored so both +z and -z cells of the shell are checked in one
 			// step; when Z is 0 the two would be the same cell.
-			if (num5 != 0)
+			if (lnPingZ != 0)
 			{
-				num8 = this.mnZ - (long)num5;
-				cube = WorldScript.instance.GetCube(num6, num7, num8);
-				flag2 = false;
+				lnWorldZ = this.mnZ - (long)lnPingZ;
+				cube = WorldScript.instance.GetCube(lnWorldX, lnWorldY, lnWorldZ);
+				lbFoundHopper = false;
 				if (cube == 505)
 				{
-					flag2 = true;
+					lbFoundHopper = true;
 				}
-				if (flag2)
+				if (lbFoundHopper)
 				{
 					this.mnFound++;
-					this.mnSearchHopperX = num6;
-					this.mnSearchHopperY = num7;
-					this.mnSearchHopperZ = num8;
+					this.mnSearchHopperX = lnWorldX;
+					this.mnSearchHopperY = lnWorldY;
+					this.mnSearchHopperZ = lnWorldZ;
 				}
 			}
 		}
 		// The cursor moves Y, then X, then the radius. Passing maxRadius restarts from radius 0,
 		// so the search loops forever until a hopper is accepted.
 		this.mnPingY++;
-		if (this.mnPingY > num4)
+		if (this.mnPingY > lnYBound)
 		{
 			this.mnPingX++;
-			if (this.mnPingX > b)
+			if (this.mnPingX > lnXBound)
 			{
 				this.mnRad++;
 				this.mnPingX = -((this.mnRad >= this.maxRadius) ? this.maxRadius : this.mnRad);
@@ -712,8 +712,8 @@ public class AIMover : SegmentEntity
 					this.StartPing();
 				}
 			}
-			int num9 = this.mnRad - Mathf.Abs(this.mnPingX);
-			this.mnPingY = -((num9 >= this.maxRadius) ? this.maxRadius : num9);
+			int lnNewYBound = this.mnRad - Mathf.Abs(this.mnPingX);
+			this.mnPingY = -((lnNewYBound >= this.maxRadius) ? this.maxRadius : lnNewYBound);
 		}
 	}
 
