@@ -108,14 +108,14 @@ public class BlockSelectPanel : MonoBehaviour
 		// = 3 * 0.1535 and y = -2 * 0.15 from slot 0.
 		for (int i = 1; i < this.NumSlots; i++)
 		{
-			float num = 0.1535f;
-			float num2 = 0.15f;
-			int num3 = 10;
-			Vector3 vector = Vector3.zero;
-			vector.x = i % num3 * num;
-			int num4 = i / num3;
-			vector.y = -(num4 * num2);
-			this.maBlockPreviewObjects[i] = UnityEngine.Object.Instantiate(this.maBlockPreviewObjects[0], this.maBlockPreviewObjects[0].transform.position + vector, this.maBlockPreviewObjects[0].transform.rotation) as GameObject;
+			float lrSpacingX = 0.1535f;
+			float lrSpacingY = 0.15f;
+			int lnColumns = 10;
+			Vector3 lOffset = Vector3.zero;
+			lOffset.x = i % lnColumns * lrSpacingX;
+			int lnRow = i / lnColumns;
+			lOffset.y = -(lnRow * lrSpacingY);
+			this.maBlockPreviewObjects[i] = UnityEngine.Object.Instantiate(this.maBlockPreviewObjects[0], this.maBlockPreviewObjects[0].transform.position + lOffset, this.maBlockPreviewObjects[0].transform.rotation) as GameObject;
 			this.maBlockPreviewObjects[i].transform.parent = this.maBlockPreviewObjects[0].transform.parent;
 		}
 		for (int j = 0; j < this.NumSlots; j++)
@@ -127,22 +127,22 @@ public class BlockSelectPanel : MonoBehaviour
 			this.maBlockPreviewObjects[j].transform.localScale = new Vector3(0.1f, 0.1f, 0.1f);
 			// Slot object names are 1-based ("Selector_Slot1_Block"). BlockClicked parses this
 			// number back to a 0-based index.
-			string name = "Selector_Slot" + (j + 1) + "_Block";
-			string name2 = "Selector_Slot" + (j + 1) + "_Highlight";
-			GameObject gameObject = GameObject.Find(name);
-			GameObject gameObject2 = GameObject.Find(name2);
+			string lsBlockObjectName = "Selector_Slot" + (j + 1) + "_Block";
+			string lsHighlightObjectName = "Selector_Slot" + (j + 1) + "_Highlight";
+			GameObject lBlockObject = GameObject.Find(lsBlockObjectName);
+			GameObject lHighlightObject = GameObject.Find(lsHighlightObjectName);
 			// A missing object is only logged, and the GetComponent call below then throws on the
 			// null.
-			if (gameObject == null)
+			if (lBlockObject == null)
 			{
-				Debug.LogError("BlockSelectPanel can't find [" + name + "]");
+				Debug.LogError("BlockSelectPanel can't find [" + lsBlockObjectName + "]");
 			}
-			if (gameObject2 == null)
+			if (lHighlightObject == null)
 			{
-				Debug.LogError("BlockSelectPanel can't find [" + name2 + "]");
+				Debug.LogError("BlockSelectPanel can't find [" + lsHighlightObjectName + "]");
 			}
-			this.maBlockSprites[j] = gameObject.GetComponent<UISprite>();
-			this.maBlockHighlights[j] = gameObject.GetComponent<UISprite>();
+			this.maBlockSprites[j] = lBlockObject.GetComponent<UISprite>();
+			this.maBlockHighlights[j] = lBlockObject.GetComponent<UISprite>();
 			this.maBlockSprites[j].depth = 16;
 			this.maBlockHighlights[j].depth = 17;
 			this.maBlockNames[j] = "Empty slot " + j;
@@ -219,11 +219,11 @@ public class BlockSelectPanel : MonoBehaviour
 		// selector preview's parent.
 		for (int m = 0; m < 10; m++)
 		{
-			float num5 = 0.1535f;
-			int num6 = 10;
-			Vector3 vector2 = Vector3.zero;
-			vector2.x = m % num6 * num5;
-			this.maSlotPreviewObjects[m] = (UnityEngine.Object.Instantiate(this.maSlotPreviewObjects[0], this.maSlotPreviewObjects[0].transform.position + vector2, this.maSlotPreviewObjects[0].transform.rotation) as GameObject);
+			float lrHotbarSpacingX = 0.1535f;
+			int lnHotbarColumns = 10;
+			Vector3 lHotbarOffset = Vector3.zero;
+			lHotbarOffset.x = m % lnHotbarColumns * lrHotbarSpacingX;
+			this.maSlotPreviewObjects[m] = (UnityEngine.Object.Instantiate(this.maSlotPreviewObjects[0], this.maSlotPreviewObjects[0].transform.position + lHotbarOffset, this.maSlotPreviewObjects[0].transform.rotation) as GameObject);
 			this.maSlotPreviewObjects[m].transform.parent = this.maBlockPreviewObjects[0].transform.parent;
 		}
 		for (int n = 0; n < 10; n++)
@@ -337,39 +337,39 @@ public class BlockSelectPanel : MonoBehaviour
 	{
 		for (int i = 0; i < 10; i++)
 		{
-			int index = HotBarManager.maBlocks[HotBarManager.CurrentTab, i];
-			ushort num = HotBarManager.maBlockValues[HotBarManager.CurrentTab, i];
-			if (TerrainData.mEntries[index] == null)
+			int lnCubeType = HotBarManager.maBlocks[HotBarManager.CurrentTab, i];
+			ushort lnValue = HotBarManager.maBlockValues[HotBarManager.CurrentTab, i];
+			if (TerrainData.mEntries[lnCubeType] == null)
 			{
-				if (CubeHelper.IsCustom(index))
+				if (CubeHelper.IsCustom(lnCubeType))
 				{
-					CustomObjectPreview customObjectPreview = HotBarManager.instance.maBlockPreviews[i];
-					if (customObjectPreview != null)
+					CustomObjectPreview lPreview = HotBarManager.instance.maBlockPreviews[i];
+					if (lPreview != null)
 					{
 						// A design ID of -1 with no filename means the preview could not resolve a
 						// design.
-						if (customObjectPreview.mnDesignID == -1 && customObjectPreview.mFilename == null)
+						if (lPreview.mnDesignID == -1 && lPreview.mFilename == null)
 						{
 							this.maSlotPreviewObjects[i].SetActive(false);
 							this.maSlotBlock[i].enabled = true;
 							this.maSlotBlock[i].spriteName = "Workshop Placement";
 							this.maSlotBlock[i].color = Color.red;
 						}
-						else if (customObjectPreview.mbHasTransientMesh)
+						else if (lPreview.mbHasTransientMesh)
 						{
-							GameObject gameObject = this.maSlotPreviewObjects[i];
-							gameObject.SetActive(true);
+							GameObject lPreviewObject = this.maSlotPreviewObjects[i];
+							lPreviewObject.SetActive(true);
 							this.maSlotBlock[i].enabled = false;
-							gameObject.GetComponent<MeshFilter>().mesh = customObjectPreview.mTransientMeshes[0];
-							gameObject.GetComponent<MeshRenderer>().material = customObjectPreview.mTransientMaterials[0];
+							lPreviewObject.GetComponent<MeshFilter>().mesh = lPreview.mTransientMeshes[0];
+							lPreviewObject.GetComponent<MeshRenderer>().material = lPreview.mTransientMaterials[0];
 						}
-						else if (customObjectPreview.mDesign != null && customObjectPreview.mDesign.mbHasMesh)
+						else if (lPreview.mDesign != null && lPreview.mDesign.mbHasMesh)
 						{
-							GameObject gameObject = this.maSlotPreviewObjects[i];
-							gameObject.SetActive(true);
+							GameObject lPreviewObject = this.maSlotPreviewObjects[i];
+							lPreviewObject.SetActive(true);
 							this.maSlotBlock[i].enabled = false;
-							gameObject.GetComponent<MeshFilter>().mesh = customObjectPreview.mDesign.mDynamicMeshes[0];
-							gameObject.GetComponent<MeshRenderer>().material = customObjectPreview.mDesign.mDynamicMaterials[0];
+							lPreviewObject.GetComponent<MeshFilter>().mesh = lPreview.mDesign.mDynamicMeshes[0];
+							lPreviewObject.GetComponent<MeshRenderer>().material = lPreview.mDesign.mDynamicMaterials[0];
 						}
 						else
 						{
@@ -389,7 +389,7 @@ public class BlockSelectPanel : MonoBehaviour
 				}
 				else
 				{
-					Debug.Log("Can't find cube index " + index);
+					Debug.Log("Can't find cube index " + lnCubeType);
 					this.maSlotPreviewObjects[i].SetActive(false);
 					this.maSlotBlock[i].enabled = true;
 					this.maSlotBlock[i].spriteName = "Workshop Placement";
@@ -398,18 +398,18 @@ public class BlockSelectPanel : MonoBehaviour
 			}
 			else
 			{
-				TerrainDataEntry terrainDataEntry = TerrainData.mEntries[index];
-				string spriteName = HotBarManager.GetSpriteName(terrainDataEntry, num);
+				TerrainDataEntry terrainDataEntry = TerrainData.mEntries[lnCubeType];
+				string spriteName = HotBarManager.GetSpriteName(terrainDataEntry, lnValue);
 				Debug.Log("BlockSelect " + terrainDataEntry.Name);
 				this.maSlotBlock[i].enabled = true;
 				this.maSlotPreviewObjects[i].SetActive(false);
 				this.maSlotBlock[i].spriteName = spriteName;
-				Color color = Color.white;
-				if (CubeHelper.IsColorised(index))
+				Color lColor = Color.white;
+				if (CubeHelper.IsColorised(lnCubeType))
 				{
-					color = PlayerPainter.FromValue(num);
+					lColor = PlayerPainter.FromValue(lnValue);
 				}
-				this.maSlotBlock[i].color = color;
+				this.maSlotBlock[i].color = lColor;
 				// A sprite name that is missing from the atlas is flagged in red, not left blank.
 				if (this.maSlotBlock[i].GetAtlasSprite() == null)
 				{
@@ -427,31 +427,31 @@ public class BlockSelectPanel : MonoBehaviour
 	public void BlockClicked(string ClickName)
 	{
 		Debug.Log("Player clicked on block [" + ClickName + "]");
-		string text = ClickName;
-		text = text.Replace("Selector_Slot", string.Empty);
-		text = text.Replace("_Block", string.Empty);
-		int num = int.Parse(text);
-		num--;
-		int num2 = this.maBlockCubeIDs[num];
-		ushort num3 = this.maBlockCubeValues[num];
+		string lsSlotNumber = ClickName;
+		lsSlotNumber = lsSlotNumber.Replace("Selector_Slot", string.Empty);
+		lsSlotNumber = lsSlotNumber.Replace("_Block", string.Empty);
+		int lnSlot = int.Parse(lsSlotNumber);
+		lnSlot--;
+		int lnCubeType = this.maBlockCubeIDs[lnSlot];
+		ushort lnValue = this.maBlockCubeValues[lnSlot];
 		// Empty slots are set to cube ID 0 by UpdateFilteredBlocks, so clicking one does nothing.
-		if (num2 == 0)
+		if (lnCubeType == 0)
 		{
 			return;
 		}
-		string text2 = this.maBlockNames[num];
+		string lsBlockName = this.maBlockNames[lnSlot];
 		Debug.Log(string.Concat(new object[]
 		{
 			"Clicked on Block #",
-			num,
+			lnSlot,
 			"[",
-			text2,
+			lsBlockName,
 			"]"
 		}));
 		this.mBlockInfo.text = "Sometimes there's text here";
-		if (num2 >= 0)
+		if (lnCubeType >= 0)
 		{
-			TerrainDataEntry terrainDataEntry = TerrainData.mEntries[num2];
+			TerrainDataEntry terrainDataEntry = TerrainData.mEntries[lnCubeType];
 			if (terrainDataEntry != null && !string.IsNullOrEmpty(terrainDataEntry.Description))
 			{
 				this.mBlockInfo.text = terrainDataEntry.Description;
@@ -461,18 +461,18 @@ public class BlockSelectPanel : MonoBehaviour
 		{
 			this.mBlockInfo.text = string.Empty;
 		}
-		this.mBlockName.text = text2;
-		if (BuildPermissionScript.IsCraftable((ushort)num2))
+		this.mBlockName.text = lsBlockName;
+		if (BuildPermissionScript.IsCraftable((ushort)lnCubeType))
 		{
-			this.AddBlockInfo((ushort)num2, num3);
+			this.AddBlockInfo((ushort)lnCubeType, lnValue);
 		}
 		// A non-empty slot always has an index below mnFilteredBlocks. The clicked block is
 		// written into the selected slot of the current hotbar tab, and both hotbar views are
 		// marked for refresh.
-		if (num <= this.mnFilteredBlocks)
+		if (lnSlot <= this.mnFilteredBlocks)
 		{
-			HotBarManager.maBlocks[HotBarManager.CurrentTab, HotBarManager.CurrentBlock] = num2;
-			HotBarManager.maBlockValues[HotBarManager.CurrentTab, HotBarManager.CurrentBlock] = num3;
+			HotBarManager.maBlocks[HotBarManager.CurrentTab, HotBarManager.CurrentBlock] = lnCubeType;
+			HotBarManager.maBlockValues[HotBarManager.CurrentTab, HotBarManager.CurrentBlock] = lnValue;
 			HotBarManager.MarkAsDirty();
 			this.mbHotBarDirty = true;
 		}
@@ -486,54 +486,54 @@ public class BlockSelectPanel : MonoBehaviour
 	{
 		if (WorldScript.meGameMode == eGameMode.eSurvival)
 		{
-			int num = WorldScript.instance.localPlayerInstance.mInventory.HowMany(lType);
-			if (lType == 506 && num == 0)
+			int lnHeld = WorldScript.instance.localPlayerInstance.mInventory.HowMany(lType);
+			if (lType == 506 && lnHeld == 0)
 			{
 				this.mBlockInfo.text += "\nCost : 125 Li. 75 Au.";
 			}
-			if (lType == 510 && num == 0)
+			if (lType == 510 && lnHeld == 0)
 			{
 				this.mBlockInfo.text += "\nCost : 50 Cu.";
 			}
-			if (lType == 502 && num == 0)
+			if (lType == 502 && lnHeld == 0)
 			{
 				this.mBlockInfo.text += "\nCost : 500 Li. 500 Au. 500 Cu.";
 			}
-			if (lType == 503 && num == 0)
+			if (lType == 503 && lnHeld == 0)
 			{
 				this.mBlockInfo.text += "\nCost : 50 Fe.";
 			}
-			if (lType == 508 && num == 0)
+			if (lType == 508 && lnHeld == 0)
 			{
 				this.mBlockInfo.text += "\nCost : 250 Li. 250 Au. 500 Fe.";
 			}
-			if (lType == 505 && num == 0)
+			if (lType == 505 && lnHeld == 0)
 			{
 				this.mBlockInfo.text += "\nCost : 15 Sn. 35 Fe.";
 			}
-			if (lType == 504 && num == 0)
+			if (lType == 504 && lnHeld == 0)
 			{
 				this.mBlockInfo.text += "\nCost : 15 Sn. 35 Fe.";
 			}
-			if (lType == 507 && num == 0)
+			if (lType == 507 && lnHeld == 0)
 			{
 				this.mBlockInfo.text += "\nCost : 75 Li. 35 Fe.";
 			}
-			if (lType == 509 && num == 0)
+			if (lType == 509 && lnHeld == 0)
 			{
 				this.mBlockInfo.text += "\nCost : 15 Fe. 75 Cu.";
 			}
 			if (lType == 20)
 			{
 				this.mBlockInfo.text = "Unfinished.\nInfinite heat and light.\nWill be replaced!";
-				if (num == 0)
+				if (lnHeld == 0)
 				{
 					this.mBlockInfo.text += "\nCost : 5 Coal.";
 				}
 			}
-			if (num > 0)
+			if (lnHeld > 0)
 			{
-				this.mBlockInfo.text += num;
+				this.mBlockInfo.text += lnHeld;
 				this.mBlockInfo.text += " in inventory!";
 			}
 		}
@@ -553,8 +553,8 @@ public class BlockSelectPanel : MonoBehaviour
 
 	/// <summary>
 	/// Fills the fifty slots with the current page of filtered blocks. It walks every cube type in
-	/// the same order and with the same filters as CalculatePages. num2 counts every match,
-	/// including each value variant, and slots fill only once num2 passes page * 50. Cube type 1 is
+	/// the same order and with the same filters as CalculatePages. lnMatched counts every match,
+	/// including each value variant, and slots fill only once lnMatched passes page * 50. Cube type 1 is
 	/// always skipped.
 	/// </summary>
 	private void UpdateFilteredBlocks()
@@ -563,27 +563,27 @@ public class BlockSelectPanel : MonoBehaviour
 		this.mbBlocksDirty = false;
 		this.mbPagesDirty = false;
 		this.mbHasDirtyPreviews = false;
-		int num = 0;
-		int num2 = 0;
-		for (ushort num3 = 0; num3 < 65535; num3 += 1)
+		int lnFilled = 0;
+		int lnMatched = 0;
+		for (ushort lnCubeType = 0; lnCubeType < 65535; lnCubeType += 1)
 		{
-			if (num3 != 1)
+			if (lnCubeType != 1)
 			{
 				// The outer scan stops as soon as all fifty slots are filled.
-				if (num >= this.NumSlots)
+				if (lnFilled >= this.NumSlots)
 				{
 					break;
 				}
-				bool flag = true;
-				TerrainDataEntry terrainDataEntry = TerrainData.mEntries[(int)num3];
+				bool lbMatchesFilters = true;
+				TerrainDataEntry terrainDataEntry = TerrainData.mEntries[(int)lnCubeType];
 				if (terrainDataEntry == null)
 				{
-					if (!CubeHelper.IsCustom(num3))
+					if (!CubeHelper.IsCustom(lnCubeType))
 					{
 						continue;
 					}
-					int designIDFromCube = CustomObjectManager.instance.GetDesignIDFromCube(num3);
-					if (designIDFromCube == -1)
+					int lnDesignID = CustomObjectManager.instance.GetDesignIDFromCube(lnCubeType);
+					if (lnDesignID == -1)
 					{
 						continue;
 					}
@@ -598,123 +598,123 @@ public class BlockSelectPanel : MonoBehaviour
 				{
 					if (this.maCheckBoxes[i])
 					{
-						bool flag2 = false;
-						if (!CubeHelper.IsCustom(num3))
+						bool lbHasTag = false;
+						if (!CubeHelper.IsCustom(lnCubeType))
 						{
 							for (int j = 0; j < terrainDataEntry.tags.Count; j++)
 							{
 								if ((int)terrainDataEntry.tags[j] == i)
 								{
-									flag2 = true;
+									lbHasTag = true;
 									break;
 								}
 							}
 						}
 						else if (i == 1)
 						{
-							flag2 = true;
+							lbHasTag = true;
 						}
-						if (i == 21 && CubeHelper.IsPaintable(num3))
+						if (i == 21 && CubeHelper.IsPaintable(lnCubeType))
 						{
-							flag2 = true;
+							lbHasTag = true;
 						}
-						if (!flag2)
+						if (!lbHasTag)
 						{
-							flag = false;
+							lbMatchesFilters = false;
 							break;
 						}
 					}
 				}
-				if (flag)
+				if (lbMatchesFilters)
 				{
-					if (!CubeHelper.IsCustom(num3))
+					if (!CubeHelper.IsCustom(lnCubeType))
 					{
 						if (terrainDataEntry != null && terrainDataEntry.Values != null && terrainDataEntry.Values.Count > 0)
 						{
-							bool flag3 = false;
+							bool lbSlotsFull = false;
 							// Each value variant of a cube takes its own slot, so one cube type
 							// can span a page boundary.
 							for (int k = 0; k < terrainDataEntry.Values.Count; k++)
 							{
-								if (num >= this.NumSlots)
+								if (lnFilled >= this.NumSlots)
 								{
-									flag3 = true;
+									lbSlotsFull = true;
 									break;
 								}
 								TerrainDataValueEntry terrainDataValueEntry = terrainDataEntry.Values[k];
-								if (num2++ >= this.mnCurrentPage * this.NumSlots)
+								if (lnMatched++ >= this.mnCurrentPage * this.NumSlots)
 								{
-									CustomObjectPreview customObjectPreview = this.maBlockPreviews[num];
-									if (customObjectPreview != null)
+									CustomObjectPreview lPreview = this.maBlockPreviews[lnFilled];
+									if (lPreview != null)
 									{
-										CustomObjectPreviewManager.instance.ClearPreview(customObjectPreview);
-										this.maBlockPreviews[num] = null;
+										CustomObjectPreviewManager.instance.ClearPreview(lPreview);
+										this.maBlockPreviews[lnFilled] = null;
 									}
-									this.maBlockPreviewObjects[num].SetActive(false);
-									this.maBlockSprites[num].enabled = true;
-									this.maBlockNames[num] = terrainDataValueEntry.Name;
+									this.maBlockPreviewObjects[lnFilled].SetActive(false);
+									this.maBlockSprites[lnFilled].enabled = true;
+									this.maBlockNames[lnFilled] = terrainDataValueEntry.Name;
 									Debug.Log(string.Concat(new string[]
 									{
 										"Setting Sprite Name to ",
 										terrainDataValueEntry.Name,
 										" in Atlas ",
-										this.maBlockSprites[num].atlas.name
+										this.maBlockSprites[lnFilled].atlas.name
 									}));
-									this.maBlockCubeIDs[num] = (int)num3;
-									this.maBlockCubeValues[num] = terrainDataValueEntry.Value;
-									this.maBlockSprites[num].spriteName = terrainDataValueEntry.IconName;
-									Color color = Color.white;
-									if (CubeHelper.IsColorised(num3))
+									this.maBlockCubeIDs[lnFilled] = (int)lnCubeType;
+									this.maBlockCubeValues[lnFilled] = terrainDataValueEntry.Value;
+									this.maBlockSprites[lnFilled].spriteName = terrainDataValueEntry.IconName;
+									Color lColor = Color.white;
+									if (CubeHelper.IsColorised(lnCubeType))
 									{
-										color = PlayerPainter.FromValue(terrainDataValueEntry.Value);
+										lColor = PlayerPainter.FromValue(terrainDataValueEntry.Value);
 									}
-									this.maBlockSprites[num].color = color;
-									if (this.maBlockSprites[num].GetAtlasSprite() == null)
+									this.maBlockSprites[lnFilled].color = lColor;
+									if (this.maBlockSprites[lnFilled].GetAtlasSprite() == null)
 									{
-										this.maBlockSprites[num].color = Color.red;
+										this.maBlockSprites[lnFilled].color = Color.red;
 									}
-									num++;
+									lnFilled++;
 								}
 							}
-							if (flag3)
+							if (lbSlotsFull)
 							{
 								break;
 							}
 						}
 						else
 						{
-							if (num2++ >= this.mnCurrentPage * this.NumSlots)
+							if (lnMatched++ >= this.mnCurrentPage * this.NumSlots)
 							{
-								CustomObjectPreview customObjectPreview2 = this.maBlockPreviews[num];
-								if (customObjectPreview2 != null)
+								CustomObjectPreview lPreview = this.maBlockPreviews[lnFilled];
+								if (lPreview != null)
 								{
-									CustomObjectPreviewManager.instance.ClearPreview(customObjectPreview2);
-									this.maBlockPreviews[num] = null;
+									CustomObjectPreviewManager.instance.ClearPreview(lPreview);
+									this.maBlockPreviews[lnFilled] = null;
 								}
-								this.maBlockPreviewObjects[num].SetActive(false);
-								this.maBlockSprites[num].enabled = true;
-								this.maBlockNames[num] = terrainDataEntry.Name;
+								this.maBlockPreviewObjects[lnFilled].SetActive(false);
+								this.maBlockSprites[lnFilled].enabled = true;
+								this.maBlockNames[lnFilled] = terrainDataEntry.Name;
 								Debug.Log(string.Concat(new string[]
 								{
 									"Setting Sprite Name to ",
 									terrainDataEntry.Name,
 									" in Atlas ",
-									this.maBlockSprites[num].atlas.name
+									this.maBlockSprites[lnFilled].atlas.name
 								}));
-								this.maBlockCubeIDs[num] = (int)num3;
-								this.maBlockCubeValues[num] = terrainDataEntry.DefaultValue;
-								this.maBlockSprites[num].spriteName = terrainDataEntry.IconName;
-								Color color2 = Color.white;
-								if (CubeHelper.IsColorised(num3))
+								this.maBlockCubeIDs[lnFilled] = (int)lnCubeType;
+								this.maBlockCubeValues[lnFilled] = terrainDataEntry.DefaultValue;
+								this.maBlockSprites[lnFilled].spriteName = terrainDataEntry.IconName;
+								Color lColor = Color.white;
+								if (CubeHelper.IsColorised(lnCubeType))
 								{
-									color2 = PlayerPainter.FromValue(terrainDataEntry.DefaultValue);
+									lColor = PlayerPainter.FromValue(terrainDataEntry.DefaultValue);
 								}
-								this.maBlockSprites[num].color = color2;
-								if (this.maBlockSprites[num].GetAtlasSprite() == null)
+								this.maBlockSprites[lnFilled].color = lColor;
+								if (this.maBlockSprites[lnFilled].GetAtlasSprite() == null)
 								{
-									this.maBlockSprites[num].color = Color.red;
+									this.maBlockSprites[lnFilled].color = Color.red;
 								}
-								num++;
+								lnFilled++;
 							}
 						}
 					}
@@ -724,58 +724,58 @@ public class BlockSelectPanel : MonoBehaviour
 						// ID matches. Otherwise the old preview is released and a new one is
 						// requested. Design ID 0 loads by filename, and its name stays "Design
 						// Loading".
-						if (num2++ >= this.mnCurrentPage * this.NumSlots)
+						if (lnMatched++ >= this.mnCurrentPage * this.NumSlots)
 						{
-							int designIDFromCube2 = CustomObjectManager.instance.GetDesignIDFromCube(num3);
-							if (designIDFromCube2 == -1)
+							int lnDesignID = CustomObjectManager.instance.GetDesignIDFromCube(lnCubeType);
+							if (lnDesignID == -1)
 							{
 								continue;
 							}
-							CustomObjectPreview customObjectPreview3 = this.maBlockPreviews[num];
-							string fileNameForBuildableSlot = CustomObjectManager.instance.GetFileNameForBuildableSlot(num3);
-							if (customObjectPreview3 == null || customObjectPreview3.mnDesignID != designIDFromCube2 || (customObjectPreview3.mFilename != null && designIDFromCube2 == 0 && !customObjectPreview3.mFilename.Equals(fileNameForBuildableSlot)))
+							CustomObjectPreview lPreview = this.maBlockPreviews[lnFilled];
+							string lsFileName = CustomObjectManager.instance.GetFileNameForBuildableSlot(lnCubeType);
+							if (lPreview == null || lPreview.mnDesignID != lnDesignID || (lPreview.mFilename != null && lnDesignID == 0 && !lPreview.mFilename.Equals(lsFileName)))
 							{
-								if (customObjectPreview3 != null)
+								if (lPreview != null)
 								{
-									CustomObjectPreviewManager.instance.ClearPreview(customObjectPreview3);
+									CustomObjectPreviewManager.instance.ClearPreview(lPreview);
 								}
-								if (designIDFromCube2 == 0)
+								if (lnDesignID == 0)
 								{
-									customObjectPreview3 = CustomObjectPreviewManager.instance.GetPreview(fileNameForBuildableSlot);
-									this.maBlockNames[num] = "Design Loading";
+									lPreview = CustomObjectPreviewManager.instance.GetPreview(lsFileName);
+									this.maBlockNames[lnFilled] = "Design Loading";
 								}
 								else
 								{
-									customObjectPreview3 = CustomObjectPreviewManager.instance.GetPreview(designIDFromCube2);
-									this.maBlockNames[num] = customObjectPreview3.mDesign.mName;
+									lPreview = CustomObjectPreviewManager.instance.GetPreview(lnDesignID);
+									this.maBlockNames[lnFilled] = lPreview.mDesign.mName;
 								}
-								this.maBlockPreviewObjects[num].SetActive(false);
-								this.maBlockSprites[num].enabled = true;
-								this.maBlockSprites[num].spriteName = "Workshop Placement";
+								this.maBlockPreviewObjects[lnFilled].SetActive(false);
+								this.maBlockSprites[lnFilled].enabled = true;
+								this.maBlockSprites[lnFilled].spriteName = "Workshop Placement";
 							}
-							this.maBlockPreviews[num] = customObjectPreview3;
-							this.maBlockCubeIDs[num] = (int)num3;
-							this.maBlockSprites[num].color = Color.white;
+							this.maBlockPreviews[lnFilled] = lPreview;
+							this.maBlockCubeIDs[lnFilled] = (int)lnCubeType;
+							this.maBlockSprites[lnFilled].color = Color.white;
 							// The mesh may not be ready yet, so UpdatePendingPreviews keeps
 							// polling until every preview has one.
 							this.mbHasDirtyPreviews = true;
-							num++;
+							lnFilled++;
 						}
 					}
 				}
 			}
 		}
-		this.mnFilteredBlocks = num;
+		this.mnFilteredBlocks = lnFilled;
 		// The unused slots are blanked and their previews are released back to the manager.
-		for (int l = num; l < this.NumSlots; l++)
+		for (int l = lnFilled; l < this.NumSlots; l++)
 		{
 			this.maBlockNames[l] = "-----";
 			this.maBlockCubeIDs[l] = 0;
 			this.maBlockPreviewObjects[l].SetActive(false);
-			CustomObjectPreview customObjectPreview4 = this.maBlockPreviews[l];
-			if (customObjectPreview4 != null)
+			CustomObjectPreview lPreview = this.maBlockPreviews[l];
+			if (lPreview != null)
 			{
-				CustomObjectPreviewManager.instance.ClearPreview(customObjectPreview4);
+				CustomObjectPreviewManager.instance.ClearPreview(lPreview);
 				this.maBlockPreviews[l] = null;
 			}
 		}
@@ -787,42 +787,42 @@ public class BlockSelectPanel : MonoBehaviour
 	/// </summary>
 	private void UpdatePendingPreviews()
 	{
-		bool flag = false;
+		bool lbStillLoading = false;
 		for (int i = 0; i < this.NumSlots; i++)
 		{
-			CustomObjectPreview customObjectPreview = this.maBlockPreviews[i];
-			if (customObjectPreview != null)
+			CustomObjectPreview lPreview = this.maBlockPreviews[i];
+			if (lPreview != null)
 			{
-				if (customObjectPreview.mnDesignID == -1 && customObjectPreview.mFilename == null)
+				if (lPreview.mnDesignID == -1 && lPreview.mFilename == null)
 				{
 					this.maBlockPreviewObjects[i].SetActive(false);
 					this.maBlockSprites[i].enabled = true;
 					this.maBlockSprites[i].spriteName = "Workshop Placement";
 					this.maBlockSprites[i].color = Color.red;
 				}
-				else if (customObjectPreview.mbHasTransientMesh)
+				else if (lPreview.mbHasTransientMesh)
 				{
-					GameObject gameObject = this.maBlockPreviewObjects[i];
-					gameObject.SetActive(true);
+					GameObject lPreviewObject = this.maBlockPreviewObjects[i];
+					lPreviewObject.SetActive(true);
 					this.maBlockSprites[i].enabled = false;
-					gameObject.GetComponent<MeshFilter>().mesh = customObjectPreview.mTransientMeshes[0];
-					gameObject.GetComponent<MeshRenderer>().material = customObjectPreview.mTransientMaterials[0];
+					lPreviewObject.GetComponent<MeshFilter>().mesh = lPreview.mTransientMeshes[0];
+					lPreviewObject.GetComponent<MeshRenderer>().material = lPreview.mTransientMaterials[0];
 				}
-				else if (customObjectPreview.mDesign != null && customObjectPreview.mDesign.mbHasMesh)
+				else if (lPreview.mDesign != null && lPreview.mDesign.mbHasMesh)
 				{
-					GameObject gameObject = this.maBlockPreviewObjects[i];
-					gameObject.SetActive(true);
+					GameObject lPreviewObject = this.maBlockPreviewObjects[i];
+					lPreviewObject.SetActive(true);
 					this.maBlockSprites[i].enabled = false;
-					gameObject.GetComponent<MeshFilter>().mesh = customObjectPreview.mDesign.mDynamicMeshes[0];
-					gameObject.GetComponent<MeshRenderer>().material = customObjectPreview.mDesign.mDynamicMaterials[0];
+					lPreviewObject.GetComponent<MeshFilter>().mesh = lPreview.mDesign.mDynamicMeshes[0];
+					lPreviewObject.GetComponent<MeshRenderer>().material = lPreview.mDesign.mDynamicMaterials[0];
 				}
 				else
 				{
-					flag = true;
+					lbStillLoading = true;
 				}
 			}
 		}
-		this.mbHasDirtyPreviews = flag;
+		this.mbHasDirtyPreviews = lbStillLoading;
 	}
 
 	private void UpdatePageButtons()
@@ -872,20 +872,20 @@ public class BlockSelectPanel : MonoBehaviour
 	/// </summary>
 	private void CalculatePages()
 	{
-		int num = 0;
-		for (ushort num2 = 0; num2 < 65535; num2 += 1)
+		int lnMatched = 0;
+		for (ushort lnCubeType = 0; lnCubeType < 65535; lnCubeType += 1)
 		{
-			if (num2 != 1)
+			if (lnCubeType != 1)
 			{
-				TerrainDataEntry terrainDataEntry = TerrainData.mEntries[(int)num2];
+				TerrainDataEntry terrainDataEntry = TerrainData.mEntries[(int)lnCubeType];
 				if (terrainDataEntry == null)
 				{
-					if (!CubeHelper.IsCustom(num2))
+					if (!CubeHelper.IsCustom(lnCubeType))
 					{
 						continue;
 					}
-					int designIDFromCube = CustomObjectManager.instance.GetDesignIDFromCube(num2);
-					if (designIDFromCube == -1)
+					int lnDesignID = CustomObjectManager.instance.GetDesignIDFromCube(lnCubeType);
+					if (lnDesignID == -1)
 					{
 						continue;
 					}
@@ -894,61 +894,61 @@ public class BlockSelectPanel : MonoBehaviour
 				{
 					continue;
 				}
-				bool flag = true;
+				bool lbMatchesFilters = true;
 				for (int i = 0; i < 26; i++)
 				{
 					if (this.maCheckBoxes[i])
 					{
-						bool flag2 = false;
-						if (!CubeHelper.IsCustom(num2))
+						bool lbHasTag = false;
+						if (!CubeHelper.IsCustom(lnCubeType))
 						{
 							for (int j = 0; j < terrainDataEntry.tags.Count; j++)
 							{
 								if ((int)terrainDataEntry.tags[j] == i)
 								{
-									flag2 = true;
+									lbHasTag = true;
 									break;
 								}
 							}
 						}
 						else if (i == 1)
 						{
-							flag2 = true;
+							lbHasTag = true;
 						}
-						if (i == 21 && CubeHelper.IsPaintable(num2))
+						if (i == 21 && CubeHelper.IsPaintable(lnCubeType))
 						{
-							flag2 = true;
+							lbHasTag = true;
 						}
-						if (!flag2)
+						if (!lbHasTag)
 						{
-							flag = false;
+							lbMatchesFilters = false;
 							break;
 						}
 					}
 				}
-				if (flag)
+				if (lbMatchesFilters)
 				{
 					if (terrainDataEntry != null && terrainDataEntry.Values != null && terrainDataEntry.Values.Count > 0)
 					{
-						num += terrainDataEntry.Values.Count;
+						lnMatched += terrainDataEntry.Values.Count;
 					}
 					else
 					{
-						num++;
+						lnMatched++;
 					}
 				}
 			}
 		}
 		this.mnCurrentPage = 0;
-		this.mnMaxPages = num / this.NumSlots;
-		if (num % this.NumSlots > 0)
+		this.mnMaxPages = lnMatched / this.NumSlots;
+		if (lnMatched % this.NumSlots > 0)
 		{
 			this.mnMaxPages++;
 		}
 		Debug.Log(string.Concat(new object[]
 		{
 			"Search resulted in ",
-			num,
+			lnMatched,
 			" blocks on ",
 			this.mnMaxPages,
 			" pages"
@@ -964,12 +964,12 @@ public class BlockSelectPanel : MonoBehaviour
 	{
 		for (int i = 0; i < this.NumSlots; i++)
 		{
-			float num = (float)(i % 10 * 80);
-			float num2 = (float)(i / 10 * 80);
-			num += 600f;
-			num2 += 128f;
-			num -= 32f;
-			GUI.TextArea(new Rect(num, num2, 80f, 24f), this.maBlockNames[i].ToString());
+			float lrX = (float)(i % 10 * 80);
+			float lrY = (float)(i / 10 * 80);
+			lrX += 600f;
+			lrY += 128f;
+			lrX -= 32f;
+			GUI.TextArea(new Rect(lrX, lrY, 80f, 24f), this.maBlockNames[i].ToString());
 		}
 	}
 }
