@@ -121,26 +121,26 @@ public class CopyPasteManager : MonoBehaviour
     {
         // With no current entry the preview array's size cannot be known, so the array is dropped
         // without destroying its objects and a blank entry is created to replace mCurrent.
-        if ((CopyPasteEntry) this.mCurrent == null)
+        if (this.mCurrent == null)
         {
             this.mCurrent = new CopyPasteEntry();
-            Debug.Log((object) "Can't clear CP objects if we have no current!");
-            this.maSchematicPreviewObjects = (GameObject[,,]) null;
+            Debug.Log("Can't clear CP objects if we have no current!");
+            this.maSchematicPreviewObjects = null;
         }
         else
         {
-            for (int index1 = 0; index1 < this.mCurrent.mnX; ++index1)
+            for (int x = 0; x < this.mCurrent.mnX; ++x)
             {
-                for (int index2 = 0; index2 < this.mCurrent.mnY; ++index2)
+                for (int y = 0; y < this.mCurrent.mnY; ++y)
                 {
-                    for (int index3 = 0; index3 < this.mCurrent.mnZ; ++index3)
+                    for (int z = 0; z < this.mCurrent.mnZ; ++z)
                     {
-                        Destroy(this.maSchematicPreviewObjects[index1, index2, index3]);
-                        this.maSchematicPreviewObjects[index1, index2, index3] = (GameObject) null;
+                        Destroy(this.maSchematicPreviewObjects[x, y, z]);
+                        this.maSchematicPreviewObjects[x, y, z] = null;
                     }
                 }
             }
-            this.maSchematicPreviewObjects = (GameObject[,,]) null;
+            this.maSchematicPreviewObjects = null;
         }
     }
 
@@ -166,26 +166,26 @@ public class CopyPasteManager : MonoBehaviour
         this.mUndo.Clear();
         this.mUndo.Prepare(this.mCurrent.mnX, this.mCurrent.mnY, this.mCurrent.mnZ);
         this.mFrustrum.GetCoordsFromUnity(lAnchor, out this.mnUndoAnchorX, out this.mnUndoAnchorY, out this.mnUndoAnchorZ);
-        int num1 = this.mCurrent.mnX;
-        int num2 = this.mCurrent.mnY;
-        int num3 = this.mCurrent.mnZ;
-        for (int index1 = 0; index1 < num1; ++index1)
+        int lnSizeX = this.mCurrent.mnX;
+        int lnSizeY = this.mCurrent.mnY;
+        int lnSizeZ = this.mCurrent.mnZ;
+        for (int x = 0; x < lnSizeX; ++x)
         {
-            for (int index2 = 0; index2 < num2; ++index2)
+            for (int y = 0; y < lnSizeY; ++y)
             {
-                for (int index3 = 0; index3 < num3; ++index3)
+                for (int z = 0; z < lnSizeZ; ++z)
                 {
-                    long lnX1 = (long) index1 + this.mnUndoAnchorX;
-                    long lnY1 = (long) index2 + this.mnUndoAnchorY;
-                    long lnZ = (long) index3 + this.mnUndoAnchorZ;
-                    ushort Cube = WorldScript.instance.GetCube(lnX1, lnY1, lnZ);
-                    Segment segment = WorldScript.instance.GetSegment(lnX1, lnY1, lnZ);
+                    long lnX = (long) x + this.mnUndoAnchorX;
+                    long lnY = (long) y + this.mnUndoAnchorY;
+                    long lnZ = (long) z + this.mnUndoAnchorZ;
+                    ushort lCubeType = WorldScript.instance.GetCube(lnX, lnY, lnZ);
+                    Segment segment = WorldScript.instance.GetSegment(lnX, lnY, lnZ);
                     // These checks only log; a null segment on the following lines will still
                     // throw.
-                    if ((Segment) segment == null)
-                        Debug.LogError((object) "Missing segment in undo store?");
+                    if (segment == null)
+                        Debug.LogError("Missing segment in undo store?");
                     if (!segment.mbInitialGenerationComplete)
-                        Debug.LogError((object) "Initial gen imcomplete");
+                        Debug.LogError("Initial gen imcomplete");
                     // An empty segment may not have its cube array allocated; filling it lets
                     // GetCubeDataNoChecking read from it.
                     if (segment.maCubes == null)
@@ -196,16 +196,16 @@ public class CopyPasteManager : MonoBehaviour
                         }
                         else
                         {
-                            Debug.LogError((object) "Null cubes during undo prep, but segment wasn't empty?");
+                            Debug.LogError("Null cubes during undo prep, but segment wasn't empty?");
                         }
-                        Debug.Log((object) "PopulateEmptySegment for successful undo!");
+                        Debug.Log("PopulateEmptySegment for successful undo!");
                     }
                     // The % 16 turns a world coordinate into a local index within a 16-block
                     // segment, for example 37 % 16 = 5. This assumes the coordinate is not
                     // negative, because a negative value would give a negative index.
-                    CubeData cubeDataNoChecking = segment.GetCubeDataNoChecking((int) (lnX1 % 16L), (int) (lnY1 % 16L), (int) (lnZ % 16L));
-                    this.mUndo.maCubeData[index1, index2, index3] = cubeDataNoChecking;
-                    this.mUndo.maData[index1, index2, index3] = Cube;
+                    CubeData lCubeData = segment.GetCubeDataNoChecking((int) (lnX % 16L), (int) (lnY % 16L), (int) (lnZ % 16L));
+                    this.mUndo.maCubeData[x, y, z] = lCubeData;
+                    this.mUndo.maData[x, y, z] = lCubeType;
                 }
             }
         }
@@ -227,7 +227,7 @@ public class CopyPasteManager : MonoBehaviour
         this.Gizmo.renderer.enabled = false;
         this.OrientationGizmo.renderer.enabled = false;
         this.ResetObjects();
-        this.mCurrent = (CopyPasteEntry) null;
+        this.mCurrent = null;
         UIManager.instance.CloseCopyPastePanel();
     }
 
@@ -271,7 +271,7 @@ public class CopyPasteManager : MonoBehaviour
                 this.Gizmo.renderer.enabled = false;
                 this.OrientationGizmo.renderer.enabled = false;
                 this.ResetObjects();
-                this.mCurrent = (CopyPasteEntry) null;
+                this.mCurrent = null;
                 UIManager.instance.CloseCopyPastePanel();
             }
             AudioHUDManager.instance.Toggle();
@@ -287,32 +287,31 @@ public class CopyPasteManager : MonoBehaviour
                     int mnX = this.mUndo.mnX;
                     int mnY = this.mUndo.mnY;
                     int mnZ = this.mUndo.mnZ;
-                    int num1 = 0;
-                    int num2 = 0;
-                    for (int index1 = 0; index1 < mnX; ++index1)
+                    int lnDupCount = 0;
+                    int lnBuildCount = 0;
+                    for (int x = 0; x < mnX; ++x)
                     {
                         // Sleeps of 1 ms for each X and Y step stall the main thread; a 10x10 undo
                         // waits at least 110 ms.
                         Thread.Sleep(1);
-                        for (int index2 = 0; index2 < mnY; ++index2)
+                        for (int y = 0; y < mnY; ++y)
                         {
                             Thread.Sleep(1);
-                            for (int index3 = 0; index3 < mnZ; ++index3)
+                            for (int z = 0; z < mnZ; ++z)
                             {
-                                long lnX = (long) index1 + this.mnUndoAnchorX;
-                                long lnY = (long) index2 + this.mnUndoAnchorY;
-                                long lnZ = (long) index3 + this.mnUndoAnchorZ;
-                                // The count names look swapped: num2 counts the calls that
-                                // returned true and num1 counts the ones that returned false, and
-                                // the message reports them in that order.
-                                if (WorldScript.instance.BuildIgnoreDuplicates(lnX, lnY, lnZ, this.mUndo.maData[index1, index2, index3], this.mUndo.maCubeData[index1, index2, index3].mValue))
-                                    ++num2;
+                                long lnX = (long) x + this.mnUndoAnchorX;
+                                long lnY = (long) y + this.mnUndoAnchorY;
+                                long lnZ = (long) z + this.mnUndoAnchorZ;
+                                // BuildIgnoreDuplicates returns false for a duplicate (or a segment
+                                // that is not loaded) and true for a queued build.
+                                if (WorldScript.instance.BuildIgnoreDuplicates(lnX, lnY, lnZ, this.mUndo.maData[x, y, z], this.mUndo.maCubeData[x, y, z].mValue))
+                                    ++lnBuildCount;
                                 else
-                                    ++num1;
+                                    ++lnDupCount;
                             }
                         }
                     }
-                    this.mLastActionString = "Undo completed ok (" + num1.ToString() + " dups and +" + num2.ToString() + " builds!)";
+                    this.mLastActionString = "Undo completed ok (" + lnDupCount.ToString() + " dups and +" + lnBuildCount.ToString() + " builds!)";
                 }
                 else
                     this.mLastActionString = "Can't undo, no buffer!";
@@ -364,19 +363,19 @@ public class CopyPasteManager : MonoBehaviour
                 }
                 if (Input.GetKeyDown(KeyCode.Return) && this.maSchematicFolders[this.mnSelectedLibrary].maSchematics.Count > 0)
                 {
-                    Debug.Log((object) ("*** Preparing Schematic " + this.mnSelectedLibraryEntry.ToString() + "[" + this.maSchematicFolders[this.mnSelectedLibrary].maSchematics[this.mnSelectedLibraryEntry].mName + "] from library ***"));
+                    Debug.Log("*** Preparing Schematic " + this.mnSelectedLibraryEntry.ToString() + "[" + this.maSchematicFolders[this.mnSelectedLibrary].maSchematics[this.mnSelectedLibraryEntry].mName + "] from library ***");
                     this.ResetObjects();
                     // mCurrent is replaced by a copy of the library entry below, so later rotates
                     // and flips leave the stored entry alone.
                     this.mCurrent = this.maSchematicFolders[this.mnSelectedLibrary].maSchematics[this.mnSelectedLibraryEntry];
                     if (this.mCurrent.mnX < 0 || this.mCurrent.mnY < 0 || this.mCurrent.mnZ < 0)
                     {
-                        Debug.Log((object) ("Entry " + this.mnSelectedLibraryEntry.ToString() + " invalid, negative size?"));
-                        Debug.Log((object) ("X: " + (object) this.mCurrent.mnX));
-                        Debug.Log((object) ("Y: " + (object) this.mCurrent.mnY));
-                        Debug.Log((object) ("Z: " + (object) this.mCurrent.mnZ));
-                        Debug.Log((object) ("Library " + this.maSchematicFolders[this.mnSelectedLibrary].mName));
-                        Debug.LogError((object) this.mCurrent.mName);
+                        Debug.Log("Entry " + this.mnSelectedLibraryEntry.ToString() + " invalid, negative size?");
+                        Debug.Log("X: " + this.mCurrent.mnX);
+                        Debug.Log("Y: " + this.mCurrent.mnY);
+                        Debug.Log("Z: " + this.mCurrent.mnZ);
+                        Debug.Log("Library " + this.maSchematicFolders[this.mnSelectedLibrary].mName);
+                        Debug.LogError(this.mCurrent.mName);
                     }
                     this.mCurrent = this.CopyEntry(this.mCurrent);
                     this.mbShowLibrary = false;
@@ -390,7 +389,7 @@ public class CopyPasteManager : MonoBehaviour
             // Keeps the orientation gizmo floating in front of the player: 2 units forward, 2
             // units up and 1 unit to the right.
             this.OrientationGizmo.transform.position = WorldScript.instance.localPlayerInstance.mPosition + WorldScript.instance.localPlayerInstance.mForwards * 2f + WorldScript.instance.localPlayerInstance.transform.up * 2f + WorldScript.instance.localPlayerInstance.mRight;
-            if ((Segment) WorldScript.instance.localPlayerInstance.mPlayerBlockPicker.selectBlockSegment != null)
+            if (WorldScript.instance.localPlayerInstance.mPlayerBlockPicker.selectBlockSegment != null)
             {
                 // The +0.5 centres the gizmo on the block selected by the picker; the corner
                 // objects copy this centred position.
@@ -418,7 +417,7 @@ public class CopyPasteManager : MonoBehaviour
             }
             else if (Input.GetKeyDown(KeyCode.Insert))
             {
-                Debug.Log((object) "Can't start CP as you're looking at the sky");
+                Debug.Log("Can't start CP as you're looking at the sky");
                 this.mLastActionString = "Can't - you're looking at the sky!";
             }
             if (this.Corner1Object.renderer.enabled && this.Corner2Object.renderer.enabled)
@@ -439,21 +438,21 @@ public class CopyPasteManager : MonoBehaviour
                 // ends up at or below End.
                 if (this.mnStartX > this.mnEndX)
                 {
-                    int num = this.mnStartX;
+                    int lnSwap = this.mnStartX;
                     this.mnStartX = this.mnEndX;
-                    this.mnEndX = num;
+                    this.mnEndX = lnSwap;
                 }
                 if (this.mnStartY > this.mnEndY)
                 {
-                    int num = this.mnStartY;
+                    int lnSwap = this.mnStartY;
                     this.mnStartY = this.mnEndY;
-                    this.mnEndY = num;
+                    this.mnEndY = lnSwap;
                 }
                 if (this.mnStartZ > this.mnEndZ)
                 {
-                    int num = this.mnStartZ;
+                    int lnSwap = this.mnStartZ;
                     this.mnStartZ = this.mnEndZ;
-                    this.mnEndZ = num;
+                    this.mnEndZ = lnSwap;
                 }
                 // End becomes exclusive so that the size includes both corner blocks. Corners at 3
                 // and 5 give a size of 6 - 3 = 3.
@@ -462,41 +461,41 @@ public class CopyPasteManager : MonoBehaviour
                 ++this.mnEndZ;
                 // These eight points are the box corners. The twelve particle lines below draw its
                 // edges.
-                Vector3 pos1 = new Vector3((float) this.mnStartX, (float) this.mnStartY, (float) this.mnStartZ);
-                Vector3 pos1_1 = new Vector3((float) this.mnStartX, (float) this.mnEndY, (float) this.mnStartZ);
-                Vector3 pos1_2 = new Vector3((float) this.mnEndX, (float) this.mnStartY, (float) this.mnEndZ);
-                Vector3 pos1_3 = new Vector3((float) this.mnEndX, (float) this.mnEndY, (float) this.mnEndZ);
-                Vector3 pos1_4 = new Vector3((float) this.mnStartX, (float) this.mnStartY, (float) this.mnEndZ);
-                Vector3 pos1_5 = new Vector3((float) this.mnEndX, (float) this.mnEndY, (float) this.mnStartZ);
-                Vector3 pos1_6 = new Vector3((float) this.mnStartX, (float) this.mnEndY, (float) this.mnEndZ);
-                Vector3 pos1_7 = new Vector3((float) this.mnEndX, (float) this.mnStartY, (float) this.mnStartZ);
-                this.DoTwoCornerParticles(pos1, pos1_4);
-                this.DoTwoCornerParticles(pos1, pos1_7);
-                this.DoTwoCornerParticles(pos1, pos1_1);
-                this.DoTwoCornerParticles(pos1_2, pos1_3);
-                this.DoTwoCornerParticles(pos1_4, pos1_6);
-                this.DoTwoCornerParticles(pos1_5, pos1_7);
-                this.DoTwoCornerParticles(pos1_2, pos1_4);
-                this.DoTwoCornerParticles(pos1_2, pos1_7);
-                this.DoTwoCornerParticles(pos1_1, pos1_5);
-                this.DoTwoCornerParticles(pos1_1, pos1_6);
-                this.DoTwoCornerParticles(pos1_3, pos1_5);
-                this.DoTwoCornerParticles(pos1_3, pos1_6);
-                this.CornerParticles.transform.position = pos1;
+                Vector3 lCornerMin = new Vector3((float) this.mnStartX, (float) this.mnStartY, (float) this.mnStartZ);
+                Vector3 lCornerMinXMaxYMinZ = new Vector3((float) this.mnStartX, (float) this.mnEndY, (float) this.mnStartZ);
+                Vector3 lCornerMaxXMinYMaxZ = new Vector3((float) this.mnEndX, (float) this.mnStartY, (float) this.mnEndZ);
+                Vector3 lCornerMax = new Vector3((float) this.mnEndX, (float) this.mnEndY, (float) this.mnEndZ);
+                Vector3 lCornerMinXMinYMaxZ = new Vector3((float) this.mnStartX, (float) this.mnStartY, (float) this.mnEndZ);
+                Vector3 lCornerMaxXMaxYMinZ = new Vector3((float) this.mnEndX, (float) this.mnEndY, (float) this.mnStartZ);
+                Vector3 lCornerMinXMaxYMaxZ = new Vector3((float) this.mnStartX, (float) this.mnEndY, (float) this.mnEndZ);
+                Vector3 lCornerMaxXMinYMinZ = new Vector3((float) this.mnEndX, (float) this.mnStartY, (float) this.mnStartZ);
+                this.DoTwoCornerParticles(lCornerMin, lCornerMinXMinYMaxZ);
+                this.DoTwoCornerParticles(lCornerMin, lCornerMaxXMinYMinZ);
+                this.DoTwoCornerParticles(lCornerMin, lCornerMinXMaxYMinZ);
+                this.DoTwoCornerParticles(lCornerMaxXMinYMaxZ, lCornerMax);
+                this.DoTwoCornerParticles(lCornerMinXMinYMaxZ, lCornerMinXMaxYMaxZ);
+                this.DoTwoCornerParticles(lCornerMaxXMaxYMinZ, lCornerMaxXMinYMinZ);
+                this.DoTwoCornerParticles(lCornerMaxXMinYMaxZ, lCornerMinXMinYMaxZ);
+                this.DoTwoCornerParticles(lCornerMaxXMinYMaxZ, lCornerMaxXMinYMinZ);
+                this.DoTwoCornerParticles(lCornerMinXMaxYMinZ, lCornerMaxXMaxYMinZ);
+                this.DoTwoCornerParticles(lCornerMinXMaxYMinZ, lCornerMinXMaxYMaxZ);
+                this.DoTwoCornerParticles(lCornerMax, lCornerMaxXMaxYMinZ);
+                this.DoTwoCornerParticles(lCornerMax, lCornerMinXMaxYMaxZ);
+                this.CornerParticles.transform.position = lCornerMin;
                 this.CornerParticles.Emit(1);
-                this.CornerParticles.transform.position = pos1_1;
+                this.CornerParticles.transform.position = lCornerMinXMaxYMinZ;
                 this.CornerParticles.Emit(1);
-                this.CornerParticles.transform.position = pos1_2;
+                this.CornerParticles.transform.position = lCornerMaxXMinYMaxZ;
                 this.CornerParticles.Emit(1);
-                this.CornerParticles.transform.position = pos1_3;
+                this.CornerParticles.transform.position = lCornerMax;
                 this.CornerParticles.Emit(1);
-                this.CornerParticles.transform.position = pos1_4;
+                this.CornerParticles.transform.position = lCornerMinXMinYMaxZ;
                 this.CornerParticles.Emit(1);
-                this.CornerParticles.transform.position = pos1_5;
+                this.CornerParticles.transform.position = lCornerMaxXMaxYMinZ;
                 this.CornerParticles.Emit(1);
-                this.CornerParticles.transform.position = pos1_6;
+                this.CornerParticles.transform.position = lCornerMinXMaxYMaxZ;
                 this.CornerParticles.Emit(1);
-                this.CornerParticles.transform.position = pos1_7;
+                this.CornerParticles.transform.position = lCornerMaxXMinYMinZ;
                 this.CornerParticles.Emit(1);
                 if (Input.GetKeyDown(KeyCode.End))
                 {
@@ -507,18 +506,18 @@ public class CopyPasteManager : MonoBehaviour
                     int mlSizeY = this.mnEndY - this.mnStartY;
                     int mlSizeZ = this.mnEndZ - this.mnStartZ;
                     this.mCurrent.Prepare(mlSizeX, mlSizeY, mlSizeZ);
-                    Vector3 pos2 = pos1;
+                    Vector3 lGrabOrigin = lCornerMin;
                     // This is the sum of the sides rather than the product. A 2x3x4 box logs 9
                     // rather than 24 m3.
-                    int num = mlSizeX + mlSizeY + mlSizeZ;
-                    Debug.Log((object) ("CopyPaste grabbing " + num.ToString() + "m3"));
-                    Debug.Log((object) ("X:" + (object) mlSizeX));
-                    Debug.Log((object) ("Y:" + (object) mlSizeY));
-                    Debug.Log((object) ("Z:" + (object) mlSizeZ));
+                    int lnSumOfSides = mlSizeX + mlSizeY + mlSizeZ;
+                    Debug.Log("CopyPaste grabbing " + lnSumOfSides.ToString() + "m3");
+                    Debug.Log("X:" + mlSizeX);
+                    Debug.Log("Y:" + mlSizeY);
+                    Debug.Log("Z:" + mlSizeZ);
                     long lnX;
                     long lnY;
                     long lnZ;
-                    this.mFrustrum.GetCoordsFromUnity(pos2, out lnX, out lnY, out lnZ);
+                    this.mFrustrum.GetCoordsFromUnity(lGrabOrigin, out lnX, out lnY, out lnZ);
                     int countedSolid = 0;
                     for (int x = 0; x < mlSizeX; ++x)
                     {
@@ -526,25 +525,25 @@ public class CopyPasteManager : MonoBehaviour
                         {
                             for (int z = 0; z < mlSizeZ; ++z)
                             {
-                                long lnX1 = (long) x + lnX;
-                                long lnY1 = (long) y + lnY;
-                                long lnZ1 = (long) z + lnZ;
-                                ushort Cube = WorldScript.instance.GetCube(lnX1, lnY1, lnZ1);
-                                Segment segment = WorldScript.instance.GetSegment(lnX1, lnY1, lnZ1);
-                                if ((Segment) segment == null)
-                                    Debug.LogError((object) "Missing segment in copy?");
+                                long lnWorldX = (long) x + lnX;
+                                long lnWorldY = (long) y + lnY;
+                                long lnWorldZ = (long) z + lnZ;
+                                ushort lCubeType = WorldScript.instance.GetCube(lnWorldX, lnWorldY, lnWorldZ);
+                                Segment segment = WorldScript.instance.GetSegment(lnWorldX, lnWorldY, lnWorldZ);
+                                if (segment == null)
+                                    Debug.LogError("Missing segment in copy?");
                                 // An empty (all air) segment has no arrays; GetCubeData gives blank data for it.
-                                CubeData cubeDataNoChecking = segment.GetCubeData(lnX1, lnY1, lnZ1);
-                                this.mCurrent.maCubeData[x, y, z] = cubeDataNoChecking;
+                                CubeData lCubeData = segment.GetCubeData(lnWorldX, lnWorldY, lnWorldZ);
+                                this.mCurrent.maCubeData[x, y, z] = lCubeData;
                                 // Type 1 is treated as empty throughout: it is not counted, not
                                 // previewed, and skipped when pasting.
-                                if ((int) Cube != 1)
+                                if ((int) lCubeType != 1)
                                     ++countedSolid;
-                                this.mCurrent.maData[x, y, z] = Cube;
+                                this.mCurrent.maData[x, y, z] = lCubeType;
                             }
                         }
                     }
-                    Debug.Log((object) ("Copy/Paste stored a total of " + countedSolid.ToString() + " solid blocks"));
+                    Debug.Log("Copy/Paste stored a total of " + countedSolid.ToString() + " solid blocks");
                     this.meState = CopyPasteManager.eState.eReadyToPlace;
                     this.InstantiateCopyObjects();
                 }
@@ -578,14 +577,14 @@ public class CopyPasteManager : MonoBehaviour
                 // writes; this can make it lag behind the gizmo briefly.
                 if (this.mnUpdates % 5 == 0)
                 {
-                    for (int index1 = 0; index1 < this.mCurrent.mnX; ++index1)
+                    for (int x = 0; x < this.mCurrent.mnX; ++x)
                     {
-                        for (int index2 = 0; index2 < this.mCurrent.mnY; ++index2)
+                        for (int y = 0; y < this.mCurrent.mnY; ++y)
                         {
-                            for (int index3 = 0; index3 < this.mCurrent.mnZ; ++index3)
+                            for (int z = 0; z < this.mCurrent.mnZ; ++z)
                             {
-                                if (!((UnityEngine.Object) this.maSchematicPreviewObjects[index1, index2, index3] == (UnityEngine.Object) null))
-                                    this.maSchematicPreviewObjects[index1, index2, index3].transform.position = new Vector3((float) index1, (float) index2, (float) index3) + position;
+                                if (!((UnityEngine.Object) this.maSchematicPreviewObjects[x, y, z] == (UnityEngine.Object) null))
+                                    this.maSchematicPreviewObjects[x, y, z].transform.position = new Vector3((float) x, (float) y, (float) z) + position;
                             }
                         }
                     }
@@ -604,36 +603,36 @@ public class CopyPasteManager : MonoBehaviour
                     int mnX = this.mCurrent.mnX;
                     int mnY = this.mCurrent.mnY;
                     int mnZ = this.mCurrent.mnZ;
-                    int num = 0;
-                    for (int index1 = 0; index1 < mnX; ++index1)
+                    int lnPastedCount = 0;
+                    for (int x = 0; x < mnX; ++x)
                     {
-                        for (int index2 = 0; index2 < mnY; ++index2)
+                        for (int y = 0; y < mnY; ++y)
                         {
-                            for (int index3 = 0; index3 < mnZ; ++index3)
+                            for (int z = 0; z < mnZ; ++z)
                             {
-                                ushort lCubeType = this.mCurrent.maData[index1, index2, index3];
+                                ushort lCubeType = this.mCurrent.maData[x, y, z];
                                 // Types 1 and 33 are never written, so the world keeps whatever
                                 // blocks are already in those cells instead of having them
                                 // cleared.
                                 if ((int) lCubeType != 1 && (int) lCubeType != 33)
                                 {
-                                    long lX = (long) index1 + lnX;
-                                    long lY = (long) index2 + lnY;
-                                    long lZ = (long) index3 + lnZ;
-                                    CubeData cube = this.mCurrent.maCubeData[index1, index2, index3];
+                                    long lX = (long) x + lnX;
+                                    long lY = (long) y + lnY;
+                                    long lZ = (long) z + lnZ;
+                                    CubeData cube = this.mCurrent.maCubeData[x, y, z];
                                     // Oriented blocks go through BuildOrientation so that their
                                     // flags, including any changes from flip or rotate, are kept.
                                     if (CubeHelper.UsesOrientation(lCubeType))
                                         WorldScript.instance.BuildOrientation(lX, lY, lZ, lCubeType, cube.mValue, cube.meFlags);
                                     else
                                         WorldScript.instance.BuildIgnoreDuplicates(lX, lY, lZ, lCubeType, cube.mValue);
-                                    ++num;
+                                    ++lnPastedCount;
                                 }
                             }
                         }
                     }
-                    PlayerStats.instance.CPBuilt(num);
-                    this.mLastActionString = "Pasted object ok! " + num.ToString() + " blocks!";
+                    PlayerStats.instance.CPBuilt(lnPastedCount);
+                    this.mLastActionString = "Pasted object ok! " + lnPastedCount.ToString() + " blocks!";
                 }
                 if (Input.GetKeyDown(KeyCode.Comma) || Input.GetKeyDown(KeyCode.Less))
                 {
@@ -650,8 +649,8 @@ public class CopyPasteManager : MonoBehaviour
                         // while loading reads from subfolders of Schematics; new saves are also
                         // added to the selected folder's list in memory.
                         string mchDir = Application.persistentDataPath + "/Schematics";
-                        int index = this.maSchematicFolders[this.mnSelectedLibrary].maSchematics.Count - 1;
-                        this.maSchematicFolders[this.mnSelectedLibrary].maSchematics[index].Save(mchDir);
+                        int lnNewIndex = this.maSchematicFolders[this.mnSelectedLibrary].maSchematics.Count - 1;
+                        this.maSchematicFolders[this.mnSelectedLibrary].maSchematics[lnNewIndex].Save(mchDir);
                         this.mLastActionString = "Saved Schematic #" + (object) this.maSchematicFolders[this.mnSelectedLibrary].maSchematics.Count + " to library ok!";
                         Achievements.instance.UnlockAchievement(Achievements.eAchievements.eSaveADesign, false);
                     }
@@ -666,19 +665,19 @@ public class CopyPasteManager : MonoBehaviour
     /// </summary>
     private void UpdateRotate()
     {
-        Debug.Log((object) ("Rotating object of " + this.mCurrent.mnX.ToString() + ":" + this.mCurrent.mnY.ToString() + ":" + this.mCurrent.mnZ.ToString()));
+        Debug.Log("Rotating object of " + this.mCurrent.mnX.ToString() + ":" + this.mCurrent.mnY.ToString() + ":" + this.mCurrent.mnZ.ToString());
         // A temporary copy is needed because the rotation reads cells that it would otherwise have
         // already overwritten.
-        CopyPasteEntry copyPasteEntry = new CopyPasteEntry();
-        copyPasteEntry.Prepare(this.mCurrent.mnX, this.mCurrent.mnY, this.mCurrent.mnZ);
-        for (int index1 = 0; index1 < this.mCurrent.mnX; ++index1)
+        CopyPasteEntry lOld = new CopyPasteEntry();
+        lOld.Prepare(this.mCurrent.mnX, this.mCurrent.mnY, this.mCurrent.mnZ);
+        for (int x = 0; x < this.mCurrent.mnX; ++x)
         {
-            for (int index2 = 0; index2 < this.mCurrent.mnY; ++index2)
+            for (int y = 0; y < this.mCurrent.mnY; ++y)
             {
-                for (int index3 = 0; index3 < this.mCurrent.mnZ; ++index3)
+                for (int z = 0; z < this.mCurrent.mnZ; ++z)
                 {
-                    copyPasteEntry.maData[index1, index2, index3] = this.mCurrent.maData[index1, index2, index3];
-                    copyPasteEntry.maCubeData[index1, index2, index3] = this.mCurrent.maCubeData[index1, index2, index3];
+                    lOld.maData[x, y, z] = this.mCurrent.maData[x, y, z];
+                    lOld.maCubeData[x, y, z] = this.mCurrent.maCubeData[x, y, z];
                 }
             }
         }
@@ -686,22 +685,22 @@ public class CopyPasteManager : MonoBehaviour
         // ClearCopyPasteObjects loops over mCurrent's dimensions.
         this.ClearCopyPasteObjects();
         this.mCurrent.Clear();
-        this.mCurrent.Prepare(copyPasteEntry.mnZ, copyPasteEntry.mnY, copyPasteEntry.mnX);
-        int num = this.mCurrent.mnZ - 1;
-        for (int index1 = 0; index1 < this.mCurrent.mnX; ++index1)
+        this.mCurrent.Prepare(lOld.mnZ, lOld.mnY, lOld.mnX);
+        int lnLastZ = this.mCurrent.mnZ - 1;
+        for (int x = 0; x < this.mCurrent.mnX; ++x)
         {
-            for (int index2 = 0; index2 < this.mCurrent.mnY; ++index2)
+            for (int y = 0; y < this.mCurrent.mnY; ++y)
             {
-                for (int index3 = 0; index3 < this.mCurrent.mnZ; ++index3)
+                for (int z = 0; z < this.mCurrent.mnZ; ++z)
                 {
                     // The new cell (x, y, z) comes from the old cell (Z-1-z, y, x). For a 3x1x2
                     // copy, new (0,0,0) reads old (1,0,0).
-                    ushort num1 = copyPasteEntry.maData[num - index3, index2, index1];
-                    CubeData cubeData = copyPasteEntry.maCubeData[num - index3, index2, index1];
-                    if (CubeHelper.UsesOrientation(num1))
+                    ushort lCubeType = lOld.maData[lnLastZ - z, y, x];
+                    CubeData cubeData = lOld.maCubeData[lnLastZ - z, y, x];
+                    if (CubeHelper.UsesOrientation(lCubeType))
                         cubeData.meFlags = SegmentCustomRenderer.RotateCW(cubeData.meFlags);
-                    this.mCurrent.maData[index1, index2, index3] = num1;
-                    this.mCurrent.maCubeData[index1, index2, index3] = cubeData;
+                    this.mCurrent.maData[x, y, z] = lCubeType;
+                    this.mCurrent.maCubeData[x, y, z] = cubeData;
                 }
             }
         }
@@ -714,14 +713,14 @@ public class CopyPasteManager : MonoBehaviour
         CopyPasteEntry lCopy = new CopyPasteEntry();
         lCopy.Prepare(lSource.mnX, lSource.mnY, lSource.mnZ);
         lCopy.mName = lSource.mName;
-        for (int index1 = 0; index1 < lSource.mnX; ++index1)
+        for (int x = 0; x < lSource.mnX; ++x)
         {
-            for (int index2 = 0; index2 < lSource.mnY; ++index2)
+            for (int y = 0; y < lSource.mnY; ++y)
             {
-                for (int index3 = 0; index3 < lSource.mnZ; ++index3)
+                for (int z = 0; z < lSource.mnZ; ++z)
                 {
-                    lCopy.maData[index1, index2, index3] = lSource.maData[index1, index2, index3];
-                    lCopy.maCubeData[index1, index2, index3] = lSource.maCubeData[index1, index2, index3];
+                    lCopy.maData[x, y, z] = lSource.maData[x, y, z];
+                    lCopy.maCubeData[x, y, z] = lSource.maCubeData[x, y, z];
                 }
             }
         }
@@ -740,28 +739,28 @@ public class CopyPasteManager : MonoBehaviour
             // Z and Y checks for this frame.
             if (this.mCurrent.mnX == 1)
                 return;
-            Debug.Log((object) "Flipping along X Axis...");
-            for (int index1 = 0; index1 < this.mCurrent.mnX / 2; ++index1)
+            Debug.Log("Flipping along X Axis...");
+            for (int x = 0; x < this.mCurrent.mnX / 2; ++x)
             {
-                int index3 = this.mCurrent.mnX - 1 - index1;
-                for (int index2 = 0; index2 < this.mCurrent.mnY; ++index2)
+                int lnMirrorX = this.mCurrent.mnX - 1 - x;
+                for (int y = 0; y < this.mCurrent.mnY; ++y)
                 {
-                    for (int index4 = 0; index4 < this.mCurrent.mnZ; ++index4)
+                    for (int z = 0; z < this.mCurrent.mnZ; ++z)
                     {
-                        CubeData cubeData1 = this.mCurrent.maCubeData[index1, index2, index4];
-                        ushort mlCubeType1 = this.mCurrent.maData[index1, index2, index4];
-                        CubeData cubeData2 = this.mCurrent.maCubeData[index3, index2, index4];
-                        ushort mlCubeType2 = this.mCurrent.maData[index3, index2, index4];
+                        CubeData lCubeData = this.mCurrent.maCubeData[x, y, z];
+                        ushort lCubeType = this.mCurrent.maData[x, y, z];
+                        CubeData lMirrorCubeData = this.mCurrent.maCubeData[lnMirrorX, y, z];
+                        ushort lMirrorCubeType = this.mCurrent.maData[lnMirrorX, y, z];
                         // The X flip rewrites flags on blocks that use orientation, but the Y and
                         // Z flips test IsCustom instead, so the two sets of blocks may differ.
-                        if (CubeHelper.UsesOrientation(mlCubeType1))
-                            cubeData1.meFlags = SegmentCustomRenderer.FlipX(cubeData1.meFlags);
-                        if (CubeHelper.UsesOrientation(mlCubeType2))
-                            cubeData2.meFlags = SegmentCustomRenderer.FlipX(cubeData2.meFlags);
-                        this.mCurrent.maCubeData[index1, index2, index4] = cubeData2;
-                        this.mCurrent.maData[index1, index2, index4] = mlCubeType2;
-                        this.mCurrent.maCubeData[index3, index2, index4] = cubeData1;
-                        this.mCurrent.maData[index3, index2, index4] = mlCubeType1;
+                        if (CubeHelper.UsesOrientation(lCubeType))
+                            lCubeData.meFlags = SegmentCustomRenderer.FlipX(lCubeData.meFlags);
+                        if (CubeHelper.UsesOrientation(lMirrorCubeType))
+                            lMirrorCubeData.meFlags = SegmentCustomRenderer.FlipX(lMirrorCubeData.meFlags);
+                        this.mCurrent.maCubeData[x, y, z] = lMirrorCubeData;
+                        this.mCurrent.maData[x, y, z] = lMirrorCubeType;
+                        this.mCurrent.maCubeData[lnMirrorX, y, z] = lCubeData;
+                        this.mCurrent.maData[lnMirrorX, y, z] = lCubeType;
                     }
                 }
             }
@@ -773,25 +772,25 @@ public class CopyPasteManager : MonoBehaviour
         }
         if (Input.GetKeyDown(KeyCode.Z))
         {
-            for (int index1 = 0; index1 < this.mCurrent.mnZ / 2; ++index1)
+            for (int z = 0; z < this.mCurrent.mnZ / 2; ++z)
             {
-                int index3 = this.mCurrent.mnZ - 1 - index1;
-                for (int index2 = 0; index2 < this.mCurrent.mnY; ++index2)
+                int lnMirrorZ = this.mCurrent.mnZ - 1 - z;
+                for (int y = 0; y < this.mCurrent.mnY; ++y)
                 {
-                    for (int index4 = 0; index4 < this.mCurrent.mnX; ++index4)
+                    for (int x = 0; x < this.mCurrent.mnX; ++x)
                     {
-                        CubeData cubeData1 = this.mCurrent.maCubeData[index4, index2, index1];
-                        ushort mlCubeType1 = this.mCurrent.maData[index4, index2, index1];
-                        CubeData cubeData2 = this.mCurrent.maCubeData[index4, index2, index3];
-                        ushort mlCubeType2 = this.mCurrent.maData[index4, index2, index3];
-                        if (CubeHelper.IsCustom(mlCubeType1))
-                            cubeData1.meFlags = SegmentCustomRenderer.FlipZ(cubeData1.meFlags);
-                        if (CubeHelper.IsCustom(mlCubeType2))
-                            cubeData2.meFlags = SegmentCustomRenderer.FlipZ(cubeData2.meFlags);
-                        this.mCurrent.maCubeData[index4, index2, index1] = cubeData2;
-                        this.mCurrent.maData[index4, index2, index1] = mlCubeType2;
-                        this.mCurrent.maCubeData[index4, index2, index3] = cubeData1;
-                        this.mCurrent.maData[index4, index2, index3] = mlCubeType1;
+                        CubeData lCubeData = this.mCurrent.maCubeData[x, y, z];
+                        ushort lCubeType = this.mCurrent.maData[x, y, z];
+                        CubeData lMirrorCubeData = this.mCurrent.maCubeData[x, y, lnMirrorZ];
+                        ushort lMirrorCubeType = this.mCurrent.maData[x, y, lnMirrorZ];
+                        if (CubeHelper.IsCustom(lCubeType))
+                            lCubeData.meFlags = SegmentCustomRenderer.FlipZ(lCubeData.meFlags);
+                        if (CubeHelper.IsCustom(lMirrorCubeType))
+                            lMirrorCubeData.meFlags = SegmentCustomRenderer.FlipZ(lMirrorCubeData.meFlags);
+                        this.mCurrent.maCubeData[x, y, z] = lMirrorCubeData;
+                        this.mCurrent.maData[x, y, z] = lMirrorCubeType;
+                        this.mCurrent.maCubeData[x, y, lnMirrorZ] = lCubeData;
+                        this.mCurrent.maData[x, y, lnMirrorZ] = lCubeType;
                     }
                 }
             }
@@ -801,25 +800,25 @@ public class CopyPasteManager : MonoBehaviour
         }
         if (Input.GetKeyDown(KeyCode.Y))
         {
-            for (int index1 = 0; index1 < this.mCurrent.mnY / 2; ++index1)
+            for (int y = 0; y < this.mCurrent.mnY / 2; ++y)
             {
-                int index3 = this.mCurrent.mnY - 1 - index1;
-                for (int index2 = 0; index2 < this.mCurrent.mnZ; ++index2)
+                int lnMirrorY = this.mCurrent.mnY - 1 - y;
+                for (int z = 0; z < this.mCurrent.mnZ; ++z)
                 {
-                    for (int index4 = 0; index4 < this.mCurrent.mnX; ++index4)
+                    for (int x = 0; x < this.mCurrent.mnX; ++x)
                     {
-                        CubeData cubeData1 = this.mCurrent.maCubeData[index4, index1, index2];
-                        ushort mlCubeType1 = this.mCurrent.maData[index4, index1, index2];
-                        CubeData cubeData2 = this.mCurrent.maCubeData[index4, index3, index2];
-                        ushort mlCubeType2 = this.mCurrent.maData[index4, index3, index2];
-                        if (CubeHelper.IsCustom(mlCubeType1))
-                            cubeData1.meFlags = SegmentCustomRenderer.FlipY(cubeData1.meFlags);
-                        if (CubeHelper.IsCustom(mlCubeType2))
-                            cubeData2.meFlags = SegmentCustomRenderer.FlipY(cubeData2.meFlags);
-                        this.mCurrent.maCubeData[index4, index1, index2] = cubeData2;
-                        this.mCurrent.maData[index4, index1, index2] = mlCubeType2;
-                        this.mCurrent.maCubeData[index4, index3, index2] = cubeData1;
-                        this.mCurrent.maData[index4, index3, index2] = mlCubeType1;
+                        CubeData lCubeData = this.mCurrent.maCubeData[x, y, z];
+                        ushort lCubeType = this.mCurrent.maData[x, y, z];
+                        CubeData lMirrorCubeData = this.mCurrent.maCubeData[x, lnMirrorY, z];
+                        ushort lMirrorCubeType = this.mCurrent.maData[x, lnMirrorY, z];
+                        if (CubeHelper.IsCustom(lCubeType))
+                            lCubeData.meFlags = SegmentCustomRenderer.FlipY(lCubeData.meFlags);
+                        if (CubeHelper.IsCustom(lMirrorCubeType))
+                            lMirrorCubeData.meFlags = SegmentCustomRenderer.FlipY(lMirrorCubeData.meFlags);
+                        this.mCurrent.maCubeData[x, y, z] = lMirrorCubeData;
+                        this.mCurrent.maData[x, y, z] = lMirrorCubeType;
+                        this.mCurrent.maCubeData[x, lnMirrorY, z] = lCubeData;
+                        this.mCurrent.maData[x, lnMirrorY, z] = lCubeType;
                     }
                 }
             }
@@ -864,16 +863,16 @@ public class CopyPasteManager : MonoBehaviour
     /// </summary>
     private void DoTwoCornerParticles(Vector3 lPos1, Vector3 lPos2)
     {
-        Vector3 vector3 = lPos2 - lPos1;
-        float magnitude = vector3.magnitude;
-        int num = (int) (4.0 * (double) magnitude);
-        vector3.Normalize();
-        Vector3 vector31 = lPos1;
-        for (int index = 0; index < num; ++index)
+        Vector3 lDirection = lPos2 - lPos1;
+        float magnitude = lDirection.magnitude;
+        int lnParticleCount = (int) (4.0 * (double) magnitude);
+        lDirection.Normalize();
+        Vector3 lPos = lPos1;
+        for (int index = 0; index < lnParticleCount; ++index)
         {
-            this.CornerParticles.transform.position = vector31;
+            this.CornerParticles.transform.position = lPos;
             this.CornerParticles.Emit(1);
-            vector31 = vector31 + vector3 * (magnitude / (float) num);
+            lPos = lPos + lDirection * (magnitude / (float) lnParticleCount);
         }
     }
 
@@ -884,25 +883,25 @@ public class CopyPasteManager : MonoBehaviour
     private void InstantiateCopyObjects()
     {
         if (this.maSchematicPreviewObjects != null)
-            Debug.LogError((object) "Error, you didn't clear down the CP objects before creating a new one!");
+            Debug.LogError("Error, you didn't clear down the CP objects before creating a new one!");
         // These checks only log; a negative size will still throw when the array is allocated.
         if (this.mCurrent.mnX <= 0)
-            Debug.LogError((object) "Error, can't instantiate Schematic with size -1?");
+            Debug.LogError("Error, can't instantiate Schematic with size -1?");
         if (this.mCurrent.mnY <= 0)
-            Debug.LogError((object) "Error, can't instantiate Schematic with size -1?");
+            Debug.LogError("Error, can't instantiate Schematic with size -1?");
         if (this.mCurrent.mnZ <= 0)
-            Debug.LogError((object) "Error, can't instantiate Schematic with size -1?");
+            Debug.LogError("Error, can't instantiate Schematic with size -1?");
         this.maSchematicPreviewObjects = new GameObject[this.mCurrent.mnX, this.mCurrent.mnY, this.mCurrent.mnZ];
-        for (int index1 = 0; index1 < this.mCurrent.mnX; ++index1)
+        for (int x = 0; x < this.mCurrent.mnX; ++x)
         {
-            for (int index2 = 0; index2 < this.mCurrent.mnY; ++index2)
+            for (int y = 0; y < this.mCurrent.mnY; ++y)
             {
-                for (int index3 = 0; index3 < this.mCurrent.mnZ; ++index3)
+                for (int z = 0; z < this.mCurrent.mnZ; ++z)
                 {
-                    if ((int) this.mCurrent.maData[index1, index2, index3] != 1)
+                    if ((int) this.mCurrent.maData[x, y, z] != 1)
                     {
-                        this.maSchematicPreviewObjects[index1, index2, index3] = (GameObject) UnityEngine.Object.Instantiate((UnityEngine.Object) this.CopyBlock, new Vector3((float) index1, (float) index2, (float) index3) + this.Gizmo.transform.position, Quaternion.identity);
-                        SetUVOnCubeToTerrainIndex.SetUV(this.mCurrent.maData[index1, index2, index3], this.mCurrent.maCubeData[index1, index2, index3].mValue, this.maSchematicPreviewObjects[index1, index2, index3]);
+                        this.maSchematicPreviewObjects[x, y, z] = (GameObject) UnityEngine.Object.Instantiate((UnityEngine.Object) this.CopyBlock, new Vector3((float) x, (float) y, (float) z) + this.Gizmo.transform.position, Quaternion.identity);
+                        SetUVOnCubeToTerrainIndex.SetUV(this.mCurrent.maData[x, y, z], this.mCurrent.maCubeData[x, y, z].mValue, this.maSchematicPreviewObjects[x, y, z]);
                     }
                 }
             }
@@ -915,23 +914,23 @@ public class CopyPasteManager : MonoBehaviour
     /// </summary>
     private void LoadEntries()
     {
-        string str1 = Application.persistentDataPath + Path.DirectorySeparatorChar.ToString() + CopyPasteManager.COPY_PASTE_DIR;
-        if (!Directory.Exists(str1))
+        string lsSchematicsDir = Application.persistentDataPath + Path.DirectorySeparatorChar.ToString() + CopyPasteManager.COPY_PASTE_DIR;
+        if (!Directory.Exists(lsSchematicsDir))
         {
-            Directory.CreateDirectory(str1);
-            Debug.Log((object) ("CopyPaste created :" + str1));
+            Directory.CreateDirectory(lsSchematicsDir);
+            Debug.Log("CopyPaste created :" + lsSchematicsDir);
         }
-        string str2 = Application.persistentDataPath + Path.DirectorySeparatorChar.ToString() + CopyPasteManager.COPY_PASTE_DIR + Path.DirectorySeparatorChar.ToString() + CopyPasteManager.DEFAULT_DIR;
-        if (!Directory.Exists(str2))
+        string lsDefaultDir = Application.persistentDataPath + Path.DirectorySeparatorChar.ToString() + CopyPasteManager.COPY_PASTE_DIR + Path.DirectorySeparatorChar.ToString() + CopyPasteManager.DEFAULT_DIR;
+        if (!Directory.Exists(lsDefaultDir))
         {
-            Directory.CreateDirectory(str2);
-            Debug.Log((object) "Creating missing Default path!");
+            Directory.CreateDirectory(lsDefaultDir);
+            Debug.Log("Creating missing Default path!");
         }
-        DirectoryInfo directoryInfo = new DirectoryInfo(str1);
+        DirectoryInfo directoryInfo = new DirectoryInfo(lsSchematicsDir);
         foreach (FileInfo file in directoryInfo.GetFiles("*" + CopyPasteManager.COPY_PASTE_EXT))
         {
-            string destFileName = str2 + Path.DirectorySeparatorChar.ToString() + file.Name;
-            Debug.Log((object) ("Moving " + file.Name + " into default folder [" + destFileName + "]"));
+            string destFileName = lsDefaultDir + Path.DirectorySeparatorChar.ToString() + file.Name;
+            Debug.Log("Moving " + file.Name + " into default folder [" + destFileName + "]");
             // When the name is already taken in Default, the file stays in the root and the
             // changed name is never used, so the file is scanned again at the next start.
             if (File.Exists(destFileName))
@@ -940,12 +939,12 @@ public class CopyPasteManager : MonoBehaviour
                 File.Move(file.FullName, destFileName);
         }
         DirectoryInfo[] directories = directoryInfo.GetDirectories();
-        Debug.Log((object) ("Schematic Library Manager found " + (object) directories.Length + " Schematic Folders"));
+        Debug.Log("Schematic Library Manager found " + directories.Length + " Schematic Folders");
         for (int index = 0; index < directories.Length; ++index)
         {
-            SchematicLibraryFolder instance = new SchematicLibraryFolder();
-            instance.Load(directories[index].FullName, directories[index].Name);
-            this.maSchematicFolders.Add(instance);
+            SchematicLibraryFolder lFolder = new SchematicLibraryFolder();
+            lFolder.Load(directories[index].FullName, directories[index].Name);
+            this.maSchematicFolders.Add(lFolder);
         }
     }
 
@@ -964,49 +963,49 @@ public class CopyPasteManager : MonoBehaviour
         if (!this.mbEnabled)
             return;
         GUI.Box(rect, "Schematic Manager", this.mStyle);
-        string lsText1 = "INS : Place Corner 1";
+        string lsCorner1Text = "INS : Place Corner 1";
         if (this.Corner1Object.renderer.enabled)
-            lsText1 = "INS : Update Corner 1";
+            lsCorner1Text = "INS : Update Corner 1";
         rect.y += 48f;
-        GUI.Box(rect, lsText1, this.mStyle);
-        string lsText2 = "DEL : Place Corner 2";
+        GUI.Box(rect, lsCorner1Text, this.mStyle);
+        string lsCorner2Text = "DEL : Place Corner 2";
         if (this.Corner2Object.renderer.enabled)
-            lsText2 = "DEL : Update Corner 2";
+            lsCorner2Text = "DEL : Update Corner 2";
         rect.y += 48f;
-        GUI.Box(rect, lsText2, this.mStyle);
-        string lsText3 = "Place both corners to continue!";
+        GUI.Box(rect, lsCorner2Text, this.mStyle);
+        string lsActionText = "Place both corners to continue!";
         if (this.Corner1Object.renderer.enabled && this.Corner2Object.renderer.enabled)
-            lsText3 = "END : Grab area";
+            lsActionText = "END : Grab area";
         if (this.meState == CopyPasteManager.eState.eReadyToPlace)
-            lsText3 = "Home : Paste area";
+            lsActionText = "Home : Paste area";
         rect.y += 48f;
-        GUI.Box(rect, lsText3, this.mStyle);
+        GUI.Box(rect, lsActionText, this.mStyle);
         if (this.meState == CopyPasteManager.eState.eReadyToPlace)
         {
-            string lsText4 = "X: Alter Anchor X";
-            string lsText5 = "Y: Alter Anchor Y";
-            string lsText6 = "Z: Alter Anchor Z";
+            string lsXKeyText = "X: Alter Anchor X";
+            string lsYKeyText = "Y: Alter Anchor Y";
+            string lsZKeyText = "Z: Alter Anchor Z";
             if (this.meModMode == CopyPasteManager.eModMode.eFlip)
             {
-                lsText4 = "X: Flip X";
-                lsText5 = "Y: Flip Y";
-                lsText6 = "Z: Flip Z";
+                lsXKeyText = "X: Flip X";
+                lsYKeyText = "Y: Flip Y";
+                lsZKeyText = "Z: Flip Z";
             }
             rect.y += 48f;
             GUI.color = Color.red;
-            GUI.Box(rect, lsText4, this.mStyle);
+            GUI.Box(rect, lsXKeyText, this.mStyle);
             rect.y += 48f;
             GUI.color = Color.green;
-            GUI.Box(rect, lsText5, this.mStyle);
+            GUI.Box(rect, lsYKeyText, this.mStyle);
             rect.y += 48f;
             GUI.color = Color.blue;
-            GUI.Box(rect, lsText6, this.mStyle);
+            GUI.Box(rect, lsZKeyText, this.mStyle);
             if (this.meModMode == CopyPasteManager.eModMode.eTranslate)
             {
-                string lsText7 = "SHIFT XYZ: Alter Anchor";
+                string lsShiftText = "SHIFT XYZ: Alter Anchor";
                 rect.y += 48f;
                 GUI.color = Color.white;
-                GUI.Box(rect, lsText7, this.mStyle);
+                GUI.Box(rect, lsShiftText, this.mStyle);
             }
             rect.y += 48f;
             GUI.color = Color.white;
@@ -1032,61 +1031,61 @@ public class CopyPasteManager : MonoBehaviour
         }
         if ((double) this.mrLibraryTime > 0.100000001490116)
         {
-            float x = 960f;
+            float lrCentreX = 960f;
             // Sizes grow with the square of mrLibraryTime, so the panel opens slowly at first and
             // then fast; at 0.5 it is a quarter of its width.
-            float num1 = 1024f * (this.mrLibraryTime * this.mrLibraryTime);
-            rect = new Rect(x - num1 / 2f, 128f, num1, 64f);
+            float lrTitleWidth = 1024f * (this.mrLibraryTime * this.mrLibraryTime);
+            rect = new Rect(lrCentreX - lrTitleWidth / 2f, 128f, lrTitleWidth, 64f);
             rect.y = 64f;
             GUI.Box(rect, "Custom Object Library", this.mStyle);
             rect.y = 128f;
-            float num2 = 256f * (this.mrLibraryTime * this.mrLibraryTime);
-            float num3 = 512f * (this.mrLibraryTime * this.mrLibraryTime);
-            Rect position1 = new Rect(x - num2 / 2f - 384f, 128f, num2, 64f);
-            Rect position2 = new Rect(x - num2 / 2f + 384f, 128f, num2, 64f);
-            Rect rect1 = new Rect(x - num3 / 2f, 128f, num3, 64f);
-            GUI.Box(position1, "Prev", this.mStyle);
-            GUI.Box(rect1, "Folder:" + this.maSchematicFolders[this.mnSelectedLibrary].mName, this.mStyle);
-            GUI.Box(position2, "Next", this.mStyle);
-            // num4 is worked out but not used; the list always shows entries 0 to 9, so a
+            float lrSideWidth = 256f * (this.mrLibraryTime * this.mrLibraryTime);
+            float lrFolderWidth = 512f * (this.mrLibraryTime * this.mrLibraryTime);
+            Rect lLeftRect = new Rect(lrCentreX - lrSideWidth / 2f - 384f, 128f, lrSideWidth, 64f);
+            Rect lRightRect = new Rect(lrCentreX - lrSideWidth / 2f + 384f, 128f, lrSideWidth, 64f);
+            Rect lCentreRect = new Rect(lrCentreX - lrFolderWidth / 2f, 128f, lrFolderWidth, 64f);
+            GUI.Box(lLeftRect, "Prev", this.mStyle);
+            GUI.Box(lCentreRect, "Folder:" + this.maSchematicFolders[this.mnSelectedLibrary].mName, this.mStyle);
+            GUI.Box(lRightRect, "Next", this.mStyle);
+            // lnFirstShown is worked out but not used; the list always shows entries 0 to 9, so a
             // selection past 9 is never highlighted.
-            int num4 = this.mnSelectedLibraryEntry - 10;
-            if (num4 < 0)
-                num4 = 0;
+            int lnFirstShown = this.mnSelectedLibraryEntry - 10;
+            if (lnFirstShown < 0)
+                lnFirstShown = 0;
             for (int index = 0; index < 10; ++index)
             {
                 if (index == this.mnSelectedLibraryEntry)
                     GUI.color = Color.green;
                 else
                     GUI.color = Color.white;
-                string text = "-";
+                string lsEntryName = "-";
                 if (index >= this.maSchematicFolders[this.mnSelectedLibrary].maSchematics.Count)
-                    text = "-EMPTY-";
+                    lsEntryName = "-EMPTY-";
                 else
-                    text = this.maSchematicFolders[this.mnSelectedLibrary].maSchematics[index].mName;
+                    lsEntryName = this.maSchematicFolders[this.mnSelectedLibrary].maSchematics[index].mName;
                 // Padding the names to 48 characters keeps the left-aligned labels at a steady
                 // width.
-                for (int length = text.Length; length < 48; ++length)
-                    text += " ";
-                rect1.y += 64f;
-                int num5 = index + 1;
+                for (int length = lsEntryName.Length; length < 48; ++length)
+                    lsEntryName += " ";
+                lCentreRect.y += 64f;
+                int lnEntryNumber = index + 1;
                 // The alignment is shared style state, so it is put back to centred right after
                 // the label.
                 this.mStyle.alignment = TextAnchor.MiddleLeft;
-                GUI.Label(rect1, "   " + (object) num5 + ":" + text, this.mStyle);
+                GUI.Label(lCentreRect, "   " + (object) lnEntryNumber + ":" + lsEntryName, this.mStyle);
                 this.mStyle.alignment = TextAnchor.MiddleCenter;
-                string text1 = string.Empty;
+                string lsMassText = string.Empty;
                 if (index < this.maSchematicFolders[this.mnSelectedLibrary].maSchematics.Count)
-                    text1 = this.maSchematicFolders[this.mnSelectedLibrary].maSchematics[index].mnMass.ToString() + "m3";
-                position2.y += 64f;
-                GUI.Label(position2, text1, this.mStyle);
-                string text2 = string.Empty;
+                    lsMassText = this.maSchematicFolders[this.mnSelectedLibrary].maSchematics[index].mnMass.ToString() + "m3";
+                lRightRect.y += 64f;
+                GUI.Label(lRightRect, lsMassText, this.mStyle);
+                string lsDateText = string.Empty;
                 if (index >= this.maSchematicFolders[this.mnSelectedLibrary].maSchematics.Count)
-                    text2 = string.Empty;
+                    lsDateText = string.Empty;
                 else
-                    text2 = this.maSchematicFolders[this.mnSelectedLibrary].maSchematics[index].mCreationTime.ToShortDateString();
-                position1.y += 64f;
-                GUI.Label(position1, "Date:" + text2, this.mStyle);
+                    lsDateText = this.maSchematicFolders[this.mnSelectedLibrary].maSchematics[index].mCreationTime.ToShortDateString();
+                lLeftRect.y += 64f;
+                GUI.Label(lLeftRect, "Date:" + lsDateText, this.mStyle);
             }
         }
         GUI.Box(new Rect(704f, 920f, 512f, 64f), this.mLastActionString, this.mStyle);
