@@ -40,15 +40,15 @@ public class PowerStorageBlock : SegmentEntity
             }
             // Asks for half the free room, capped at whatever the hub holds. For example, 1000
             // spare asks for 500, or the hub's whole charge if it has less.
-            float num = this.mrPowerSpareCapacity / 2f;
-            if (num > 1f)
+            float lrRequest = this.mrPowerSpareCapacity / 2f;
+            if (lrRequest > 1f)
             {
-                if (num > centralPowerHub.mrCurrentPower)
+                if (lrRequest > centralPowerHub.mrCurrentPower)
                 {
-                    num = centralPowerHub.mrCurrentPower;
+                    lrRequest = centralPowerHub.mrCurrentPower;
                 }
-                this.mrCurrentPower += num;
-                centralPowerHub.mrCurrentPower -= num;
+                this.mrCurrentPower += lrRequest;
+                centralPowerHub.mrCurrentPower -= lrRequest;
                 // The first change starts a 30-unit timer, and later changes do not extend it. A
                 // burst of transfers therefore causes one save when it runs out.
                 if (this.mrSaveDebounce <= 0f)
@@ -65,20 +65,20 @@ public class PowerStorageBlock : SegmentEntity
                 return;
             }
             // Moves this battery halfway to the pair's average. For example, 300 here and 900
-            // there gives an average of 600, so 300 is pulled in. When this side holds more, num3
+            // there gives an average of 600, so 300 is pulled in. When this side holds more, lrPull
             // is negative and charge is pushed out instead.
-            float num2 = (this.mrCurrentPower + powerStorageBlock.mrCurrentPower) / 2f;
-            float num3 = num2 - this.mrCurrentPower;
+            float lrAverage = (this.mrCurrentPower + powerStorageBlock.mrCurrentPower) / 2f;
+            float lrPull = lrAverage - this.mrCurrentPower;
             // This cap limits only pulling, never to more than the neighbour holds.
-            if (num3 > powerStorageBlock.mrCurrentPower)
+            if (lrPull > powerStorageBlock.mrCurrentPower)
             {
-                num3 = powerStorageBlock.mrCurrentPower;
+                lrPull = powerStorageBlock.mrCurrentPower;
             }
             // Differences within ±1 are ignored, so near-equal batteries stop trading.
-            if (num3 > 1f || num3 < -1f)
+            if (lrPull > 1f || lrPull < -1f)
             {
-                this.mrCurrentPower += num3;
-                powerStorageBlock.mrCurrentPower -= num3;
+                this.mrCurrentPower += lrPull;
+                powerStorageBlock.mrCurrentPower -= lrPull;
                 if (this.mrCurrentPower > this.mrMaxPower)
                 {
                     UnityEngine.Debug.Log("WARNING! BATTERY JUST WASTED POWER FOR SOME REASON!");
@@ -126,11 +126,11 @@ public class PowerStorageBlock : SegmentEntity
             {
                 return;
             }
-            float num4 = 128f;
-            if (bFL.mrSparePowerCapacity > num4 && this.mrCurrentPower > num4)
+            float lrPacket = 128f;
+            if (bFL.mrSparePowerCapacity > lrPacket && this.mrCurrentPower > lrPacket)
             {
-                this.mrCurrentPower -= num4;
-                bFL.mrCurrentPower += num4;
+                this.mrCurrentPower -= lrPacket;
+                bFL.mrCurrentPower += lrPacket;
             }
         }
         if (lCube == 509)
@@ -170,11 +170,11 @@ public class PowerStorageBlock : SegmentEntity
             }
             else
             {
-                float num5 = 32f;
-                if (matterMover.mrRemainingCapacity >= num5 && this.mrCurrentPower >= num5)
+                float lrPacket = 32f;
+                if (matterMover.mrRemainingCapacity >= lrPacket && this.mrCurrentPower >= lrPacket)
                 {
-                    this.mrCurrentPower -= num5;
-                    matterMover.mrCurrentPower += num5;
+                    this.mrCurrentPower -= lrPacket;
+                    matterMover.mrCurrentPower += lrPacket;
                 }
             }
         }
@@ -209,8 +209,8 @@ public class PowerStorageBlock : SegmentEntity
         }
         // The shown level eases a tenth of the way toward the real level each update. For example,
         // a real level of 1 from a shown level of 0 gives 0.1, then 0.19.
-        float num = this.mrCurrentPower / this.mrMaxPower;
-        this.mrNormalisedPower += (num - this.mrNormalisedPower) / 10f;
+        float lrLevel = this.mrCurrentPower / this.mrMaxPower;
+        this.mrNormalisedPower += (lrLevel - this.mrNormalisedPower) / 10f;
         // Recomputed after the clamp so the transfer below sees this update's free room.
         this.mrPowerSpareCapacity = this.mrMaxPower - this.mrCurrentPower;
         this.mrReadoutTick -= GameManager.mrPreviousUpdateTimeStep;
@@ -219,35 +219,35 @@ public class PowerStorageBlock : SegmentEntity
             // The counter rises before it is tested, so the first visit is +X. Residues 0 to 5 map
             // to -X, +X, -Y, +Y, -Z and +Z, and six visits cover every face.
             this.mnReadouts++;
-            long num2 = this.mnX;
-            long num3 = this.mnY;
-            long num4 = this.mnZ;
+            long lnCheckX = this.mnX;
+            long lnCheckY = this.mnY;
+            long lnCheckZ = this.mnZ;
             if (this.mnReadouts % 6 == 0)
             {
-                num2 -= 1L;
+                lnCheckX -= 1L;
             }
             if (this.mnReadouts % 6 == 1)
             {
-                num2 += 1L;
+                lnCheckX += 1L;
             }
             if (this.mnReadouts % 6 == 2)
             {
-                num3 -= 1L;
+                lnCheckY -= 1L;
             }
             if (this.mnReadouts % 6 == 3)
             {
-                num3 += 1L;
+                lnCheckY += 1L;
             }
             if (this.mnReadouts % 6 == 4)
             {
-                num4 -= 1L;
+                lnCheckZ -= 1L;
             }
             if (this.mnReadouts % 6 == 5)
             {
-                num4 += 1L;
+                lnCheckZ += 1L;
             }
-            ushort cube = WorldScript.instance.GetCube(num2, num3, num4);
-            this.TransferPowerToAdjacentItem(num2, num3, num4, cube);
+            ushort cube = WorldScript.instance.GetCube(lnCheckX, lnCheckY, lnCheckZ);
+            this.TransferPowerToAdjacentItem(lnCheckX, lnCheckY, lnCheckZ, cube);
         }
     }
 
@@ -338,12 +338,12 @@ public class PowerStorageBlock : SegmentEntity
     {
         this.mrCurrentPower = reader.ReadSingle();
         this.mrMaxPower = reader.ReadSingle();
-        float num = reader.ReadSingle();
-        num = reader.ReadSingle();
-        num = reader.ReadSingle();
-        num = reader.ReadSingle();
-        num = reader.ReadSingle();
-        num = reader.ReadSingle();
+        float lrUnused = reader.ReadSingle();
+        lrUnused = reader.ReadSingle();
+        lrUnused = reader.ReadSingle();
+        lrUnused = reader.ReadSingle();
+        lrUnused = reader.ReadSingle();
+        lrUnused = reader.ReadSingle();
         // Clamps the loaded charge, then sets the level directly rather than easing it in. This
         // keeps the visuals and the first transfer consistent with the saved charge.
         if (this.mrCurrentPower > this.mrMaxPower)
