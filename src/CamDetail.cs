@@ -117,11 +117,6 @@ public class CamDetail : MonoBehaviour {
 			}
 		}
 
-		if(Input.GetKeyDown(KeyCode.B)) {
-			WeaponSelectScript.SetNextWeapon(eWeaponType.eNone);
-			UIManager.instance.HideCrossHair();
-		}
-
 		if (PersistentSettings.AutoBalanceFrameRate) {
 			mbFrameRateLow = false;
 
@@ -185,6 +180,11 @@ public class CamDetail : MonoBehaviour {
 		}
 
 		UpdateFPS();
+
+		if(Input.GetKeyDown(KeyCode.B)) {
+			WeaponSelectScript.SetNextWeapon(eWeaponType.eNone);
+			UIManager.instance.HideCrossHair();
+		}
 	}
 
 	void UpdateFPS (){

@@ -57,6 +57,14 @@ public class WeatherAndScreenTests
 			GameScene.Frames(70);
 			Assert.False(HUDManager.mbHideHUDForScreenshot);
 			Assert.Equal(1f, lPowerPanel.alpha);
+			// A tap of B one frame long puts the weapon away in any frame, with or without a physics step.
+			for (int i = 0; i < 6; i++)
+			{
+				WeaponSelectScript.SetNextWeapon(eWeaponType.eLaserDrill);
+				GameScene.Key(KeyCode.B, 1);
+				Assert.Equal(eWeaponType.eNone, WeaponSelectScript.meNextWeapon);
+				GameScene.Frames(3);
+			}
 
 			Camera lCamera = GameScene.Player.playerCamera;
 			Assert.True(lCamera.fieldOfView > 75f);
