@@ -45,7 +45,7 @@ public class SurvivalPowerPanel : MonoBehaviour
 	
 	private float mrLightDistance;//Smooths changes in lighting level
 	private float mrTargLightDist;
-	private float mrJetPackBurnRate = 0.1f;
+	private float mrJetPackBurnRate = 6f;//Per second: 0.1 a frame at 60 frames a second
 	private Light mHeadlight;
 	
 	private void Awake()
@@ -191,8 +191,7 @@ public class SurvivalPowerPanel : MonoBehaviour
 		
 		//Jetpack - uses mrJetPackBurnRate
 		if(WorldScript.instance.localPlayerInstance.mbJetPack) {
-			// The jetpack burn is fixed per frame, so its cost depends on frame rate.
-			if(!UseFuel(mrJetPackBurnRate)) {
+			if(!UseFuel(mrJetPackBurnRate * Time.deltaTime)) {
 				WorldScript.instance.localPlayerInstance.DisableJetPack();
 			}
 		}

@@ -27,6 +27,15 @@ public class SurvivalTests
 			Input.SetButton("Jump", true);
 			GameScene.Frames(5);
 			GameScene.Press(b => Input.SetButton("Toggle Jetpack", b), () => lPlayer.mbJetPack);
+			// Hovering burns as much a second at 120 frames a second as at 60.
+			Input.SetButton("Jump", false);
+			float lrPower = SurvivalPowerPanel.mrSuitPower;
+			GameScene.Frames(30);
+			float lrBurnt = lrPower - SurvivalPowerPanel.mrSuitPower;
+			lrPower = SurvivalPowerPanel.mrSuitPower;
+			for (int i = 0; i < 60; i++) Engine.Frame(GameScene.Step / 2);
+			Assert.InRange(lrPower - SurvivalPowerPanel.mrSuitPower, lrBurnt - 0.5f, lrBurnt + 0.5f);
+			Input.SetButton("Jump", true);
 			Input.SetKey(KeyCode.LeftShift, true);
 			GameScene.Until(() => SurvivalPowerPanel.mrSuitPower < 5f, 300);
 			Assert.True(lPlayer.mbJetPack);
