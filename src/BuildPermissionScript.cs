@@ -434,7 +434,7 @@ public class BuildPermissionScript : MonoBehaviour
 					
 					// Item costs are compared against the item count, block-type costs against the
 					// inventory block stacks.
-					if (maCraftData[i].maCosts[j].mItemType != 0)
+					if (maCraftData[i].maCosts[j].mItemType != -1)
 					{
 						int lAmountOfItem = WorldScript.instance.localPlayerInstance.mInventory.GetItemCount(maCraftData[i].maCosts[j].mItemType);
 						if (lAmountOfItem < maCraftData[i].maCosts[j].mCost)

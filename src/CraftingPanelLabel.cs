@@ -117,14 +117,21 @@ public class CraftingPanelLabel : MonoBehaviour {
     }
 
     /// <summary>
-    /// Checks every cost by mItemType, including block costs whose mItemType may be -1; an empty
-    /// cost list returns true.
+    /// Checks block costs (a nonzero mType) among the inventory's blocks and the others by
+    /// mItemType; an empty cost list returns true.
     /// </summary>
     bool AreMatsAvailable(CraftData lData)
     {
         for (int i = 0; i < lData.maCosts.Count; ++i)
         {
-            if (PlayerInventory.instance.GetItemCount(lData.maCosts[i].mItemType) < lData.maCosts[i].mCost)
+            if (lData.maCosts[i].mType != 0)
+            {
+                if (!PlayerInventory.instance.Contains(lData.maCosts[i].mType, lData.maCosts[i].mCost))
+                {
+                    return false;
+                }
+            }
+            else if (PlayerInventory.instance.GetItemCount(lData.maCosts[i].mItemType) < lData.maCosts[i].mCost)
             {
                 return false;
             }
@@ -302,7 +309,11 @@ public class CraftingPanelLabel : MonoBehaviour {
 
             for (int i = 0; i < lData.maCosts.Count; ++i )
             {
-                if (PlayerInventory.instance.GetItemCount(lData.maCosts[i].mItemType) >= lData.maCosts[i].mCost)
+                if (lData.maCosts[i].mType != 0)
+                {
+                    PlayerInventory.instance.Remove(lData.maCosts[i].mType, lData.maCosts[i].mCost);
+                }
+                else if (PlayerInventory.instance.GetItemCount(lData.maCosts[i].mItemType) >= lData.maCosts[i].mCost)
                 {
                     PlayerInventory.instance.RemoveItem(lData.maCosts[i].mItemType, (int)(lData.maCosts[i].mCost));
                 }

@@ -50,6 +50,15 @@ public class BuildingTests
 			fx = lPicker.selectFaceX; fy = lPicker.selectFaceY; fz = lPicker.selectFaceZ;
 			GameScene.Button("Fire1");
 			Assert.Equal(eCubeTypes.Air, Cube(fx, fy, fz));
+
+			// With no torch left, five coal craft one on the spot: the hint says so and building spends them.
+			lPlayer.mInventory.Remove(Torch, 5);
+			lPlayer.mInventory.Collect(eCubeTypes.Ore4, 5);
+			GameScene.Choose(Torch);
+			GameScene.Frames(16);
+			Assert.Contains("You have enough resources", GameObject.Find("Info_Text_Label").GetComponent<UILabel>().text);
+			GameScene.Button("Fire1");
+			Assert.Equal(0, lPlayer.mInventory.GetCubeTypeCount(eCubeTypes.Ore4));
 		}
 	}
 
